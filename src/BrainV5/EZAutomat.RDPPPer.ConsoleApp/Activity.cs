@@ -1,0 +1,7 @@
+namespace GalvaRix.Model
+{
+    public class Activity
+    {
+        
+    }
+}

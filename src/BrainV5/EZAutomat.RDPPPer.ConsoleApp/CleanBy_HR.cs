@@ -1,0 +1,22 @@
+using EZCommon;
+using System;
+using System.Xml.Serialization;
+using EzApi.Model;
+using EzApi.ApiSql;
+using System.Net.Http;
+using EzModel.Extensions;
+using EzModel.Api;
+using EzModel.Dtos;
+using System.Runtime;
+
+
+namespace GalvaRix.Model
+{
+    public class CleanLine
+    {
+        public Int16 RoomId { get; set; }
+        public DateTime Date { get; set; }
+        public byte LineStatus { get; set; }
+        public Int16 CleanId { get; set; }
+    }
+}

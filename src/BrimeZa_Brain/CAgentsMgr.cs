@@ -1,0 +1,89 @@
+using System;
+using System.Data;
+using EZCommon;
+
+namespace GalvaRix
+{
+    public class CAgentLignt
+    {
+
+        public CAgentLignt(BCDBInterface a_DBInterface, Int16 a_iItemId)
+        {
+            _DBInterface = a_DBInterface;
+            _iItemId = a_iItemId;
+        }
+        public Int16 iAgentId
+        {
+            get
+            {
+                return _iAgentId;
+            }
+            set
+            {
+                if (this._iAgentId != value)
+                {
+                    if (this._iParentItemId == 0)
+                    {
+                        CWhoAmI objLoc = _DBInterface.WhoAmI(this._iItemId);
+                        this._iParentItemId = objLoc.iParentItemId;
+                    }
+
+                    this._iAgentId = value;
+                    if (this._iAgentId > 0)
+                    {
+                        DataSet dsRes = _DBInterface.dsAgents(this._iParentItemId, this._iAgentId);
+                        try
+                        {
+
+                            this._eAgentType = (eAgentType_t)Convert.ToInt32(dsRes.Tables[0].Rows[0]["iAgentType"]);
+                        }
+                        catch
+                        {
+                            this._eAgentType = eAgentType_t.Regular;
+                        }
+                        this._iAgentClientId = Convert.ToInt32(dsRes.Tables[0].Rows[0]["iClientId"]);
+                        this._cAgentPercent = Convert.ToDecimal(dsRes.Tables[0].Rows[0]["cAgent"]);
+                    }
+                    else
+                    {
+                        this._eAgentType = eAgentType_t.Regular;
+                        this._iAgentClientId = 0;
+                        this._cAgentPercent = 0;
+                    }
+                }
+            }
+        }
+        public eAgentType_t eAgentType
+        {
+            get
+            {
+                return _eAgentType;
+            }
+            
+        }
+        public decimal cAgentPercent
+        {
+            get
+            {
+                return _cAgentPercent;
+            }
+        }
+        public Int32 iAgentClientId
+        {
+            get
+            {
+                return _iAgentClientId;
+            }
+        }
+
+        Int16 _iItemId;
+        Int16 _iParentItemId;
+
+        Int16 _iAgentId;
+        eAgentType_t _eAgentType;
+        decimal _cAgentPercent;
+        Int32 _iAgentClientId;
+
+        BCDBInterface _DBInterface;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GalvaRix
+{
+	public class CleningDay
+	{
+		public DateTime Date { get; set; }
+	}
+}

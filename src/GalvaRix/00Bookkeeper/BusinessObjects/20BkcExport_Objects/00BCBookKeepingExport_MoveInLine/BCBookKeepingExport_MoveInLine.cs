@@ -1,0 +1,13 @@
+using EZCommon;
+
+namespace GalvaRix.HashExport
+{
+    public abstract class BCBookKeepingExport_MoveInLine
+    {
+        protected CBookKeepingExportParams _Params;
+
+        #region abstract section
+        public abstract string ToString();
+        #endregion
+    }
+}

@@ -1,0 +1,6 @@
+namespace GalvaRix.Model
+{
+    public class CleanType
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+using GalvaRix;
+using EzModel.Data.Tables;
+using EzModel.Data.DataSet;
+using EzModel.Core;
+
+namespace GalvaRix.Model
+{
+    public class RoomName
+    {
+        public int SubItemId { get; set; }
+        public short RoomId { get; set; }
+        public DateTime CleanDate { get; set; }
+        public short? CleanId { get; set; }
+        public bool? Clean { get; set; }
+        public string Name { get; set; }
+        public short Sort { get; set; }
+    }
+}

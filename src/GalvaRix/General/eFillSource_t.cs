@@ -1,0 +1,7 @@
+namespace GalvaRix
+{
+	public enum eFillSource_t{
+		UserRequest=0,
+		Charts=1
+	}
+}

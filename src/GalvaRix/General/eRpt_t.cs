@@ -1,0 +1,8 @@
+namespace GalvaRix
+{
+	//	eRpt_t
+	public enum eRpt_t{
+		Kitchen=0,
+		DininigRoom=1
+	}
+}

@@ -1,0 +1,10 @@
+namespace GalvaRix
+{
+    public class CReservation : BCReservation
+    {
+        public CReservation()
+        {
+
+        }
+    }
+}
