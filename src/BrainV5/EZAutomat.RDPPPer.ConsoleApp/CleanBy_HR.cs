@@ -1,12 +1,7 @@
 using EZCommon;
 using System;
 using System.Xml.Serialization;
-using EzApi.Model;
-using EzApi.ApiSql;
 using System.Net.Http;
-using EzModel.Extensions;
-using EzModel.Api;
-using EzModel.Dtos;
 using System.Runtime;
 
 

@@ -1,0 +1,44 @@
+CREATE TABLE IF NOT EXISTS "tblTranslate" (
+    "sKey" text NOT NULL,
+    "iLang" smallint NOT NULL,
+    "sText" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("sKey", "iLang")
+);
+
+CREATE TABLE IF NOT EXISTS "tblSubItems" (
+    "iItemId" smallint NOT NULL,
+    "iSubItemId" integer NOT NULL,
+    "iItemBranchId" smallint NOT NULL DEFAULT 0,
+    "sName" text NOT NULL DEFAULT '',
+    "iQty" smallint NOT NULL DEFAULT 0,
+    "iSort" smallint NOT NULL DEFAULT 0,
+    "iStandardPersons" smallint NOT NULL DEFAULT 2,
+    "bDorm" boolean NOT NULL DEFAULT false,
+    "bExcStat" boolean NOT NULL DEFAULT false,
+    PRIMARY KEY ("iItemId", "iSubItemId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblOrders" (
+    "iItemId" smallint NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iLineType" smallint NOT NULL DEFAULT 0,
+    "iStatus" smallint NOT NULL DEFAULT 1,
+    "iOTH_HU" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iOrderId", "iLineType")
+);
+
+CREATE TABLE IF NOT EXISTS "tblResLines" (
+    "iItemId" smallint NOT NULL,
+    "iReservationsLineId" integer NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iLineType" smallint NOT NULL DEFAULT 0,
+    "iSubItemId" integer NOT NULL,
+    "iRoomId" smallint NOT NULL DEFAULT 0,
+    "dtStart" timestamp NOT NULL,
+    "dtEnd" timestamp NOT NULL,
+    "iLineStatus" smallint NOT NULL DEFAULT 1,
+    "iAdults" smallint NOT NULL DEFAULT 2,
+    "iChilds" smallint NOT NULL DEFAULT 0,
+    "iInfants" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iReservationsLineId")
+);

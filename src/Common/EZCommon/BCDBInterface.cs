@@ -1,0 +1,101 @@
+using System;
+using System.Data;
+using Npgsql;
+
+namespace EZCommon
+{
+    public partial class BCDBInterface
+    {
+        private readonly string _sConnectionString;
+
+        public BCDBInterface(string sConnectionString)
+        {
+            _sConnectionString = sConnectionString;
+        }
+
+        private NpgsqlCommand CreateCommand(NpgsqlConnection Connection, string sSql, object[] aParams)
+        {
+            NpgsqlCommand Command = new NpgsqlCommand(sSql, Connection);
+            for (int i = 0; i + 1 < aParams.Length; i += 2)
+            {
+                Command.Parameters.AddWithValue((string)aParams[i], aParams[i + 1] ?? DBNull.Value);
+            }
+            return Command;
+        }
+
+        private DataSet dsFill(string sSql, params object[] aParams)
+        {
+            DataSet ds = new DataSet();
+            using (NpgsqlConnection Connection = new NpgsqlConnection(_sConnectionString))
+            {
+                Connection.Open();
+                using (NpgsqlCommand Command = CreateCommand(Connection, sSql, aParams))
+                using (NpgsqlDataAdapter Adapter = new NpgsqlDataAdapter(Command))
+                {
+                    Adapter.Fill(ds);
+                }
+            }
+            return ds;
+        }
+
+        private object oScalar(string sSql, params object[] aParams)
+        {
+            using (NpgsqlConnection Connection = new NpgsqlConnection(_sConnectionString))
+            {
+                Connection.Open();
+                using (NpgsqlCommand Command = CreateCommand(Connection, sSql, aParams))
+                {
+                    return Command.ExecuteScalar();
+                }
+            }
+        }
+
+        private int iExecute(string sSql, params object[] aParams)
+        {
+            using (NpgsqlConnection Connection = new NpgsqlConnection(_sConnectionString))
+            {
+                Connection.Open();
+                using (NpgsqlCommand Command = CreateCommand(Connection, sSql, aParams))
+                {
+                    return Command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        public string Translate(string sKey, eLang_t eLang)
+        {
+            return Translate(sKey, (short)eLang);
+        }
+
+        public string Translate(string sKey, short iLang)
+        {
+            object oText = oScalar(@"SELECT ""sText"" FROM ""tblTranslate"" WHERE ""sKey"" = @sKey AND ""iLang"" = @iLang",
+                "@sKey", sKey, "@iLang", iLang);
+            return oText == null || oText == DBNull.Value ? sKey : oText.ToString();
+        }
+
+        public DataSet dsSubItems(short iItemId, short iItemBranchId, int iSubItemId)
+        {
+            return dsFill(@"SELECT * FROM ""tblSubItems""
+                WHERE ""iItemId"" = @iItemId
+                  AND (@iItemBranchId = 0 OR ""iItemBranchId"" = @iItemBranchId)
+                  AND (@iSubItemId = 0 OR ""iSubItemId"" = @iSubItemId)
+                ORDER BY ""iSort"", ""iSubItemId""",
+                "@iItemId", iItemId, "@iItemBranchId", iItemBranchId, "@iSubItemId", iSubItemId);
+        }
+
+        public DataSet dsReservations_2(short iItemId, short iItemBranchId, DateTime dtStart, DateTime dtEnd)
+        {
+            return dsFill(@"SELECT L.""iReservationsLineId"", L.""iOrderId"", L.""iSubItemId"", L.""iRoomId"",
+                    L.""dtStart"", L.""dtEnd"", COALESCE(O.""iStatus"", 1) AS ""iStatus"",
+                    COALESCE(O.""iOTH_HU"", 0) AS ""iOTH_HU"", L.""iAdults"" + L.""iChilds"" AS ""iBeds""
+                FROM ""tblResLines"" L
+                LEFT JOIN ""tblOrders"" O ON O.""iItemId"" = L.""iItemId"" AND O.""iOrderId"" = L.""iOrderId"" AND O.""iLineType"" = L.""iLineType""
+                LEFT JOIN ""tblSubItems"" S ON S.""iItemId"" = L.""iItemId"" AND S.""iSubItemId"" = L.""iSubItemId""
+                WHERE L.""iItemId"" = @iItemId
+                  AND (@iItemBranchId = 0 OR S.""iItemBranchId"" = @iItemBranchId)
+                  AND L.""dtStart"" < @dtEnd AND L.""dtEnd"" >= @dtStart",
+                "@iItemId", iItemId, "@iItemBranchId", iItemBranchId, "@dtStart", dtStart, "@dtEnd", dtEnd);
+        }
+    }
+}

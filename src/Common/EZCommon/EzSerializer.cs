@@ -1,0 +1,18 @@
+using System.IO;
+using System.Xml.Serialization;
+
+namespace EZCommon
+{
+    public class EzSerializer<T>
+    {
+        public string Serialize(T oObject)
+        {
+            XmlSerializer Serializer = new XmlSerializer(typeof(T));
+            using (StringWriter Writer = new StringWriter())
+            {
+                Serializer.Serialize(Writer, oObject);
+                return Writer.ToString();
+            }
+        }
+    }
+}
