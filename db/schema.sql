@@ -42,3 +42,26 @@ CREATE TABLE IF NOT EXISTS "tblResLines" (
     "iInfants" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iReservationsLineId")
 );
+
+CREATE TABLE IF NOT EXISTS "tblItems" (
+    "iItemId" smallint PRIMARY KEY,
+    "iParentItemId" smallint NOT NULL DEFAULT 0,
+    "iRealParentItemId" smallint NOT NULL DEFAULT 0,
+    "iClientsItemId" smallint NOT NULL DEFAULT 0,
+    "iInvoiceItemId" smallint NOT NULL DEFAULT 0,
+    "sName" text NOT NULL DEFAULT ''
+);
+
+CREATE TABLE IF NOT EXISTS "tblParams" (
+    "iItemId" smallint NOT NULL,
+    "sKey" text NOT NULL,
+    "sValue" text,
+    PRIMARY KEY ("iItemId", "sKey")
+);
+
+CREATE TABLE IF NOT EXISTS "tblCurrency" (
+    "iItemId" smallint NOT NULL DEFAULT 0,
+    "iCurrencyId" smallint PRIMARY KEY,
+    "sShortDesc" text NOT NULL DEFAULT '',
+    "sCurrencySymbol" text NOT NULL DEFAULT ''
+);

@@ -62,6 +62,69 @@ namespace EZCommon
             }
         }
 
+        private static DataSet ToByteColumns(DataSet ds, params string[] aColumns)
+        {
+            DataTable dtbl = ds.Tables[0];
+            foreach (string sColumn in aColumns)
+            {
+                if (!dtbl.Columns.Contains(sColumn))
+                {
+                    continue;
+                }
+                DataColumn Old = dtbl.Columns[sColumn];
+                DataColumn New = new DataColumn(sColumn + "_byte", typeof(byte));
+                dtbl.Columns.Add(New);
+                foreach (DataRow dr in dtbl.Rows)
+                {
+                    dr[New] = dr.IsNull(Old) ? (object)DBNull.Value : Convert.ToByte(dr[Old]);
+                }
+                int iOrdinal = Old.Ordinal;
+                dtbl.Columns.Remove(Old);
+                New.ColumnName = sColumn;
+                New.SetOrdinal(iOrdinal);
+            }
+            return ds;
+        }
+
+        public string GetParam(short iItemId, string sKey)
+        {
+            object oValue = oScalar(@"SELECT ""sValue"" FROM ""tblParams"" WHERE ""iItemId"" = @iItemId AND ""sKey"" = @sKey",
+                "@iItemId", iItemId, "@sKey", sKey);
+            return oValue == null || oValue == DBNull.Value ? null : oValue.ToString();
+        }
+
+        public string GetParamLong(short iItemId, string sKey)
+        {
+            return GetParam(iItemId, sKey);
+        }
+
+        public CWhoAmI WhoAmI(short iItemId)
+        {
+            CWhoAmI WhoAmI = new CWhoAmI();
+            WhoAmI.iItemId = iItemId;
+            WhoAmI.iParentItemId = iItemId;
+            WhoAmI.iRealParentItemId = iItemId;
+            WhoAmI.iClientsItemId = iItemId;
+            WhoAmI.iInvoiceItemId = iItemId;
+            DataTable dtbl = dsFill(@"SELECT * FROM ""tblItems"" WHERE ""iItemId"" = @iItemId", "@iItemId", iItemId).Tables[0];
+            if (dtbl.Rows.Count > 0)
+            {
+                DataRow dr = dtbl.Rows[0];
+                WhoAmI.iParentItemId = Convert.ToInt16(dr["iParentItemId"]);
+                WhoAmI.iRealParentItemId = Convert.ToInt16(dr["iRealParentItemId"]);
+                WhoAmI.iClientsItemId = Convert.ToInt16(dr["iClientsItemId"]);
+                WhoAmI.iInvoiceItemId = Convert.ToInt16(dr["iInvoiceItemId"]);
+            }
+            return WhoAmI;
+        }
+
+        public string GetCurrencySymbol(short iCurrency)
+        {
+            object oSymbol = oScalar(@"SELECT ""sCurrencySymbol"" FROM ""tblCurrency"" WHERE ""iCurrencyId"" = @iCurrency",
+                "@iCurrency", iCurrency);
+            return oSymbol == null || oSymbol == DBNull.Value ? "" : oSymbol.ToString();
+        }
+
         public string Translate(string sKey, eLang_t eLang)
         {
             return Translate(sKey, (short)eLang);
