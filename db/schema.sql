@@ -65,3 +65,17 @@ CREATE TABLE IF NOT EXISTS "tblCurrency" (
     "sShortDesc" text NOT NULL DEFAULT '',
     "sCurrencySymbol" text NOT NULL DEFAULT ''
 );
+
+CREATE TABLE IF NOT EXISTS "tblClients" (
+    "iItemId" smallint NOT NULL,
+    "iClientId" integer NOT NULL,
+    "sFullName" text NOT NULL DEFAULT '',
+    "sAddress" text NOT NULL DEFAULT '',
+    "sID" text NOT NULL DEFAULT '',
+    "sTel1" text NOT NULL DEFAULT '',
+    "sHashClientId" text NOT NULL DEFAULT '',
+    "bNoVat" boolean NOT NULL DEFAULT false,
+    "bVIP" boolean NOT NULL DEFAULT false,
+    "iLang" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iClientId")
+);
