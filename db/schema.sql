@@ -79,3 +79,54 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     "iLang" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iClientId")
 );
+
+-- activities
+CREATE TABLE IF NOT EXISTS "tblActivitiesTypes" (
+    "iItemId" smallint NOT NULL,
+    "iActivityId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    "iQty" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iActivityId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblServiceWorkers" (
+    "iItemId" smallint NOT NULL,
+    "iWorkerId" smallint NOT NULL,
+    "sName" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iWorkerId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblServiceWorkersTreats" (
+    "iItemId" smallint NOT NULL,
+    "iWorkerId" smallint NOT NULL,
+    "iTreatId" integer NOT NULL,
+    PRIMARY KEY ("iItemId", "iWorkerId", "iTreatId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblWorkersScheduler" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iWorkerId" smallint NOT NULL,
+    "dtStart" timestamp NOT NULL,
+    "dtEnd" timestamp NOT NULL,
+    "bActive" boolean NOT NULL DEFAULT true,
+    PRIMARY KEY ("iItemId", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblActivities" (
+    "iItemId" smallint NOT NULL,
+    "iAddsLineId" integer NOT NULL,
+    "iIndex" smallint NOT NULL,
+    "iActivityItemId" smallint NOT NULL,
+    "iActivityId" smallint NOT NULL,
+    "iTreatId" integer NOT NULL DEFAULT 0,
+    "iWorkerId" smallint NOT NULL DEFAULT 0,
+    "iQty" smallint NOT NULL DEFAULT 1,
+    "iRoomStatus" smallint NOT NULL DEFAULT 0,
+    "iStatus" smallint NOT NULL DEFAULT 1,
+    "sRemark" text NOT NULL DEFAULT '',
+    "sGuestName" text NOT NULL DEFAULT '',
+    "dtStart" timestamp NOT NULL,
+    "dtEnd" timestamp NOT NULL,
+    PRIMARY KEY ("iItemId", "iAddsLineId", "iIndex")
+);
