@@ -45,6 +45,21 @@ namespace GalvaRix
                     case "digits":
                         Digits(dicArgs, Out);
                         break;
+                    case "activity-vacancy":
+                        ActivityVacancy(DBInterface, dicArgs, Out);
+                        break;
+                    case "activity-book":
+                        ActivityBook(DBInterface, dicArgs, Out);
+                        break;
+                    case "activity-worker":
+                        ActivityWorker(DBInterface, dicArgs, Out);
+                        break;
+                    case "activity-room-status":
+                        ActivityRoomStatus(DBInterface, dicArgs, Out);
+                        break;
+                    case "activity-groupby":
+                        ActivityGroupBy(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -216,6 +231,101 @@ namespace GalvaRix
                     break;
                 default:
                     throw new UsageException("method is EncryptDigits, DecryptDigits, SoftlyEncryptDigits or SoftlyDecryptDigits");
+            }
+        }
+
+        private static ClstActivities lstActivitiesArg(BCDBInterface DBInterface, Dictionary<string, string> dicArgs)
+        {
+            ClstActivities lstActivities = new ClstActivities(DBInterface);
+            if (!dicArgs.ContainsKey("sActivities"))
+            {
+                lstActivities.LoadFromDB(iArg16(dicArgs, "iItemId"), iArg32(dicArgs, "iAddsLineId"));
+            }
+            else if (!lstActivities.FromString(dicArgs["sActivities"]))
+            {
+                throw new UsageException("malformed parameter sActivities=" + dicArgs["sActivities"]);
+            }
+            return lstActivities;
+        }
+
+        private static void ActivityVacancy(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            ClstActivities lstActivities = lstActivitiesArg(DBInterface, dicArgs);
+            int iResult;
+            bool bVacancy;
+            if (dicArgs.ContainsKey("iIndex"))
+            {
+                short iIndex = iArg16(dicArgs, "iIndex");
+                if (iIndex < 0 || iIndex >= lstActivities.lst.Count)
+                {
+                    throw new UsageException("iIndex is the place of a line in sActivities, from 0");
+                }
+                CActivityLine Line = (CActivityLine)lstActivities.lst[iIndex];
+                Line.iItemId = lstActivities.iItemId;
+                Line.iAddsLineId = lstActivities.iAddsLineId;
+                Line.iIndex = iIndex;
+                bVacancy = Line.bVacancy(out iResult, dicArgs.ContainsKey("iIgnore_AddsLineId") ? iArg32(dicArgs, "iIgnore_AddsLineId") : 0);
+            }
+            else
+            {
+                bVacancy = lstActivities.bVacancy(out iResult);
+            }
+            string sMeaning = iResult == 9 ? "nothing to check" : "vacant";
+            if (!bVacancy)
+            {
+                switch (iResult)
+                {
+                    case 1:
+                        sMeaning = "the activity is full in a slot";
+                        break;
+                    case 2:
+                        sMeaning = "the quantity is more than the activity holds";
+                        break;
+                    case 3:
+                        sMeaning = "the worker does not give this treatment";
+                        break;
+                    case 4:
+                        sMeaning = "the worker is busy or off shift";
+                        break;
+                    default:
+                        sMeaning = "refused";
+                        break;
+                }
+            }
+            Out.WriteLine(bVacancy + " " + iResult + " " + sMeaning);
+        }
+
+        private static void ActivityBook(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            ClstActivities lstActivities = lstActivitiesArg(DBInterface, dicArgs);
+            Out.WriteLine(lstActivities.InsUpd());
+            lstActivities.LoadFromDB(lstActivities.iItemId, lstActivities.iAddsLineId);
+            Out.WriteLine(lstActivities.ToString());
+        }
+
+        private static void ActivityWorker(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CActivityLine Line = new CActivityLine(DBInterface);
+            short iNewWorkerId = iArg16(dicArgs, "iNewWorkerId");
+            bool bLoaded = Line.LoadFromDB(iArg16(dicArgs, "iItemId"), iArg32(dicArgs, "iAddsLineId"), iArg16(dicArgs, "iIndex"));
+            Out.WriteLine(bLoaded ? Line.ChangeWorkerId(iNewWorkerId) : 0);
+        }
+
+        private static void ActivityRoomStatus(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CActivityLine Line = new CActivityLine(DBInterface);
+            short iRoomStatus = iArg16(dicArgs, "iRoomStatus");
+            bool bLoaded = Line.LoadFromDB(iArg16(dicArgs, "iItemId"), iArg32(dicArgs, "iAddsLineId"), iArg16(dicArgs, "iIndex"));
+            Line.iRoomStatus = iRoomStatus;
+            Out.WriteLine(bLoaded && Line.UpdActivity_RoomStatus());
+        }
+
+        private static void ActivityGroupBy(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            ClstActivities lstGroupBy = CActivitiesMgr.GetLstActivities_GroupBy(DBInterface, lstActivitiesArg(DBInterface, dicArgs));
+            foreach (BCActivityLine Line in lstGroupBy.lst)
+            {
+                Out.WriteLine(Line.ToString());
             }
         }
     }
