@@ -40,6 +40,8 @@ CREATE TABLE IF NOT EXISTS "tblResLines" (
     "iAdults" smallint NOT NULL DEFAULT 2,
     "iChilds" smallint NOT NULL DEFAULT 0,
     "iInfants" smallint NOT NULL DEFAULT 0,
+    "sRemark" text NOT NULL DEFAULT '',
+    "sOperationRemark" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iReservationsLineId")
 );
 
@@ -78,4 +80,89 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     "bVIP" boolean NOT NULL DEFAULT false,
     "iLang" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iClientId")
+);
+
+-- housekeeping: rooms, cleaning types and times, cleaners, cleaning lines, reception marks
+CREATE TABLE IF NOT EXISTS "tblRooms" (
+    "iItemId" smallint NOT NULL,
+    "iRoomId" smallint NOT NULL,
+    "iSubItemId" integer NOT NULL,
+    "sRoomName" text NOT NULL DEFAULT '',
+    "iSort" smallint NOT NULL DEFAULT 0,
+    "bClean" boolean NOT NULL DEFAULT true,
+    PRIMARY KEY ("iItemId", "iRoomId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblResNightPrice" (
+    "iItemId" smallint NOT NULL,
+    "iReservationsLineId" integer NOT NULL,
+    "iNightIndex" smallint NOT NULL,
+    "iAdults" smallint NOT NULL DEFAULT 2,
+    "iChilds" smallint NOT NULL DEFAULT 0,
+    "iInfants" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iReservationsLineId", "iNightIndex")
+);
+
+CREATE TABLE IF NOT EXISTS "tblActivitiesTypes" (
+    "iItemId" smallint NOT NULL,
+    "iActivityId" integer NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    "iDefaultCleanId" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iActivityId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblServiceWorkers" (
+    "iItemId" smallint NOT NULL,
+    "iWorkerId" smallint NOT NULL,
+    "sName" text NOT NULL DEFAULT '',
+    "iWorkerType" smallint NOT NULL DEFAULT 0,
+    "bActive" boolean NOT NULL DEFAULT true,
+    PRIMARY KEY ("iItemId", "iWorkerId")
+);
+
+-- A cleaning type is planned on the day after a stay's last night (bCheckOut) and on every
+-- iEveryNights-th day of a stay after the arrival day.
+CREATE TABLE IF NOT EXISTS "tblCleanTypes" (
+    "iItemId" smallint NOT NULL,
+    "iCleanId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    "bCheckOut" boolean NOT NULL DEFAULT false,
+    "iEveryNights" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iCleanId")
+);
+
+-- iRefType 0 = room, 1 = activity (area)
+CREATE TABLE IF NOT EXISTS "tblRoomsCleanTime" (
+    "iItemId" smallint NOT NULL,
+    "iRefType" smallint NOT NULL DEFAULT 0,
+    "iRoomId" smallint NOT NULL,
+    "iCleanId" smallint NOT NULL,
+    "dTime" double precision NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iRefType", "iRoomId", "iCleanId")
+);
+
+-- A line with iReservationsLineId 0 is a manual cleaning; iLineStatus 1 = closed (cleaned)
+CREATE TABLE IF NOT EXISTS "tblCleaningsLines" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iRefType" smallint NOT NULL DEFAULT 0,
+    "iRoomId" smallint NOT NULL DEFAULT 0,
+    "iSubItemId" integer NOT NULL DEFAULT 0,
+    "iReservationsLineId" integer NOT NULL DEFAULT 0,
+    "dtDate" timestamp NOT NULL,
+    "iCleanId" smallint NOT NULL DEFAULT 0,
+    "iServiceWorker" smallint NOT NULL DEFAULT 0,
+    "iLineStatus" smallint NOT NULL DEFAULT 0,
+    "sCleaningRemark" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblRoomReceptionInfo" (
+    "iItemId" smallint NOT NULL,
+    "iRoomId" smallint NOT NULL,
+    "iLastAction" smallint NOT NULL DEFAULT 0,
+    "dtCheckIn" timestamp NOT NULL DEFAULT '2001-01-01',
+    "dtCheckOut" timestamp NOT NULL DEFAULT '2001-01-01',
+    "dtMarkClean" timestamp NOT NULL DEFAULT '2001-01-01',
+    PRIMARY KEY ("iItemId", "iRoomId")
 );

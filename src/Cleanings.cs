@@ -1,15 +1,10 @@
-using EzApi.EzModel;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static EZCommon.EZLog;
 using static EZCommon.dt;
-using static EZCommon.b;
-using static EZCommon.x;
 using static System.Convert;
 using EZCommon;
-using static GalvaRix.Tours;
 
 namespace GalvaRix
 {
@@ -341,6 +336,10 @@ namespace GalvaRix
                             {
                                 R1 = RRI[ 0 ];
                             }
+                        }
+                        else
+                        {
+                            R1 = CR.Rooms[ new RoomKey( SubItemId, RoomId ) ];
                         }
                         if ( R1 != null )
                         {

@@ -1,7 +1,4 @@
 using GalvaRix;
-using EzModel.Data.Tables;
-using EzModel.Data.DataSet;
-using EzModel.Core;
 
 namespace GalvaRix.Model
 {

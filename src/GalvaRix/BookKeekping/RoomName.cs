@@ -1,9 +1,6 @@
 using System;
 
 using GalvaRix;
-using EzModel.Data.Tables;
-using EzModel.Data.DataSet;
-using EzModel.Core;
 
 namespace GalvaRix.Model
 {

@@ -107,7 +107,7 @@ namespace GalvaRix
                             R = _dicRooms[sKey];
 
                             DateTime d1 = Convert.ToDateTime(r["dtStart"]);
-                            DateTime d2 = Convert.ToDateTime(r["dtEnd"]);
+                            DateTime d2 = Convert.ToDateTime(r["dtEnd"]).AddDays(1);
                             if (d1 < _dtStart)
                             {
                                 d1 = _dtStart;
@@ -469,7 +469,7 @@ namespace GalvaRix
                         CRoomCleaningInfo P = new CRoomCleaningInfo(this);
                         P.eCleanRoomType = eCleanRoomType_t.Actv;
                         P.iItemId = Convert.ToInt16(r["iItemId"]);
-                        P.iSubItemId = Convert.ToInt32(r["iActivityId"]);
+                        P.iSubItemId = 0;
                         P.iRoomId = Convert.ToInt16(r["iActivityId"]);
                         P.sRoomName = r["sDesc"].ToString();
 

@@ -1,0 +1,10 @@
+namespace EZCommon
+{
+    public class CSubItem
+    {
+        public short iItemId;
+        public int iSubItemId;
+        public bool bDorm;
+        public string sName = "";
+    }
+}

@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eLineStatus_t
+    {
+        Closed = 1
+    }
+}

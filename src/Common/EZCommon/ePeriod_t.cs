@@ -1,0 +1,9 @@
+namespace EZCommon
+{
+    public enum ePeriod_t
+    {
+        Day = 0,
+        Morning = 1,
+        Night = 2
+    }
+}

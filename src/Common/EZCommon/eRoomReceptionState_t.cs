@@ -1,0 +1,9 @@
+namespace EZCommon
+{
+    public enum eRoomReceptionState_t
+    {
+        MarkCleanRoom = (int)e104_DoneByAction.MarkedClean,
+        BlockRoomNoCleaning = (int)e104_DoneByAction.RoomClosed,
+        uBlockRoomNoCleaning = (int)e104_DoneByAction.RoomMarkedDirty
+    }
+}
