@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using EZCommon;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace GalvaRix
 {
@@ -44,6 +47,12 @@ namespace GalvaRix
                         break;
                     case "digits":
                         Digits(dicArgs, Out);
+                        break;
+                    case "cleanings":
+                        CleaningsBoard(DBInterface, dicArgs, Out);
+                        break;
+                    case "cleanings-report":
+                        CleaningsReport(DBInterface, dicArgs, Out);
                         break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
@@ -216,6 +225,53 @@ namespace GalvaRix
                     break;
                 default:
                     throw new UsageException("method is EncryptDigits, DecryptDigits, SoftlyEncryptDigits or SoftlyDecryptDigits");
+            }
+        }
+
+        private static void CleaningsBoard(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            DateTime Start = dtArg(dicArgs, "Start");
+            DateTime End = dicArgs.ContainsKey("End") ? dtArg(dicArgs, "End") : Start;
+            Cleanings Board = new Cleanings(DBInterface, iArg16(dicArgs, "ItemId"), iArg16(dicArgs, "ItemBranchId", 0), Start, End, eArg(dicArgs, "Period", ePeriod_t.Day));
+            CleningReport Report = Board.Report;
+            Out.WriteLine(JsonConvert.SerializeObject(new
+            {
+                Report.ShowRoomCleanIcon,
+                Report.CleanTypes,
+                Report.Cleaners,
+                Report.Days,
+                Rooms = Report.Rooms.ListOfRooms.Values.Select(R => new
+                {
+                    Room = R,
+                    Cleaner = Board.ToCleaner(R.Cleaner),
+                    Cleanings = R.Dates.Select(D => Board.ToCleanDesc(D.CleanId))
+                })
+            }, Formatting.Indented, new StringEnumConverter()));
+        }
+
+        private static void CleaningsReport(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CRptCleanings Rpt = new CRptCleanings(DBInterface);
+            DateTime dtDate = dtArg(dicArgs, "dtDate");
+            bool bRes = Rpt.Fill(iArg16(dicArgs, "iItemId"), iArg16(dicArgs, "iItemBranchId", 0), eArg(dicArgs, "ePeriod", ePeriod_t.Night), dtDate);
+            Out.WriteLine("Fill=" + bRes + "\tbShowRoomCleanIcon=" + Rpt.bShowRoomCleanIcon);
+            foreach (CRoomCleaningInfo R in Rpt.lstRooms)
+            {
+                for (int i = 0; i < R.days.Count; i++)
+                {
+                    CRoomCleaningInfo_Day D = R.days[i];
+                    string sClean;
+                    Rpt._dicCleanings.TryGetValue(D.iCleanId, out sClean);
+                    Out.WriteLine(string.Format(CultureInfo.InvariantCulture,
+                        "eCleanRoomType={0}\tiSubItemId={1}\tiRoomId={2}\tsRoomName={3}\tdtDate={4:yyyy-MM-dd}\tbClean={5}\tbOOO={6}\tbIsMarkedClean={7}" +
+                        "\tbCheckIn={8}\tbCheckOut={9}\tbStay={10}\tbDayUse={11}\tiReservationsLineId={12}\tiCurNight={13}\tiTotalNights={14}" +
+                        "\tiAdults={15}\tiCHilds={16}\tiInfants={17}\tiPersons={18}\tiCleanId={19}\tsClean={20}\tdCleanTime={21}" +
+                        "\tiServiceWorker={22}\tiCleaningsLines_LineId={23}\tsRemark={24}",
+                        R.eCleanRoomType, R.iSubItemId, R.iRoomId, R.sRoomName, dtDate.AddDays(i), D.bClean, D.bOOO, D.bIsMarkedClean,
+                        D.bCheckIn, D.bCheckOut, D.bStay, D.bDayUse, D.iReservationsLineId, D.iCurNight, D.iTotalNights,
+                        D.iAdults, D.iCHilds, D.iInfants, D.iPersons, D.iCleanId, sClean, D.dCleanTime,
+                        D.iServiceWorker, D.iCleaningsLines_LineId, D.sRemark.Replace("\n", "\\n")));
+                }
             }
         }
     }
