@@ -18,6 +18,8 @@ namespace GalvaRix.CreditCard
 {
     public class CreditCard : IEzCredit
     {
+        private static readonly string _GatewayUrl = Environment.GetEnvironmentVariable("GALVARIX_ZCREDIT") ?? "https://pci.zcredit.co.il";
+
         object _Request = null;
         private object Request
         {
@@ -59,7 +61,7 @@ namespace GalvaRix.CreditCard
         }
         private ZCreditCommitFullTransactionResponse SendToCommit()
         {
-            string Content = Send(@"https://pci.zcredit.co.il/ZCreditWS/api/Transaction/CommitFullTransaction");
+            string Content = Send(_GatewayUrl + @"/ZCreditWS/api/Transaction/CommitFullTransaction");
             return JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(Content);
         }
 
@@ -89,7 +91,7 @@ namespace GalvaRix.CreditCard
 
         private ZCreditCreateSessionResponse SendToCreateSession()
         {
-            string Content = Send(@"https://pci.zcredit.co.il/webcheckout/api/WebCheckout/CreateSession");
+            string Content = Send(_GatewayUrl + @"/webcheckout/api/WebCheckout/CreateSession");
             var Res = JsonConvert.DeserializeObject<ZCreditCreateSessionResponse>(Content);
             return Res;
         }
@@ -101,7 +103,7 @@ namespace GalvaRix.CreditCard
                 System.Net.ServicePointManager.SecurityProtocol =
                     SecurityProtocolType.Tls12;
 
-                var Response = Client.PostAsync(@"https://pci.zcredit.co.il/WebControl/RequestToken.aspx?" + UrlParams, null).Result;
+                var Response = Client.PostAsync(_GatewayUrl + @"/WebControl/RequestToken.aspx?" + UrlParams, null).Result;
                 return Response.Content.ReadAsStringAsync().Result;
             }
         }
@@ -111,7 +113,7 @@ namespace GalvaRix.CreditCard
             Request = Req;
             using (var Client = new HttpClient())
             {
-                using (var Request = new HttpRequestMessage(HttpMethod.Post, @"https://pci.zcredit.co.il/webcheckout/api/WebCheckout/CreateSession"))
+                using (var Request = new HttpRequestMessage(HttpMethod.Post, _GatewayUrl + @"/webcheckout/api/WebCheckout/CreateSession"))
                 {
                     System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
@@ -139,7 +141,7 @@ namespace GalvaRix.CreditCard
                 System.Net.ServicePointManager.SecurityProtocol =
                     SecurityProtocolType.Tls12;
 
-                var Response = Client.PostAsJsonAsync(@"https://pci.zcredit.co.il/ZCreditWS/api/Token/GetTokenData", Request).Result;
+                var Response = Client.PostAsJsonAsync(_GatewayUrl + @"/ZCreditWS/api/Token/GetTokenData", Request).Result;
                 return JsonConvert.DeserializeObject<ZCreditTokenDataResponse>(Response.Content.ReadAsStringAsync().Result);
             }
         }

@@ -1,0 +1,8 @@
+namespace EzApi.Iface
+{
+    public interface IEzCreditServiceUser
+    {
+        bool CreditTokeSupport { get; set; }
+        bool NeedToken { get; }
+    }
+}

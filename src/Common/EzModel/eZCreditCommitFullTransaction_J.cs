@@ -1,0 +1,7 @@
+namespace EzModel.Data.Types
+{
+    public enum eZCreditCommitFullTransaction_J
+    {
+        VerifyIfCreditCardExistsInPciSystem = 2
+    }
+}
