@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using EZCommon;
+using EzModel.Data.Types;
 
 namespace GalvaRix
 {
@@ -44,6 +45,21 @@ namespace GalvaRix
                         break;
                     case "digits":
                         Digits(dicArgs, Out);
+                        break;
+                    case "card-validate":
+                        CardValidate(DBInterface, dicArgs, Out);
+                        break;
+                    case "card-commit":
+                        CardCommit(DBInterface, dicArgs, Out);
+                        break;
+                    case "card-session":
+                        CardSession(dicArgs, Out);
+                        break;
+                    case "card-payment-token":
+                        CardPaymentToken(dicArgs, Out);
+                        break;
+                    case "card-token-data":
+                        CardTokenData(dicArgs, Out);
                         break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
@@ -217,6 +233,68 @@ namespace GalvaRix
                 default:
                     throw new UsageException("method is EncryptDigits, DecryptDigits, SoftlyEncryptDigits or SoftlyDecryptDigits");
             }
+        }
+
+        private static ZCreditCommitFullTransactionRequest CardRequest(Dictionary<string, string> dicArgs)
+        {
+            ZCreditCommitFullTransactionRequest Req = new ZCreditCommitFullTransactionRequest();
+            Req.TerminalNumber = sArg(dicArgs, "TerminalNumber");
+            Req.Password = sArg(dicArgs, "Password");
+            Req.CardNumber = sArg(dicArgs, "CardNumber");
+            Req.ExpDate_MMYY = sArg(dicArgs, "ExpDate_MMYY", null);
+            Req.CVV = sArg(dicArgs, "CVV", null);
+            Req.HolderID = sArg(dicArgs, "HolderID", null);
+            Req.Track2 = sArg(dicArgs, "Track2", null);
+            return Req;
+        }
+
+        private static void CardValidate(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CreditCard.EzCreditService Service = new CreditCard.EzCreditService();
+            Service.User = new CreditCard.CEzCreditServiceUser(DBInterface, iArg16(dicArgs, "iItemId"), false);
+            Out.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(Service.ValidateCreditCard(CardRequest(dicArgs))));
+        }
+
+        private static void CardCommit(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CreditCard.EzCreditService Service = new CreditCard.EzCreditService();
+            Service.User = new CreditCard.CEzCreditServiceUser(DBInterface, iArg16(dicArgs, "iItemId"), bArg(dicArgs, "NeedToken", false));
+            ZCreditCommitFullTransactionRequest Req = CardRequest(dicArgs);
+            Req.J = sArg(dicArgs, "J", null);
+            Req.TransactionSum = sArg(dicArgs, "TransactionSum");
+            Out.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(Service.CommitFullTransaction(Req, sArg(dicArgs, "Token", null))));
+        }
+
+        private static void CardSession(Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CreditCard.CreditCard Credit = new CreditCard.CreditCard();
+            ZCreditCartItem Item = new ZCreditCartItem();
+            Item.Name = sArg(dicArgs, "Name", "");
+            Item.Amount = Parse("Amount", sArg(dicArgs, "Amount"), s => decimal.Parse(s, CultureInfo.InvariantCulture));
+            Item.Currency = Credit.ToCurrency(iArg16(dicArgs, "iCurrency", 0));
+            Item.Quantity = 1;
+            ZCreditCreateSessionRequest Req = new ZCreditCreateSessionRequest();
+            Req.Key = sArg(dicArgs, "Key");
+            Req.Local = Credit.ToLang(iArg16(dicArgs, "iLang", 0));
+            Req.UniqueId = sArg(dicArgs, "UniqueId", null);
+            Req.SuccessUrl = sArg(dicArgs, "SuccessUrl", null);
+            Req.CartItems = new List<ZCreditCartItem> { Item };
+            Out.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(Credit.GetPaymentSessionUrl(Req)));
+        }
+
+        private static void CardPaymentToken(Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            Out.WriteLine(new CreditCard.CreditCard().RequestPaymentToken(sArg(dicArgs, "UrlParams")));
+        }
+
+        private static void CardTokenData(Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            ZCreditTokenDataRequest Req = new ZCreditTokenDataRequest();
+            Req.TerminalNumber = sArg(dicArgs, "TerminalNumber");
+            Req.Password = sArg(dicArgs, "Password");
+            Req.Token = sArg(dicArgs, "Token");
+            TimeSpan Timeout = TimeSpan.FromSeconds(iArg16(dicArgs, "iTimeoutSeconds", 30));
+            Out.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(new CreditCard.EzCreditService().RequestTokenData(Req, Timeout)));
         }
     }
 }
