@@ -24,6 +24,10 @@ CREATE TABLE IF NOT EXISTS "tblOrders" (
     "iLineType" smallint NOT NULL DEFAULT 0,
     "iStatus" smallint NOT NULL DEFAULT 1,
     "iOTH_HU" smallint NOT NULL DEFAULT 0,
+    "iClientId" integer NOT NULL DEFAULT 0,
+    "iSalesSegment" smallint NOT NULL DEFAULT 0,
+    "sRemark" text NOT NULL DEFAULT '',
+    "sPrivateRemark" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iOrderId", "iLineType")
 );
 
@@ -40,6 +44,11 @@ CREATE TABLE IF NOT EXISTS "tblResLines" (
     "iAdults" smallint NOT NULL DEFAULT 2,
     "iChilds" smallint NOT NULL DEFAULT 0,
     "iInfants" smallint NOT NULL DEFAULT 0,
+    "iResLineId" smallint NOT NULL DEFAULT 1,
+    "iClientId" integer NOT NULL DEFAULT 0,
+    "iBoardBase" integer NOT NULL DEFAULT 0,
+    "iMeals" smallint NOT NULL DEFAULT -1,
+    "iBlockSort" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iReservationsLineId")
 );
 
@@ -78,4 +87,100 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     "bVIP" boolean NOT NULL DEFAULT false,
     "iLang" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iClientId")
+);
+
+-- dining room
+CREATE TABLE IF NOT EXISTS "tblRooms" (
+    "iItemId" smallint NOT NULL,
+    "iRoomId" smallint NOT NULL,
+    "iSubItemId" integer NOT NULL,
+    "sRoomName" text NOT NULL DEFAULT '',
+    "iSort" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iRoomId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblResNightPrice" (
+    "iItemId" smallint NOT NULL,
+    "iReservationsLineId" integer NOT NULL,
+    "iNightIndex" smallint NOT NULL,
+    "iAdults" smallint NOT NULL DEFAULT 0,
+    "iChilds" smallint NOT NULL DEFAULT 0,
+    "iInfants" smallint NOT NULL DEFAULT 0,
+    "iBoardBase" integer NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iReservationsLineId", "iNightIndex")
+);
+
+CREATE TABLE IF NOT EXISTS "tblRoomMealsPlan" (
+    "iItemId" smallint NOT NULL,
+    "iReservationsLineId" integer NOT NULL,
+    "iIndex" smallint NOT NULL,
+    "iMeals" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iReservationsLineId", "iIndex")
+);
+
+CREATE TABLE IF NOT EXISTS "tblExtras" (
+    "iItemId" smallint NOT NULL,
+    "iExtraId" smallint NOT NULL,
+    "iExtraType" smallint NOT NULL DEFAULT 0,
+    "sDesc" text NOT NULL DEFAULT '',
+    "bActive" boolean NOT NULL DEFAULT true,
+    PRIMARY KEY ("iItemId", "iExtraId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblAdds" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iLineType" smallint NOT NULL DEFAULT 0,
+    "iResLineId" smallint NOT NULL DEFAULT 99,
+    "iExtraId" smallint NOT NULL,
+    "iQty_Adult" smallint NOT NULL DEFAULT 0,
+    "iQty_Child" smallint NOT NULL DEFAULT 0,
+    "dtValue" timestamp NOT NULL,
+    "sRemark" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblAddsMealsTiming" (
+    "iItemId" smallint NOT NULL,
+    "iAddsLineId" integer NOT NULL,
+    "iIndex" smallint NOT NULL,
+    "dtDate" timestamp NOT NULL,
+    "iAdults" smallint NOT NULL DEFAULT 0,
+    "iChilds" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iAddsLineId", "iIndex")
+);
+
+CREATE TABLE IF NOT EXISTS "tblJoin" (
+    "iItemId" smallint NOT NULL,
+    "iJoinType" smallint NOT NULL,
+    "iLeftId" integer NOT NULL,
+    "iRightId" integer NOT NULL,
+    "sText" text NOT NULL DEFAULT '',
+    "bActive" boolean NOT NULL DEFAULT true,
+    PRIMARY KEY ("iItemId", "iJoinType", "iLeftId", "iRightId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblStatus" (
+    "iItemId" smallint NOT NULL,
+    "sType" text NOT NULL,
+    "iStatusId" integer NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "sType", "iStatusId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblRemarks" (
+    "iItemId" smallint NOT NULL,
+    "iRefType" smallint NOT NULL,
+    "iRefId" integer NOT NULL,
+    "sRemark" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iRefType", "iRefId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblTexts" (
+    "iItemId" smallint NOT NULL,
+    "iRefType" smallint NOT NULL,
+    "iRefId" integer NOT NULL,
+    "sText" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iRefType", "iRefId")
 );

@@ -45,6 +45,27 @@ namespace GalvaRix
                     case "digits":
                         Digits(dicArgs, Out);
                         break;
+                    case "dining-room":
+                        DinningRoom(DBInterface, dicArgs, Out);
+                        break;
+                    case "dining-room-meals":
+                        DinningRoomMeals(DBInterface, dicArgs, Out);
+                        break;
+                    case "meal-codes":
+                        MealCodes(DBInterface, dicArgs, Out);
+                        break;
+                    case "special-boards":
+                        SpecialBoards(DBInterface, dicArgs, Out);
+                        break;
+                    case "remark":
+                        Remark(DBInterface, dicArgs, Out);
+                        break;
+                    case "text":
+                        Text(DBInterface, dicArgs, Out);
+                        break;
+                    case "join-line":
+                        JoinLine(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -216,6 +237,146 @@ namespace GalvaRix
                     break;
                 default:
                     throw new UsageException("method is EncryptDigits, DecryptDigits, SoftlyEncryptDigits or SoftlyDecryptDigits");
+            }
+        }
+
+        private static CDinningRoomRpt2 FilledDinningRoomRpt(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, eLang_t eLang)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            eDinningRoomGroupBy_t eGroupBy = eArg(dicArgs, "eGroupBy", eDinningRoomGroupBy_t.ByRoom);
+            DateTime dtStart = dtArg(dicArgs, "dtStart");
+            DateTime dtEnd = dtArg(dicArgs, "dtEnd");
+            CDinningRoomRpt2 Rpt = new CDinningRoomRpt2(DBInterface);
+            if (dicArgs.ContainsKey("iExtraType"))
+            {
+                Rpt.Init(iItemId, eLang, eGroupBy, dtStart, dtEnd, iArg32(dicArgs, "iExtraType"), dicArgs.ContainsKey("iExtraId") ? iArg32(dicArgs, "iExtraId") : 0);
+            }
+            else
+            {
+                Rpt.Init(iItemId, eLang, eGroupBy, dtStart, dtEnd);
+            }
+            if (dicArgs.ContainsKey("iFilterByOrderId") || dicArgs.ContainsKey("iFilterByReservationsLineId") || dicArgs.ContainsKey("sCaller"))
+            {
+                int iFilterByOrderId = dicArgs.ContainsKey("iFilterByOrderId") ? iArg32(dicArgs, "iFilterByOrderId") : 0;
+                int iFilterByReservationsLineId = dicArgs.ContainsKey("iFilterByReservationsLineId") ? iArg32(dicArgs, "iFilterByReservationsLineId") : 0;
+                Rpt.Fill(iFilterByOrderId > 0, iFilterByOrderId, iFilterByReservationsLineId > 0, iFilterByReservationsLineId, sArg(dicArgs, "sCaller", ""));
+            }
+            else
+            {
+                Rpt.Fill();
+            }
+            return Rpt;
+        }
+
+        private static void DinningRoom(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            eLang_t eLang = eArg(dicArgs, "eLang", eLang_t.Hebrew);
+            CDinningRoomRpt2 Rpt = FilledDinningRoomRpt(DBInterface, dicArgs, eLang);
+            Out.WriteLine(Rpt.GetXml(sArg(dicArgs, "sRptName", "dining-room"), eLang));
+        }
+
+        private static void DinningRoomMeals(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CMealsRpt MealsRpt = FilledDinningRoomRpt(DBInterface, dicArgs, eArg(dicArgs, "eLang", eLang_t.Hebrew)).Fill_CMealsRpt();
+            foreach (CMealsRpt_Day Day in MealsRpt.lstDays)
+            {
+                foreach (CMealsRpt_Room Room in Day.dicRooms.Values)
+                {
+                    foreach (CMealRpt_Meal Meal in Room.lstMeals)
+                    {
+                        Out.WriteLine(string.Join("\t", Day.dtDate.ToString("yyyy-MM-dd"), Room.iOrderId, Room.sSubItemName, Room.sRoomName,
+                            Room.sClientName, Meal.sMealDesc, Meal.iAdults, Meal.iChilds, Meal.iInfants, Meal.sRemark, Room.sKitchenRemark.Replace("\n", " | ")));
+                    }
+                }
+            }
+        }
+
+        private static void MealCodes(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            CMealsCodes MealsCodes = new CMealsCodes(DBInterface);
+            MealsCodes.Fill(iItemId);
+            if (dicArgs.ContainsKey("iExtraId"))
+            {
+                Out.WriteLine(MealsCodes.iMealCode(iItemId, iArg32(dicArgs, "iExtraId")));
+            }
+            else if (dicArgs.ContainsKey("iMealCode"))
+            {
+                Out.WriteLine(MealsCodes.iExtraId(iItemId, iArg32(dicArgs, "iMealCode")));
+            }
+            else
+            {
+                for (int i = 0; i < MealsCodes.lstExtraId.Count; i++)
+                {
+                    Out.WriteLine(MealsCodes.lstExtraId[i] + "\t" + MealsCodes.lstCodesId[i]);
+                }
+            }
+        }
+
+        private static void SpecialBoards(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CSpecialBoards Boards = new CSpecialBoards(iArg16(dicArgs, "iItemId"), DBInterface);
+            foreach (CListItem Item in Boards.GetBoardsListForDdl(eArg(dicArgs, "eDesc", eBoardDesc_t.LongDesc), bArg(dicArgs, "bActiveOnly", false)))
+            {
+                Out.WriteLine(Item.sKey + "\t" + Item.sText);
+            }
+        }
+
+        private static void Remark(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CtblRemarkLine RemarkLine = new CtblRemarkLine(DBInterface);
+            RemarkLine.iItemId = iArg16(dicArgs, "iItemId");
+            RemarkLine.etblTextRefType = eArg(dicArgs, "etblTextRefType", etblTextRefType_t.HotelOrder);
+            RemarkLine.iRefId = iArg32(dicArgs, "iRefId");
+            if (dicArgs.ContainsKey("sRemark"))
+            {
+                RemarkLine.sRemark = dicArgs["sRemark"];
+                Out.WriteLine(RemarkLine.InsUpd());
+            }
+            else
+            {
+                RemarkLine.LoadFromDB();
+                Out.WriteLine(RemarkLine.sRemark);
+            }
+        }
+
+        private static void Text(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CtblTextLine TextLine = new CtblTextLine(DBInterface);
+            TextLine.iItemId = iArg16(dicArgs, "iItemId");
+            TextLine.etblTextRefType = eArg(dicArgs, "etblTextRefType", etblTextRefType_t.HotelOrder);
+            TextLine.iRefId = iArg32(dicArgs, "iRefId");
+            if (dicArgs.ContainsKey("sText"))
+            {
+                TextLine.sText = dicArgs["sText"];
+                Out.WriteLine(TextLine.InsUpd());
+            }
+            else
+            {
+                TextLine.LoadFromDB();
+                Out.WriteLine(TextLine.sText);
+            }
+        }
+
+        private static void JoinLine(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CtblJoinLine JoinLine = new CtblJoinLine(DBInterface);
+            JoinLine.iItemId = iArg16(dicArgs, "iItemId");
+            JoinLine.eJoinType = eArg(dicArgs, "eJoinType", eJoinType_t.MealExtra);
+            JoinLine.iLeftId = iArg32(dicArgs, "iLeftId");
+            JoinLine.iRightId = iArg32(dicArgs, "iRightId");
+            JoinLine.sText = sArg(dicArgs, "sText", "");
+            JoinLine.bActive = bArg(dicArgs, "bActive", true);
+            switch (sArg(dicArgs, "method"))
+            {
+                case "InsUpd":
+                    Out.WriteLine(JoinLine.InsUpd());
+                    break;
+                case "Del":
+                    Out.WriteLine(JoinLine.Del());
+                    break;
+                default:
+                    throw new UsageException("method is InsUpd or Del");
             }
         }
     }

@@ -6,6 +6,7 @@ namespace GalvaRix
         ByRoom=1,
         ByRes=2,
         ByRoomSingleMeal=3,
-        BySalesSegment=4
+        BySalesSegment=4,
+        ByOrder=ByDate
 	}
 }

@@ -1314,7 +1314,7 @@ namespace GalvaRix
                                 {
                                     if (_eGroupBy == eDinningRoomGroupBy_t.ByRoom && iMealType == 1)
                                     {
-                                        Meal = Line_Next.aaMeals[iMealIndex];
+                                        Meal = Line.aaMeals[iMealIndex];
                                     }
                                     else
                                     {
@@ -1461,7 +1461,7 @@ namespace GalvaRix
                                     {
                                         if (_eGroupBy == eDinningRoomGroupBy_t.ByRoom && iMealType == 1)
                                         {
-                                            Meal = Line_Next.aaMeals[iMealIndex];
+                                            Meal = Line.aaMeals[iMealIndex];
                                         }
                                         else
                                         {
@@ -1597,7 +1597,7 @@ namespace GalvaRix
                     //load values - all we need
                     DateNode = (CDinningRoomRpt_DateNode)aDates.GetValue(iMealIndex++);
                     DateNodeNext = null;
-                    if (dtDate.AddDays(1) < _dtEnd.AddDays(1))
+                    if (iMealIndex < aDates.Length)
                     {
                         DateNodeNext = (CDinningRoomRpt_DateNode)aDates.GetValue(iMealIndex);
                     }

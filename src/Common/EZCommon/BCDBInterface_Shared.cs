@@ -1,0 +1,81 @@
+using System.Data;
+
+namespace EZCommon
+{
+    public partial class BCDBInterface
+    {
+        public DataSet dsSubItems(short iItemId, int iSubItemId)
+        {
+            return dsSubItems(iItemId, 0, iSubItemId);
+        }
+
+        public DataSet dsRooms(short iItemId)
+        {
+            return dsFill(@"SELECT * FROM ""tblRooms"" WHERE ""iItemId"" = @iItemId ORDER BY ""iSort"", ""iRoomId""",
+                "@iItemId", iItemId);
+        }
+
+        public DataSet dstblStatus(short iItemId, string sType)
+        {
+            return dsFill(@"SELECT ""iStatusId"", ""sDesc"" FROM ""tblStatus""
+                WHERE ""iItemId"" = @iItemId AND ""sType"" = @sType
+                ORDER BY ""iStatusId""",
+                "@iItemId", iItemId, "@sType", sType);
+        }
+
+        public DataView dvResNightPrice(short iItemId, int iReservationsLineId)
+        {
+            return new DataView(dsFill(@"SELECT * FROM ""tblResNightPrice""
+                WHERE ""iItemId"" = @iItemId AND ""iReservationsLineId"" = @iReservationsLineId
+                ORDER BY ""iNightIndex""",
+                "@iItemId", iItemId, "@iReservationsLineId", iReservationsLineId).Tables[0]);
+        }
+
+        public bool tblJoinLine_InsUpd(short iItemId, eJoinType_t eJoinType, int iLeftId, int iRightId, string sText, bool bActive)
+        {
+            return iExecute(@"INSERT INTO ""tblJoin"" (""iItemId"", ""iJoinType"", ""iLeftId"", ""iRightId"", ""sText"", ""bActive"")
+                VALUES (@iItemId, @iJoinType, @iLeftId, @iRightId, @sText, @bActive)
+                ON CONFLICT (""iItemId"", ""iJoinType"", ""iLeftId"", ""iRightId"")
+                DO UPDATE SET ""sText"" = EXCLUDED.""sText"", ""bActive"" = EXCLUDED.""bActive""",
+                "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId, "@iRightId", iRightId,
+                "@sText", sText ?? "", "@bActive", bActive) > 0;
+        }
+
+        public bool tblJoinLine_Del(short iItemId, eJoinType_t eJoinType, int iLeftId, int iRightId, string sText)
+        {
+            return iExecute(@"DELETE FROM ""tblJoin""
+                WHERE ""iItemId"" = @iItemId AND ""iJoinType"" = @iJoinType AND ""iLeftId"" = @iLeftId AND ""iRightId"" = @iRightId",
+                "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId, "@iRightId", iRightId) > 0;
+        }
+
+        public DataSet dstblRemarks(short iItemId, etblTextRefType_t etblTextRefType, int iRefId)
+        {
+            return dsFill(@"SELECT * FROM ""tblRemarks""
+                WHERE ""iItemId"" = @iItemId AND ""iRefType"" = @iRefType AND ""iRefId"" = @iRefId",
+                "@iItemId", iItemId, "@iRefType", (short)etblTextRefType, "@iRefId", iRefId);
+        }
+
+        public bool InsUpdtblRemarks(short iItemId, etblTextRefType_t etblTextRefType, int iRefId, string sRemark)
+        {
+            return iExecute(@"INSERT INTO ""tblRemarks"" (""iItemId"", ""iRefType"", ""iRefId"", ""sRemark"")
+                VALUES (@iItemId, @iRefType, @iRefId, @sRemark)
+                ON CONFLICT (""iItemId"", ""iRefType"", ""iRefId"") DO UPDATE SET ""sRemark"" = EXCLUDED.""sRemark""",
+                "@iItemId", iItemId, "@iRefType", (short)etblTextRefType, "@iRefId", iRefId, "@sRemark", sRemark ?? "") > 0;
+        }
+
+        public DataSet dstblTexts(short iItemId, etblTextRefType_t etblTextRefType, int iRefId)
+        {
+            return dsFill(@"SELECT * FROM ""tblTexts""
+                WHERE ""iItemId"" = @iItemId AND ""iRefType"" = @iRefType AND ""iRefId"" = @iRefId",
+                "@iItemId", iItemId, "@iRefType", (short)etblTextRefType, "@iRefId", iRefId);
+        }
+
+        public bool InsUpdtblTexts(short iItemId, etblTextRefType_t etblTextRefType, int iRefId, string sText)
+        {
+            return iExecute(@"INSERT INTO ""tblTexts"" (""iItemId"", ""iRefType"", ""iRefId"", ""sText"")
+                VALUES (@iItemId, @iRefType, @iRefId, @sText)
+                ON CONFLICT (""iItemId"", ""iRefType"", ""iRefId"") DO UPDATE SET ""sText"" = EXCLUDED.""sText""",
+                "@iItemId", iItemId, "@iRefType", (short)etblTextRefType, "@iRefId", iRefId, "@sText", sText ?? "") > 0;
+        }
+    }
+}

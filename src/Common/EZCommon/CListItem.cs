@@ -1,0 +1,8 @@
+namespace EZCommon
+{
+    public class CListItem
+    {
+        public string sKey;
+        public string sText;
+    }
+}

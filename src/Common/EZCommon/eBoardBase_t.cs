@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eBoardBase_t
+    {
+        Board_CustomSpecial = 20
+    }
+}

@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eJoinType_t
+    {
+        MealExtra = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum etblTextRefType_t
+    {
+        HotelOrder = 1
+    }
+}
