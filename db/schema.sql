@@ -24,6 +24,32 @@ CREATE TABLE IF NOT EXISTS "tblOrders" (
     "iLineType" smallint NOT NULL DEFAULT 0,
     "iStatus" smallint NOT NULL DEFAULT 1,
     "iOTH_HU" smallint NOT NULL DEFAULT 0,
+    "iResMode" smallint NOT NULL DEFAULT 0,
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "bPriceWithNoVat" boolean NOT NULL DEFAULT false,
+    "cPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cVat" numeric(18,4) NOT NULL DEFAULT 0,
+    "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 0,
+    "cExchangeRate_StatAuto" numeric(18,4) NOT NULL DEFAULT 0,
+    "cMidaliaCommission" numeric(18,4) NOT NULL DEFAULT 0,
+    "iClientId" integer NOT NULL DEFAULT 0,
+    "iAgentId" smallint NOT NULL DEFAULT 0,
+    "iAdvertiserId" smallint NOT NULL DEFAULT 0,
+    "iSelfCustFld_0" smallint NOT NULL DEFAULT 0,
+    "iSelfCustFld_1" smallint NOT NULL DEFAULT 0,
+    "iSelfCustFld_2" smallint NOT NULL DEFAULT 0,
+    "iPayClientId" integer NOT NULL DEFAULT 0,
+    "iCompanyId" integer NOT NULL DEFAULT 0,
+    "iSalesSegment" smallint NOT NULL DEFAULT 0,
+    "iClerkId" smallint NOT NULL DEFAULT 0,
+    "iPriceLevel" smallint NOT NULL DEFAULT 0,
+    "iCallCenter" smallint NOT NULL DEFAULT 0,
+    "bCoupon" boolean NOT NULL DEFAULT false,
+    "iBoardBase" smallint NOT NULL DEFAULT 0,
+    "bPaid" boolean NOT NULL DEFAULT false,
+    "dtCreated" timestamp NOT NULL DEFAULT now(),
+    "dtUpdate" timestamp NOT NULL DEFAULT now(),
     PRIMARY KEY ("iItemId", "iOrderId", "iLineType")
 );
 
@@ -40,6 +66,13 @@ CREATE TABLE IF NOT EXISTS "tblResLines" (
     "iAdults" smallint NOT NULL DEFAULT 2,
     "iChilds" smallint NOT NULL DEFAULT 0,
     "iInfants" smallint NOT NULL DEFAULT 0,
+    "iResLineId" smallint NOT NULL DEFAULT 0,
+    "cPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
+    "iClientId" integer NOT NULL DEFAULT 0,
+    "cPropertyOwnerFixed" numeric(18,4) NOT NULL DEFAULT 0,
+    "cAgentFixed" numeric(18,4) NOT NULL DEFAULT 0,
+    "iBoardBase" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iReservationsLineId")
 );
 
@@ -49,7 +82,15 @@ CREATE TABLE IF NOT EXISTS "tblItems" (
     "iRealParentItemId" smallint NOT NULL DEFAULT 0,
     "iClientsItemId" smallint NOT NULL DEFAULT 0,
     "iInvoiceItemId" smallint NOT NULL DEFAULT 0,
-    "sName" text NOT NULL DEFAULT ''
+    "sName" text NOT NULL DEFAULT '',
+    "bHeadOffice" boolean NOT NULL DEFAULT false,
+    "iChainStatus" smallint NOT NULL DEFAULT 0,
+    "iCountryCurrency" smallint NOT NULL DEFAULT 0,
+    "iUseSelfCustomField_0" smallint NOT NULL DEFAULT 0,
+    "iUseSelfCustomField_1" smallint NOT NULL DEFAULT 0,
+    "iUseSelfCustomField_2" smallint NOT NULL DEFAULT 0,
+    "bDontInsertToCashBox" boolean NOT NULL DEFAULT false,
+    "iWeekendDays_Extras" smallint NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS "tblParams" (
@@ -78,4 +119,170 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     "bVIP" boolean NOT NULL DEFAULT false,
     "iLang" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iClientId")
+);
+
+-- statistics: income report
+CREATE TABLE IF NOT EXISTS "tblRooms" (
+    "iItemId" smallint NOT NULL,
+    "iRoomId" smallint NOT NULL,
+    "iSubItemId" integer NOT NULL DEFAULT 0,
+    "sRoomName" text NOT NULL DEFAULT '',
+    "iSort" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iRoomId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblExtras" (
+    "iItemId" smallint NOT NULL,
+    "iExtraId" smallint NOT NULL,
+    "iExtraType" smallint NOT NULL DEFAULT 0,
+    "sDesc" text NOT NULL DEFAULT '',
+    "iDebitType" smallint NOT NULL DEFAULT 0,
+    "cPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cChildPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "bActive" boolean NOT NULL DEFAULT true,
+    "bIsActivity" boolean NOT NULL DEFAULT false,
+    "cCost" numeric(18,4) NOT NULL DEFAULT 0,
+    "bCostOnly" boolean NOT NULL DEFAULT false,
+    "cPropertyOwnerPercent" numeric(18,4) NOT NULL DEFAULT 0,
+    "iPackageId" smallint NOT NULL DEFAULT 0,
+    "bPackageWithRoom" boolean NOT NULL DEFAULT false,
+    "bPackageVirtual" boolean NOT NULL DEFAULT false,
+    "bPackageDynamic" boolean NOT NULL DEFAULT false,
+    "iActivityDefaultDuiration" smallint NOT NULL DEFAULT 0,
+    "bCPI" boolean NOT NULL DEFAULT false,
+    "bTuristNoVat" boolean NOT NULL DEFAULT false,
+    "iSubDeptId" smallint NOT NULL DEFAULT 0,
+    "sBarcode" text NOT NULL DEFAULT '',
+    "iSort" smallint NOT NULL DEFAULT 0,
+    "cWeekendDiff" numeric(18,4) NOT NULL DEFAULT 0,
+    "sCookOptions" text NOT NULL DEFAULT '',
+    "iBonType" smallint NOT NULL DEFAULT 0,
+    "bFixedMenu" boolean NOT NULL DEFAULT false,
+    "bNoCommissionToClerk" boolean NOT NULL DEFAULT false,
+    "bByCouponOnly" boolean NOT NULL DEFAULT false,
+    "bTiming" boolean NOT NULL DEFAULT false,
+    "bProfitCenters" boolean NOT NULL DEFAULT false,
+    "bPriceCategory" boolean NOT NULL DEFAULT false,
+    "iFlag" smallint NOT NULL DEFAULT 0,
+    "iStock" smallint NOT NULL DEFAULT 0,
+    "iDefaultQty" smallint NOT NULL DEFAULT 0,
+    "iPack_ExtraId" smallint NOT NULL DEFAULT 0,
+    "iPack_Qty" smallint NOT NULL DEFAULT 0,
+    "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iExtraId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblAdds" (
+    "iItemId" smallint NOT NULL,
+    "iAddsLineId" integer NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iLineType" smallint NOT NULL DEFAULT 0,
+    "iReservationsLineId" integer NOT NULL DEFAULT 0,
+    "iExtraId" smallint NOT NULL,
+    "iQty" smallint NOT NULL DEFAULT 1,
+    "cAdds" numeric(18,4) NOT NULL DEFAULT 0,
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "dtValue" timestamp NOT NULL,
+    "sRemark" text NOT NULL DEFAULT '',
+    "iPackageId" smallint NOT NULL DEFAULT 0,
+    "bIsPackageHeader" boolean NOT NULL DEFAULT false,
+    "iPackageParentLineId" integer NOT NULL DEFAULT 0,
+    "bCoupon" boolean NOT NULL DEFAULT false,
+    "iCouponId" smallint NOT NULL DEFAULT 0,
+    "iCouponItemId" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iAddsLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblPackageLines" (
+    "iItemId" smallint NOT NULL,
+    "iPackageId" smallint NOT NULL,
+    "iExtraId" smallint NOT NULL,
+    "cPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iPackageId", "iExtraId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblJoin" (
+    "iItemId" smallint NOT NULL,
+    "iJoinType" smallint NOT NULL,
+    "iLeftId" integer NOT NULL,
+    "iRightId" integer NOT NULL,
+    "sText" text NOT NULL DEFAULT '',
+    "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iJoinType", "iLeftId", "iRightId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblExtrasDepartments" (
+    "iItemId" smallint NOT NULL,
+    "iDeptId" smallint NOT NULL,
+    "iParentDeptId" smallint NOT NULL DEFAULT 0,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iDeptId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblAgents" (
+    "iItemId" smallint NOT NULL,
+    "iAgentId" smallint NOT NULL,
+    "iClientId" integer NOT NULL DEFAULT 0,
+    "iAgentType" smallint NOT NULL DEFAULT 0,
+    "cAgent" numeric(18,4) NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iAgentId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblAdvertisers" (
+    "iItemId" smallint NOT NULL,
+    "iAdvertiserId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iAdvertiserId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblStatus" (
+    "iItemId" smallint NOT NULL,
+    "sType" text NOT NULL,
+    "iStatusId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "sType", "iStatusId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblPriceLevels" (
+    "iItemId" smallint NOT NULL,
+    "iPriceLevel" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iPriceLevel")
+);
+
+CREATE TABLE IF NOT EXISTS "tblCouponTypes" (
+    "iItemId" smallint NOT NULL,
+    "iCouponId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    "cCouponValue" numeric(18,4) NOT NULL DEFAULT 0,
+    "iCouponType" smallint NOT NULL DEFAULT 0,
+    "bMultiplyQty" boolean NOT NULL DEFAULT false,
+    "bMyCoupons" boolean NOT NULL DEFAULT false,
+    PRIMARY KEY ("iItemId", "iCouponId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblResLinesLines" (
+    "iItemId" smallint NOT NULL,
+    "iReservationsLineId" integer NOT NULL,
+    "iRecordType" smallint NOT NULL,
+    "iValue" smallint NOT NULL DEFAULT 0,
+    "iCouponItemId" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iReservationsLineId", "iRecordType")
+);
+
+CREATE TABLE IF NOT EXISTS "tblExchangeRates" (
+    "dtDate" timestamp PRIMARY KEY,
+    "cExchangeRate_1" numeric(18,4) NOT NULL DEFAULT 1,
+    "cExchangeRate_2" numeric(18,4) NOT NULL DEFAULT 1,
+    "cExchangeRate_3" numeric(18,4) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE IF NOT EXISTS "tblBarcodes" (
+    "iItemId" smallint NOT NULL,
+    "iItemType" smallint NOT NULL,
+    "iItemInternalKey" integer NOT NULL,
+    "iRoomId" smallint NOT NULL DEFAULT 0,
+    "sInternalBarcode" text NOT NULL DEFAULT '',
+    "iSalesSegment" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iItemType", "iItemInternalKey", "iRoomId")
 );

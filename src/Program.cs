@@ -45,6 +45,21 @@ namespace GalvaRix
                     case "digits":
                         Digits(dicArgs, Out);
                         break;
+                    case "income":
+                        Income(DBInterface, dicArgs, Out);
+                        break;
+                    case "income-groupby":
+                        IncomeGroupBy(DBInterface, dicArgs, Out);
+                        break;
+                    case "income-compare":
+                        IncomeCompare(DBInterface, dicArgs, Out);
+                        break;
+                    case "income-xml":
+                        IncomeXml(DBInterface, dicArgs, Out);
+                        break;
+                    case "extra":
+                        Extra(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -216,6 +231,104 @@ namespace GalvaRix
                     break;
                 default:
                     throw new UsageException("method is EncryptDigits, DecryptDigits, SoftlyEncryptDigits or SoftlyDecryptDigits");
+            }
+        }
+
+        private static DataSet IncomeDetails(CStat2 Stat, Dictionary<string, string> dicArgs, DateTime dtStart, DateTime dtEnd)
+        {
+            eFillSource_t eFillSource = eArg(dicArgs, "eFillSource", eFillSource_t.UserRequest);
+            short iItemId = iArg16(dicArgs, "iItemId");
+            short iItemBranchId = iArg16(dicArgs, "iItemBranchId", 0);
+            string sRptName = sArg(dicArgs, "sRptName", "income");
+            cStat2_ReportType_e eReportType = eArg(dicArgs, "eReportType", cStat2_ReportType_e.NightsInRange);
+            if (dicArgs.ContainsKey("dtTimePoint"))
+            {
+                return Stat.dsIncomeDetails_WithTimePoint(eFillSource, iItemId, iItemBranchId, sRptName, dtStart, dtEnd, dtArg(dicArgs, "dtTimePoint"), eReportType);
+            }
+            return Stat.dsIncomeDetails(eFillSource, iItemId, iItemBranchId, sRptName, dtStart, dtEnd, new DateTime(2001, 1, 1), eReportType,
+                bArg(dicArgs, "bRptPropOwner", false), bArg(dicArgs, "bIgnoreProfitCenters", false), bArg(dicArgs, "bIncludeCancelaed", false),
+                bArg(dicArgs, "bByPackages", false), dicArgs.ContainsKey("iOrderId") ? iArg32(dicArgs, "iOrderId") : 0,
+                iArg16(dicArgs, "iExtraId", 0), iArg16(dicArgs, "iAgentId", 0));
+        }
+
+        private static void Income(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CStat2 Stat = new CStat2(DBInterface, eArg(dicArgs, "eLang", eLang_t.Hebrew));
+            DataSet ds = IncomeDetails(Stat, dicArgs, dtArg(dicArgs, "dtStart"), dtArg(dicArgs, "dtEnd"));
+            WriteTable(ds == null ? null : ds.Tables[0], Out);
+        }
+
+        private static void IncomeGroupBy(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CStat2 Stat = new CStat2(DBInterface, eArg(dicArgs, "eLang", eLang_t.Hebrew));
+            CItem Item = new CItem(DBInterface);
+            Item.iItemId = iArg16(dicArgs, "iItemId");
+            CStat2.cStat2_EntityType_e eByWhat = eArg(dicArgs, "eByWhat", CStat2.cStat2_EntityType_e.ByItem);
+            DataSet ds = IncomeDetails(Stat, dicArgs, dtArg(dicArgs, "dtStart"), dtArg(dicArgs, "dtEnd"));
+            WriteTable(Stat.dsIncome_GroupBy(Item, Item.bHeadOffice, Item.iItemId, ds.Tables[0].DefaultView, eByWhat, iArg16(dicArgs, "iTopLevelDeptId", -1)).Tables[0], Out);
+        }
+
+        private static void IncomeCompare(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            eLang_t eLang = eArg(dicArgs, "eLang", eLang_t.Hebrew);
+            CStat2 Stat = new CStat2(DBInterface, eLang);
+            CStat2 StatPrev = new CStat2(DBInterface, eLang);
+            CItem Item = new CItem(DBInterface);
+            Item.iItemId = iArg16(dicArgs, "iItemId");
+            CStat2.cStat2_EntityType_e eByWhat = eArg(dicArgs, "eByWhat", CStat2.cStat2_EntityType_e.ByItem);
+            DataSet dsRpt = Stat.dsIncome_GroupBy(Item, Item.bHeadOffice, Item.iItemId,
+                IncomeDetails(Stat, dicArgs, dtArg(dicArgs, "dtStart"), dtArg(dicArgs, "dtEnd")).Tables[0].DefaultView, eByWhat);
+            DataSet dsRpt_prev = StatPrev.dsIncome_GroupBy(Item, Item.bHeadOffice, Item.iItemId,
+                IncomeDetails(StatPrev, dicArgs, dtArg(dicArgs, "dtPrevStart"), dtArg(dicArgs, "dtPrevEnd")).Tables[0].DefaultView, eByWhat);
+            WriteTable(Stat.dsMergeForComparingPeriods(dsRpt, dsRpt_prev, eByWhat).Tables[0], Out);
+        }
+
+        private static void IncomeXml(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CStat2 Stat = new CStat2(DBInterface, eArg(dicArgs, "eLang", eLang_t.Hebrew));
+            CItem Item = new CItem(DBInterface);
+            Item.iItemId = iArg16(dicArgs, "iItemId");
+            Out.WriteLine(Stat.xmlIncome_Detailed(Item, Item.bHeadOffice, Item.iItemId, sArg(dicArgs, "sRptName", "income"),
+                dtArg(dicArgs, "dtStart"), dtArg(dicArgs, "dtEnd"), eArg(dicArgs, "eByWhat", CStat2.cStat2_EntityType_e.ByItem)));
+        }
+
+        private static void Extra(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CExtra oExtra = new CExtra(DBInterface);
+            short iItemId = iArg16(dicArgs, "iItemId");
+            short iExtraId = iArg16(dicArgs, "iExtraId", 0);
+            if (iExtraId > 0)
+            {
+                oExtra.Fill(iItemId, iExtraId);
+            }
+            switch (sArg(dicArgs, "method"))
+            {
+                case "Fill":
+                    foreach (System.Reflection.FieldInfo Field in typeof(BCExtra).GetFields())
+                    {
+                        if (Field.FieldType.IsValueType || Field.FieldType == typeof(string))
+                        {
+                            Out.WriteLine(Field.Name + "=" + Convert.ToString(Field.GetValue(oExtra), CultureInfo.InvariantCulture));
+                        }
+                    }
+                    break;
+                case "InsUpd":
+                    oExtra.iItemId = iItemId;
+                    oExtra.iExtraId = iExtraId;
+                    oExtra.sDesc = sArg(dicArgs, "sDesc", oExtra.sDesc);
+                    oExtra.eExtraType = (eExtraType_t)iArg16(dicArgs, "iExtraType", (short)oExtra.eExtraType);
+                    oExtra.eDebitType = eArg(dicArgs, "eDebitType", oExtra.eDebitType);
+                    oExtra.cPrice = Parse("cPrice", sArg(dicArgs, "cPrice", oExtra.cPrice.ToString(CultureInfo.InvariantCulture)), s => decimal.Parse(s, CultureInfo.InvariantCulture));
+                    oExtra.cChildPrice = Parse("cChildPrice", sArg(dicArgs, "cChildPrice", oExtra.cChildPrice.ToString(CultureInfo.InvariantCulture)), s => decimal.Parse(s, CultureInfo.InvariantCulture));
+                    oExtra.iSubDeptId = iArg16(dicArgs, "iSubDeptId", oExtra.iSubDeptId);
+                    oExtra.bTuristNoVat = bArg(dicArgs, "bTuristNoVat", oExtra.bTuristNoVat);
+                    Out.WriteLine(oExtra.InsUpd());
+                    break;
+                case "Delete":
+                    Out.WriteLine(oExtra.Delete());
+                    break;
+                default:
+                    throw new UsageException("method is Fill, InsUpd or Delete");
             }
         }
     }

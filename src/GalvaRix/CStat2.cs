@@ -1,5 +1,4 @@
 using EZCommon;
-using EzLibCls;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -61,6 +61,9 @@ namespace GalvaRix
         public Int16 iCouponId;
         public Int16 iCouponItemId;
         public bool bPaid;
+        public Int32 iBaseClientId;
+        public EZCommon.cStat2_ReportType_e eCStat_ReportsMode;
+        public string sPriceExpList;
         public DateTime R_dtStart;
         public DateTime R_dtEnd;
         public DateTime dtCreated;

@@ -123,6 +123,10 @@ namespace GalvaRix
         public Int16 iChilds;
         public Int16 iInfants;
         public bool bPaid;
+        public Int32 iBaseClientId;
+        public cStat2_ReportType_e eCStat_ReportsMode;
+        public Int16 iDebitType;
+        public string sPriceExpList;
 
         public void Copy(CStatLine A)
         {

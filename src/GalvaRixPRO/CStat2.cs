@@ -1,7 +1,3 @@
-using Capital;
-using EzApi.Helper;
-using EzModel.Data;
-using Generic;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -10,7 +6,7 @@ using System.Data;
 
 namespace GalvaRix
 {
-    public class CStat2
+    public partial class CStat2
     {
         public enum cStat2_EntityType_e
         {
@@ -32,7 +28,6 @@ namespace GalvaRix
             ByExtraId
         }
         
-        cStat2_EntityType_e eEntityType;
 
         public DataSet dsMergeForComparingPeriods(DataSet dsRpt, DataSet dsRpt_prev, cStat2_EntityType_e eEntityType)
         {

@@ -2,10 +2,8 @@ using System;
 using System.Data;
 using System.Linq;
 
-using EzModel.Data;
 
 using EZCommon;
-using EZModels;
 
 namespace GalvaRix
 {
@@ -307,7 +305,7 @@ namespace GalvaRix
         {
             this.eEntityType = eByWhat;
 
-            DataSet DS = null;
+            DataSet DS = dsIncome_GroupBy(a_Item, bHeadOffice, iItemId, dsIncomeDetails(eFillSource_t.UserRequest, iItemId, 0, sRptName, dtStart, dtEnd, cStat2_ReportType_e.NightsInRange).Tables[0].DefaultView, eByWhat);
 
             // Write to xml string:
             string sXml = DS.GetXml();

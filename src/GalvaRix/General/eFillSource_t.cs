@@ -2,6 +2,7 @@ namespace GalvaRix
 {
 	public enum eFillSource_t{
 		UserRequest=0,
-		Charts=1
+		Charts=1,
+		fromLive=2
 	}
 }

@@ -172,6 +172,24 @@ namespace GalvaRix
                 return _bRptIncome_SaparateRoomAndMeals;
             }
         }
+        private eCStat2_Show_Line_Status _eCStatReports_Show_Line_Status;
+        private bool _bSet_eCStatReports_Show_Line_Status;
+        public eCStat2_Show_Line_Status eCStatReports_Show_Line_Status
+        {
+            get
+            {
+                if (!_bSet_eCStatReports_Show_Line_Status)
+                {
+                    try
+                    {
+                        _eCStatReports_Show_Line_Status = (eCStat2_Show_Line_Status)Convert.ToInt32(_DBInterface.GetParam(Item.iItemId, "iCStatReports_Show_Line_Status"));
+                    }
+                    catch { }
+                    _bSet_eCStatReports_Show_Line_Status = true;
+                }
+                return _eCStatReports_Show_Line_Status;
+            }
+        }
         public short iDefaultInPriceMeal_1 = 0;
         public short iDefaultInPriceMeal_2 = 0;
         public short iDefaultInPriceMeal_3 = 0;

@@ -4,10 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.PerformanceData;
 
-using EzModel.Data;
-using EzApi.EzModel.Data.Services;
 using EZCommon;
-using EzApi.EzModel.Data;
 
 
 namespace GalvaRix

@@ -1,0 +1,10 @@
+namespace EZCommon
+{
+    public class CCouponType
+    {
+        public bool bMultiplyQty;
+        public bool bMyCoupons;
+        public eCouponType_t eCouponType;
+        public decimal cCouponValue;
+    }
+}

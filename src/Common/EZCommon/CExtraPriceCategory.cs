@@ -1,0 +1,9 @@
+namespace EZCommon
+{
+    public class CExtraPriceCategory
+    {
+        public short iCategoryId;
+        public decimal cPrice;
+        public decimal cWeekendPrice;
+    }
+}

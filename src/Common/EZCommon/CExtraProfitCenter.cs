@@ -1,0 +1,8 @@
+namespace EZCommon
+{
+    public class CExtraProfitCenter
+    {
+        public short iDeptId;
+        public decimal cPercent;
+    }
+}

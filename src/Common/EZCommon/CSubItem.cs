@@ -1,0 +1,18 @@
+namespace EZCommon
+{
+    public class CSubItem
+    {
+        public short iItemId;
+        public int iSubItemId;
+        public short iItemBranchId;
+        public string sName = "";
+
+        public string sDesc
+        {
+            get
+            {
+                return sName;
+            }
+        }
+    }
+}

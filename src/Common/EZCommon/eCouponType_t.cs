@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eCouponType_t
+    {
+        cct_ez = 0
+    }
+}

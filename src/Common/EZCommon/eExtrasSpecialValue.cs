@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eExtrasSpecialValue
+    {
+        iIncludedInPackages = -1
+    }
+}

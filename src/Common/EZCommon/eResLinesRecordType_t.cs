@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eResLinesRecordType_t
+    {
+        CouponRepaiedValue = 1
+    }
+}
