@@ -43,7 +43,7 @@ namespace EZCommon
             bool bTiming = eMealsRpt_Fill == eMealsRpt_Fill_t.FilterKitchenRemarksOnly || eMealsRpt_Fill == eMealsRpt_Fill_t.FilterKitchenRemarksOnly_ByOrder;
             return dsFill(@"SELECT O.""iSalesSegment"", A.""iOrderId"", O.""sRemark"" AS ""sORemark"", O.""sPrivateRemark"" AS ""sOPrivateRemark"",
                     COALESCE(L.""iSubItemId"", 0) AS ""iSubItemId"", COALESCE(L.""iRoomId"", 0) AS ""iRoomId"", A.""iResLineId"",
-                    A.""iLineId"" AS ""iAddsLineId"", E.""iExtraType"", A.""iExtraId"",
+                    A.""iAddsLineId"", E.""iExtraType"", A.""iExtraId"",
                     COALESCE(T.""iAdults"", A.""iQty_Adult"") AS ""iAdults"", COALESCE(T.""iChilds"", A.""iQty_Child"") AS ""iChilds"", 0 AS ""iInfants"",
                     O.""iClientId"", A.""sRemark""
                 FROM ""tblAdds"" A
@@ -51,14 +51,14 @@ namespace EZCommon
                 JOIN ""tblOrders"" O ON O.""iItemId"" = A.""iItemId"" AND O.""iOrderId"" = A.""iOrderId"" AND O.""iLineType"" = A.""iLineType""
                 LEFT JOIN ""tblResLines"" L ON L.""iItemId"" = A.""iItemId"" AND L.""iOrderId"" = A.""iOrderId"" AND L.""iLineType"" = A.""iLineType""
                     AND L.""iResLineId"" = A.""iResLineId""
-                LEFT JOIN ""tblAddsMealsTiming"" T ON T.""iItemId"" = A.""iItemId"" AND T.""iAddsLineId"" = A.""iLineId""
+                LEFT JOIN ""tblAddsMealsTiming"" T ON T.""iItemId"" = A.""iItemId"" AND T.""iAddsLineId"" = A.""iAddsLineId""
                 WHERE A.""iItemId"" = @iItemId AND A.""iOrderId"" > 0 AND O.""iStatus"" = 1 AND E.""iExtraType"" BETWEEN 1 AND 4
                   AND (A.""iResLineId"" < 99) = @bRoomExtras
                   AND CASE WHEN @bTiming THEN T.""dtDate""::date = @dt::date
                       ELSE T.""iAddsLineId"" IS NULL AND A.""dtValue""::date = @dt::date END
                   AND (@iFilterByOrderId = 0 OR A.""iOrderId"" = @iFilterByOrderId)
                   AND (@iFilterByReservationsLineId = 0 OR L.""iReservationsLineId"" = @iFilterByReservationsLineId)
-                ORDER BY A.""iOrderId"", A.""iResLineId"", A.""iLineId""",
+                ORDER BY A.""iOrderId"", A.""iResLineId"", A.""iAddsLineId""",
                 "@iItemId", iItemId, "@bRoomExtras", bRoomExtras, "@bTiming", bTiming, "@dt", dt,
                 "@iFilterByOrderId", iFilterByOrderId, "@iFilterByReservationsLineId", iFilterByReservationsLineId);
         }

@@ -2,6 +2,12 @@ namespace EZCommon
 {
     public enum eJoinType_t
     {
-        MealExtra = 1
+        ExtrasByCouponOnly = 1,
+        MealsByCouponOnly = 2,
+        ExtrasByProfitCenters = 3,
+        ExtrasByCategoryPrices = 4,
+        TreatsToExtra = 5,
+        TreatsByRelatedExtra = 6,
+        MealExtra = 7
     }
 }
