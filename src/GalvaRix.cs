@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using EZCommon;
 using EZCommon.Cash_Interface;
-using EZCommon.Item_Interface;
 
 namespace GalvaRix.Cash
 {

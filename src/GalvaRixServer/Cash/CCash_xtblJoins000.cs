@@ -5,8 +5,6 @@ using System.Linq;
 using EZCommon.Cash_Interface;
 using Cash_Interface = EZCommon.Cash_Interface;
 using EZCommon;
-using EZCommon_DAL;
-using EZCommon_DAL.Basic;
 
 
 

@@ -294,6 +294,7 @@ namespace GalvaRix.Cash
         private void Clean(Int16 iItemId, Int32 iOrderId, Int16 iLineType)
         {
             var ds = _DBInterface.dsAdds(iItemId, iOrderId, iLineType);
+            if (!_Ix_OrderId.ContainsKey(iItemId)) { _Ix_OrderId.Add(iItemId, new Dictionary<Tuple<short, int>, CCash_Index<bxAdds>>()); }
             if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId))) { _Ix_OrderId[iItemId].Add(OrderKey(iLineType, iOrderId), new CCash_Index<bxAdds>()); }
 
             foreach (DataRow dr in ds.Tables[0].Rows)

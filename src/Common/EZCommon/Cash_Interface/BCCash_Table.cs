@@ -1,0 +1,6 @@
+namespace EZCommon.Cash_Interface
+{
+    public abstract class BCCash_Table
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace EZCommon.Cash_Interface
+{
+    public class bxResLinesLines
+    {
+    }
+}
