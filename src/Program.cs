@@ -269,7 +269,7 @@ namespace GalvaRix
                         : Convert.ToString(oValue, CultureInfo.InvariantCulture);
                     lstFields.Add(Field.Name + "=" + sValue);
                 }
-                Out.WriteLine(string.Join(" ", lstFields));
+                Out.WriteLine(string.Join("\t", lstFields));
             }
         }
 

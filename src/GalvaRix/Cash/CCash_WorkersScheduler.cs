@@ -302,9 +302,9 @@ namespace GalvaRix.Cash
                 if (((CCash_xWorkersScheduler)_Ix_dtDate[L.iItemId][dtPrev].LinePoiters[i]).iLineId == L.iLineId)
                     iIx = i;
             }
-            _Ix_dtDate[L.iItemId][dtPrev].LinePoiters.RemoveAt(iIx);
+            if (iIx != -1) _Ix_dtDate[L.iItemId][dtPrev].LinePoiters.RemoveAt(iIx);
             if (!_Ix_dtDate[L.iItemId].ContainsKey(dtDate)) _Ix_dtDate[L.iItemId].Add(dtDate, new CCash_Index<bxWorkersScheduler>());
-            _Ix_dtDate[L.iItemId][dtDate].LinePoiters.Add(L);
+            if (!_Ix_dtDate[L.iItemId][dtDate].LinePoiters.Contains(L)) _Ix_dtDate[L.iItemId][dtDate].LinePoiters.Add(L);
         }
         #endregion
 

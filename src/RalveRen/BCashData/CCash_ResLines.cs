@@ -115,7 +115,7 @@ namespace GalvaRix.Cash
                 {
                     _Locker[iItemId].Enter_Read();
                 }
-                if (_Ix_OrderId.ContainsKey(iItemId) && _Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)) && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].bClean)
+                if (_Ix_OrderId.ContainsKey(iItemId) && _Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)) && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].bClean && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.TrueForAll(L => ((CCash_xReservations)L).bClean))
                     NeedToClean = true;
             }
             catch { }

@@ -51,7 +51,7 @@ namespace GalvaRix.Cash
                 if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
-                if (_Ix_OrderId.ContainsKey(iItemId) && _Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)) && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].bClean)
+                if (_Ix_OrderId.ContainsKey(iItemId) && _Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)) && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].bClean && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.TrueForAll(L => ((CCash_xAdds)L).bClean))
                 {
                     IsDirty = true;
                 }
@@ -281,7 +281,7 @@ namespace GalvaRix.Cash
         private void Clean(Int16 iItemId, DateTime dtDate)
         {
             if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<Int32, bxAdds>()); }
-            if (_Ix_dtDate.ContainsKey(iItemId) && _Ix_dtDate[iItemId].ContainsKey(dtDate) && _Ix_dtDate[iItemId][dtDate].bClean) { return; }
+            if (_Ix_dtDate.ContainsKey(iItemId) && _Ix_dtDate[iItemId].ContainsKey(dtDate) && _Ix_dtDate[iItemId][dtDate].bClean) { foreach (CCash_xAdds L in _Ix_dtDate[iItemId][dtDate].LinePoiters.ToArray()) { if (!L.bClean) { Clean(iItemId, L.iLineId); } } return; }
 
             var ds = _DBInterface.dsAdds(iItemId, dtDate);
             foreach (DataRow dr in ds.Tables[0].Rows)
@@ -424,10 +424,10 @@ namespace GalvaRix.Cash
             {
                 if ((_Ix_dtDate[L.iItemId][dtPrev].LinePoiters[i] as CCash_xAdds).iLineId == L.iLineId) { iIndex = i; }
             }
-            _Ix_dtDate[L.iItemId][dtPrev].LinePoiters.RemoveAt(iIndex);
+            if (iIndex != -1) _Ix_dtDate[L.iItemId][dtPrev].LinePoiters.RemoveAt(iIndex);
 
             if (!_Ix_dtDate[L.iItemId].ContainsKey(dtDate)) { _Ix_dtDate[L.iItemId].Add(dtDate, new CCash_Index<bxAdds>()); }
-            _Ix_dtDate[L.iItemId][dtDate].LinePoiters.Add(L);
+            if (!_Ix_dtDate[L.iItemId][dtDate].LinePoiters.Contains(L)) _Ix_dtDate[L.iItemId][dtDate].LinePoiters.Add(L);
         }
         public Tuple<Int16, Int32> OrderKey(Int16 iLineType, int iOrderId)
         {

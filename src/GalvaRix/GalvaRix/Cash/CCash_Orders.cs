@@ -516,6 +516,7 @@ namespace GalvaRix.Cash
                     L.iOrderId = iOrderId;
                     L.iLineType = iLineType;
                     L.bClean = false;
+                    _Data[iItemId].Add(OrderKey(iLineType, iOrderId), L);
 
                     if (_Ix_dtDate[iItemId][dtValue].bClean)
                         _Ix_dtDate[iItemId][dtValue].LinePoiters.Add(L);
@@ -729,12 +730,12 @@ namespace GalvaRix.Cash
                 if (Tst.iOrderId == L.iOrderId & Tst.iLineType == L.iLineType)
                     iOldIdx = i;
             }
-            _Ix_dtDate[L.iItemId][dtPrev].LinePoiters.RemoveAt(iOldIdx);
+            if (iOldIdx != -1) _Ix_dtDate[L.iItemId][dtPrev].LinePoiters.RemoveAt(iOldIdx);
 
             if (!_Ix_dtDate[L.iItemId].ContainsKey(dtDate))
                 _Ix_dtDate[L.iItemId].Add(dtDate, new CCash_Index<bxOrders>());
 
-            _Ix_dtDate[L.iItemId][dtDate].LinePoiters.Add(L);
+            if (!_Ix_dtDate[L.iItemId][dtDate].LinePoiters.Contains(L)) _Ix_dtDate[L.iItemId][dtDate].LinePoiters.Add(L);
         }
         #endregion
         #region Private
