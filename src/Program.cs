@@ -265,9 +265,12 @@ namespace GalvaRix
                 foreach (FieldInfo Field in oLine.GetType().GetFields())
                 {
                     object oValue = Field.GetValue(oLine);
-                    string sValue = oValue is DateTime ? ((DateTime)oValue).ToString(((DateTime)oValue).TimeOfDay.Ticks == 0 ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
-                        : Convert.ToString(oValue, CultureInfo.InvariantCulture);
-                    lstFields.Add(Field.Name + "=" + sValue);
+                    if (oValue is DateTime)
+                    {
+                        DateTime dtValue = (DateTime)oValue;
+                        oValue = dtValue.ToString(dtValue.TimeOfDay.Ticks == 0 ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+                    }
+                    lstFields.Add(Field.Name + "=" + Convert.ToString(oValue, CultureInfo.InvariantCulture));
                 }
                 Out.WriteLine(string.Join("\t", lstFields));
             }
