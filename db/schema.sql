@@ -15,6 +15,19 @@ CREATE TABLE IF NOT EXISTS "tblSubItems" (
     "iStandardPersons" smallint NOT NULL DEFAULT 2,
     "bDorm" boolean NOT NULL DEFAULT false,
     "bExcStat" boolean NOT NULL DEFAULT false,
+    "bAllowOverBooking" boolean NOT NULL DEFAULT false,
+    "bHide" boolean NOT NULL DEFAULT false,
+    "bMngByBed" boolean NOT NULL DEFAULT false,
+    "cPropertyOwnerPercent" numeric(18,4) NOT NULL DEFAULT 0,
+    "iMaxAdults" smallint NOT NULL DEFAULT 0,
+    "iMaxChilds" smallint NOT NULL DEFAULT 0,
+    "iMaxInfants" smallint NOT NULL DEFAULT 0,
+    "iMaxPersons" smallint NOT NULL DEFAULT 0,
+    "iResFormDefaultAdults" smallint NOT NULL DEFAULT 0,
+    "iSIPriceMirror" smallint NOT NULL DEFAULT 0,
+    "sName_1" text NOT NULL DEFAULT '',
+    "sResFormName" text NOT NULL DEFAULT '',
+    "sColor" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iSubItemId")
 );
 
@@ -52,6 +65,34 @@ CREATE TABLE IF NOT EXISTS "tblOrders" (
     "bPaid" boolean NOT NULL DEFAULT false,
     "dtCreated" timestamp NOT NULL DEFAULT now(),
     "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    "dtStart" timestamp,
+    "iNights" smallint NOT NULL DEFAULT 0,
+    "iRooms" smallint NOT NULL DEFAULT 0,
+    "iActiveDays" smallint NOT NULL DEFAULT 0,
+    "iContactId" integer NOT NULL DEFAULT 0,
+    "iAgentContact" integer NOT NULL DEFAULT 0,
+    "iMarketingLineId" smallint NOT NULL DEFAULT 0,
+    "iRoomStatus" smallint NOT NULL DEFAULT 0,
+    "iTariffType" smallint NOT NULL DEFAULT 0,
+    "iUpdateBy" smallint NOT NULL DEFAULT 0,
+    "iFlag" integer NOT NULL DEFAULT 0,
+    "bMonthly" boolean NOT NULL DEFAULT false,
+    "cAdds" numeric(18,4) NOT NULL DEFAULT 0,
+    "cAgent" numeric(18,4) NOT NULL DEFAULT 0,
+    "cAgentFixed" numeric(18,4) NOT NULL DEFAULT 0,
+    "cCommission" numeric(18,4) NOT NULL DEFAULT 0,
+    "cCPI" numeric(18,4) NOT NULL DEFAULT 0,
+    "cPropertyOwnerFixed" numeric(18,4) NOT NULL DEFAULT 0,
+    "cTax_0" numeric(18,4) NOT NULL DEFAULT 0,
+    "cTax_1" numeric(18,4) NOT NULL DEFAULT 0,
+    "cTax_2" numeric(18,4) NOT NULL DEFAULT 0,
+    "sAdds" text NOT NULL DEFAULT '',
+    "sAgentOrderId" text NOT NULL DEFAULT '',
+    "sCCard" text NOT NULL DEFAULT '',
+    "sCheckInTime" text NOT NULL DEFAULT '',
+    "sChnlInfoExt" text NOT NULL DEFAULT '',
+    "sChnlRemark" text NOT NULL DEFAULT '',
+    "sRemark2" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iOrderId", "iLineType")
 );
 
@@ -79,6 +120,18 @@ CREATE TABLE IF NOT EXISTS "tblResLines" (
     "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
     "cPropertyOwnerFixed" numeric(18,4) NOT NULL DEFAULT 0,
     "cAgentFixed" numeric(18,4) NOT NULL DEFAULT 0,
+    "iPackageId" smallint NOT NULL DEFAULT 0,
+    "iRoomStatus" smallint NOT NULL DEFAULT 0,
+    "iUpdateBy" smallint NOT NULL DEFAULT 0,
+    "iFlag" integer NOT NULL DEFAULT 0,
+    "bBlock" boolean NOT NULL DEFAULT false,
+    "bCoupon" boolean NOT NULL DEFAULT false,
+    "bPaid" boolean NOT NULL DEFAULT false,
+    "cUnitPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cMidaliaCommission" numeric(18,4) NOT NULL DEFAULT 0,
+    "dtCreated" timestamp,
+    "sCheckInTime" text NOT NULL DEFAULT '',
+    "sCheckOutTime" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iReservationsLineId")
 );
 
@@ -96,13 +149,22 @@ CREATE TABLE IF NOT EXISTS "tblItems" (
     "iUseSelfCustomField_1" smallint NOT NULL DEFAULT 0,
     "iUseSelfCustomField_2" smallint NOT NULL DEFAULT 0,
     "bDontInsertToCashBox" boolean NOT NULL DEFAULT false,
-    "iWeekendDays_Extras" smallint NOT NULL DEFAULT 0
+    "iWeekendDays_Extras" smallint NOT NULL DEFAULT 0,
+    "iItemType" smallint NOT NULL DEFAULT 0,
+    "iFlag" integer NOT NULL DEFAULT 0,
+    "iLicenseType" integer NOT NULL DEFAULT 0,
+    "sCityName" text NOT NULL DEFAULT '',
+    "sEmailAdd" text NOT NULL DEFAULT '',
+    "sFax" text NOT NULL DEFAULT '',
+    "sTel1" text NOT NULL DEFAULT '',
+    "sTel2" text NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS "tblParams" (
     "iItemId" smallint NOT NULL,
     "sKey" text NOT NULL,
     "sValue" text,
+    "dtValue" timestamp,
     PRIMARY KEY ("iItemId", "sKey")
 );
 
@@ -133,10 +195,21 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
 CREATE TABLE IF NOT EXISTS "tblRooms" (
     "iItemId" smallint NOT NULL,
     "iRoomId" smallint NOT NULL,
-    "iSubItemId" integer NOT NULL,
+    "iSubItemId" integer NOT NULL DEFAULT 0,
     "sRoomName" text NOT NULL DEFAULT '',
     "iSort" smallint NOT NULL DEFAULT 0,
     "bClean" boolean NOT NULL DEFAULT true,
+    "iLineId" integer NOT NULL DEFAULT 0,
+    "iCategories" integer NOT NULL DEFAULT 0,
+    "iSonRoomId" smallint NOT NULL DEFAULT 0,
+    "iBlockSort" smallint NOT NULL DEFAULT 0,
+    "iCleanId" smallint NOT NULL DEFAULT 0,
+    "bOOO" boolean NOT NULL DEFAULT false,
+    "cManagementFee" numeric(18,4) NOT NULL DEFAULT 0,
+    "cPropertyOwnerPercent" numeric(18,4) NOT NULL DEFAULT 0,
+    "dtCleanDate" timestamp,
+    "dtCreated" timestamp,
+    "dtEnd" timestamp,
     PRIMARY KEY ("iItemId", "iRoomId")
 );
 
@@ -158,6 +231,10 @@ CREATE TABLE IF NOT EXISTS "tblActivitiesTypes" (
     "sDesc" text NOT NULL DEFAULT '',
     "iQty" smallint NOT NULL DEFAULT 0,
     "iDefaultCleanId" smallint NOT NULL DEFAULT 0,
+    "bActive" boolean NOT NULL DEFAULT true,
+    "iDeptId" smallint NOT NULL DEFAULT 0,
+    "iSort" smallint NOT NULL DEFAULT 0,
+    "iType" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iActivityId")
 );
 
@@ -167,6 +244,10 @@ CREATE TABLE IF NOT EXISTS "tblServiceWorkers" (
     "sName" text NOT NULL DEFAULT '',
     "iWorkerType" smallint NOT NULL DEFAULT 0,
     "bActive" boolean NOT NULL DEFAULT true,
+    "iTreats" integer NOT NULL DEFAULT 0,
+    "sColor" text NOT NULL DEFAULT '',
+    "sEMailAdd" text NOT NULL DEFAULT '',
+    "sTel1" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iWorkerId")
 );
 
@@ -180,7 +261,7 @@ CREATE TABLE IF NOT EXISTS "tblServiceWorkersTreats" (
 CREATE TABLE IF NOT EXISTS "tblWorkersScheduler" (
     "iItemId" smallint NOT NULL,
     "iLineId" integer NOT NULL,
-    "iWorkerId" smallint NOT NULL,
+    "iWorkerId" smallint NOT NULL DEFAULT 0,
     "dtStart" timestamp NOT NULL,
     "dtEnd" timestamp NOT NULL,
     "bActive" boolean NOT NULL DEFAULT true,
@@ -191,8 +272,8 @@ CREATE TABLE IF NOT EXISTS "tblActivities" (
     "iItemId" smallint NOT NULL,
     "iAddsLineId" integer NOT NULL,
     "iIndex" smallint NOT NULL,
-    "iActivityItemId" smallint NOT NULL,
-    "iActivityId" smallint NOT NULL,
+    "iActivityItemId" smallint NOT NULL DEFAULT 0,
+    "iActivityId" smallint NOT NULL DEFAULT 0,
     "iTreatId" integer NOT NULL DEFAULT 0,
     "iWorkerId" smallint NOT NULL DEFAULT 0,
     "iQty" smallint NOT NULL DEFAULT 1,
@@ -298,19 +379,23 @@ CREATE TABLE IF NOT EXISTS "tblExtras" (
     "iPack_ExtraId" smallint NOT NULL DEFAULT 0,
     "iPack_Qty" smallint NOT NULL DEFAULT 0,
     "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    "sDesc_1" text NOT NULL DEFAULT '',
+    "bBon" boolean NOT NULL DEFAULT false,
+    "bIsJoinActivity" boolean NOT NULL DEFAULT false,
     PRIMARY KEY ("iItemId", "iExtraId")
 );
 
+-- cache
 CREATE TABLE IF NOT EXISTS "tblAdds" (
     "iItemId" smallint NOT NULL,
     "iAddsLineId" integer NOT NULL,
     "iOrderId" integer NOT NULL,
     "iLineType" smallint NOT NULL DEFAULT 0,
     "iResLineId" smallint NOT NULL DEFAULT 99,
-    "iExtraId" smallint NOT NULL,
+    "iExtraId" smallint NOT NULL DEFAULT 0,
     "iQty_Adult" smallint NOT NULL DEFAULT 0,
     "iQty_Child" smallint NOT NULL DEFAULT 0,
-    "dtValue" timestamp NOT NULL,
+    "dtValue" timestamp NOT NULL DEFAULT '2000-01-01',
     "sRemark" text NOT NULL DEFAULT '',
     "iReservationsLineId" integer NOT NULL DEFAULT 0,
     "iQty" smallint NOT NULL DEFAULT 1,
@@ -322,6 +407,27 @@ CREATE TABLE IF NOT EXISTS "tblAdds" (
     "bCoupon" boolean NOT NULL DEFAULT false,
     "iCouponId" smallint NOT NULL DEFAULT 0,
     "iCouponItemId" smallint NOT NULL DEFAULT 0,
+    "iLineStatus" smallint NOT NULL DEFAULT 1,
+    "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cMidaliaCommission" numeric(18,4) NOT NULL DEFAULT 0,
+    "cUnitPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cUnitPrice_Adult" numeric(18,4) NOT NULL DEFAULT 0,
+    "cUnitPrice_Child" numeric(18,4) NOT NULL DEFAULT 0,
+    "bCouponRecieved" boolean NOT NULL DEFAULT false,
+    "bPaid" boolean NOT NULL DEFAULT false,
+    "dtCreated" timestamp NOT NULL DEFAULT now(),
+    "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    "iCouponInvoiceId" smallint NOT NULL DEFAULT 0,
+    "iCouponRecievedBy" smallint NOT NULL DEFAULT 0,
+    "iCreatedBy" smallint NOT NULL DEFAULT 0,
+    "iDebitType" smallint NOT NULL DEFAULT 0,
+    "iPriceCategory" smallint NOT NULL DEFAULT 0,
+    "iRoomId" smallint NOT NULL DEFAULT 0,
+    "iUpdateBy" smallint NOT NULL DEFAULT 0,
+    "iPrevLineId" integer NOT NULL DEFAULT 0,
+    "iSubItemId" integer NOT NULL DEFAULT 0,
+    "sAdds" text NOT NULL DEFAULT '',
+    "sCouponNo" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iAddsLineId")
 );
 
@@ -444,4 +550,41 @@ CREATE TABLE IF NOT EXISTS "tblBarcodes" (
     "sInternalBarcode" text NOT NULL DEFAULT '',
     "iSalesSegment" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iItemType", "iItemInternalKey", "iRoomId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblActvTreatTypes" (
+    "iItemId" smallint NOT NULL,
+    "iTreatId" integer NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    "sColor" text NOT NULL DEFAULT '',
+    "bActive" boolean NOT NULL DEFAULT true,
+    "iDeptId" smallint NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iTreatId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblUsers" (
+    "iItemId" smallint NOT NULL,
+    "iUserId" integer NOT NULL,
+    "sUserName" text NOT NULL DEFAULT '',
+    "sFullName" text NOT NULL DEFAULT '',
+    "sUserPwd" text NOT NULL DEFAULT '',
+    "bActive" boolean NOT NULL DEFAULT true,
+    "bMidaliaNewsLetter" boolean NOT NULL DEFAULT false,
+    "iBranchItemId" smallint NOT NULL DEFAULT 0,
+    "iPermission" smallint NOT NULL DEFAULT 0,
+    "sEMailAdd" text NOT NULL DEFAULT '',
+    "sTel1" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iUserId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblItemBranches" (
+    "iItemId" smallint NOT NULL,
+    "iItemBranchId" smallint NOT NULL,
+    "sName" text NOT NULL DEFAULT '',
+    "iFlag" integer NOT NULL DEFAULT 0,
+    "sCityName" text NOT NULL DEFAULT '',
+    "sTel1" text NOT NULL DEFAULT '',
+    "sTel2" text NOT NULL DEFAULT '',
+    "sFax" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iItemBranchId")
 );

@@ -8,6 +8,11 @@ namespace EZCommon
         ExtrasByCategoryPrices = 4,
         TreatsToExtra = 5,
         TreatsByRelatedExtra = 6,
-        MealExtra = 7
+        MealExtra = 7,
+        Tbl_IdToTbl_Id_QuotationOrderId = 8,
+        RoomsListLineId_Clients = 9,
+        PackagesRef = 10,
+        Events = 11,
+        ActivityOrder = 12
     }
 }
