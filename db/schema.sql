@@ -445,3 +445,52 @@ CREATE TABLE IF NOT EXISTS "tblBarcodes" (
     "iSalesSegment" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iItemType", "iItemInternalKey", "iRoomId")
 );
+
+-- revenue by invoices: invoice documents (iInvoiceType 0 invoice, 1 receipt, 2 voucher, 3 credit after a cancel,
+-- 25 cash-register print) and their lines; iRefType 1 room (iItemInternalKey = room type, iRefId = reservation line),
+-- 2 extra (iItemInternalKey = extra, iRefId = adds line), 10 coupon, 11 free extra, 12/13 minibar
+CREATE TABLE IF NOT EXISTS "tblInvoiceHeader" (
+    "iItemId" smallint NOT NULL,
+    "iInvoiceInternalKey" integer NOT NULL,
+    "iInvoiceId" integer NOT NULL DEFAULT 0,
+    "iInvoiceType" smallint NOT NULL DEFAULT 0,
+    "iHPIndex" smallint NOT NULL DEFAULT 0,
+    "iResItemId" smallint NOT NULL DEFAULT 0,
+    "iOrderId" integer NOT NULL DEFAULT 0,
+    "iBaseDocType" integer NOT NULL DEFAULT 0,
+    "iBaseDocId" integer NOT NULL DEFAULT 0,
+    "iClientId" integer NOT NULL DEFAULT 0,
+    "iSalesSegment" smallint NOT NULL DEFAULT 0,
+    "bClientNoVat" boolean NOT NULL DEFAULT false,
+    "bPriceWithNoVat" boolean NOT NULL DEFAULT false,
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 1,
+    "cAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cVat" numeric(18,4) NOT NULL DEFAULT 0,
+    "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cNikuyMasBamakorPercent" numeric(18,4) NOT NULL DEFAULT 0,
+    "dtValue" timestamp NOT NULL DEFAULT now(),
+    "dtCreated" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iInvoiceInternalKey")
+);
+
+CREATE TABLE IF NOT EXISTS "tblInvoiceLines" (
+    "iItemId" smallint NOT NULL,
+    "iInvoiceInternalKey" integer NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iRefType" smallint NOT NULL DEFAULT 0,
+    "iRefId" integer NOT NULL DEFAULT 0,
+    "iRefId2" integer NOT NULL DEFAULT 0,
+    "iItemInternalKey" integer NOT NULL DEFAULT 0,
+    "iRefRoomId" smallint NOT NULL DEFAULT 0,
+    "sLineDesc" text NOT NULL DEFAULT '',
+    "iQty" integer NOT NULL DEFAULT 1,
+    "cUnitPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cVat" numeric(18,4) NOT NULL DEFAULT 0,
+    "cLineAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cLineAmount_NoVat" numeric(18,4) NOT NULL DEFAULT 0,
+    "iAttribution" integer NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
+);

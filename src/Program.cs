@@ -121,6 +121,12 @@ namespace GalvaRix
                     case "extra":
                         Extra(DBInterface, dicArgs, Out);
                         break;
+                    case "revenue":
+                        Revenue(DBInterface, dicArgs, Out);
+                        break;
+                    case "revenue-compare":
+                        RevenueCompare(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -740,6 +746,56 @@ namespace GalvaRix
                 default:
                     throw new UsageException("method is Fill, InsUpd or Delete");
             }
+        }
+
+        private static void Revenue(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            RptRevenueByInv Rpt = new RptRevenueByInv(DBInterface, eArg(dicArgs, "eLang", eLang_t.Hebrew));
+            short iInvoiceItemId = iArg16(dicArgs, "iInvoiceItemId");
+            DateTime dtStart = dtArg(dicArgs, "dtStart");
+            DateTime dtEnd = dtArg(dicArgs, "dtEnd");
+            eIncludeCouponsAndMimushim_t eIncludeCouponsAndMimushim = eArg(dicArgs, "eIncludeCouponsAndMimushim", eIncludeCouponsAndMimushim_t.None);
+            bool bIncSalesSegment = bArg(dicArgs, "bIncSalesSegment", false);
+            short iCashRegNo = iArg16(dicArgs, "iCashRegNo", 0);
+            short a_iResItemId = iArg16(dicArgs, "a_iResItemId", 0);
+            short a_iExtraId = iArg16(dicArgs, "a_iExtraId", 0);
+            switch (sArg(dicArgs, "method", "dsLines"))
+            {
+                case "Lines":
+                    foreach (RptRevenueByInvLine Line in Rpt.Lines(iInvoiceItemId, dtStart, dtEnd, eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId))
+                    {
+                        Out.WriteLine(string.Join("\t", typeof(RptRevenueByInvLine).GetFields().Select(Field => Field.Name + "=" + Convert.ToString(Field.GetValue(Line), CultureInfo.InvariantCulture))));
+                    }
+                    break;
+                case "Lines_GBDept":
+                    foreach (KeyValuePair<string, RptRevenueByInvLine> Pair in Rpt.Lines_GBDept(iInvoiceItemId, dtStart, dtEnd, eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId))
+                    {
+                        Out.WriteLine(string.Join("\t", Pair.Key, Pair.Value.cSumHayav.ToString(CultureInfo.InvariantCulture), Pair.Value.cSumPatur.ToString(CultureInfo.InvariantCulture),
+                            Pair.Value.cSumVat.ToString(CultureInfo.InvariantCulture)));
+                    }
+                    break;
+                case "dsLines":
+                    WriteTable(Rpt.dsLines(iInvoiceItemId, dtStart, dtEnd, eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId).Tables[0], Out);
+                    break;
+                default:
+                    throw new UsageException("method is Lines, Lines_GBDept or dsLines");
+            }
+        }
+
+        private static void RevenueCompare(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            eLang_t eLang = eArg(dicArgs, "eLang", eLang_t.Hebrew);
+            short iInvoiceItemId = iArg16(dicArgs, "iInvoiceItemId");
+            eIncludeCouponsAndMimushim_t eIncludeCouponsAndMimushim = eArg(dicArgs, "eIncludeCouponsAndMimushim", eIncludeCouponsAndMimushim_t.None);
+            bool bIncSalesSegment = bArg(dicArgs, "bIncSalesSegment", false);
+            short iCashRegNo = iArg16(dicArgs, "iCashRegNo", 0);
+            short a_iResItemId = iArg16(dicArgs, "a_iResItemId", 0);
+            short a_iExtraId = iArg16(dicArgs, "a_iExtraId", 0);
+            DataSet dsRpt = new RptRevenueByInv(DBInterface, eLang).dsLines(iInvoiceItemId, dtArg(dicArgs, "dtStart"), dtArg(dicArgs, "dtEnd"),
+                eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId);
+            DataSet dsRpt_prev = new RptRevenueByInv(DBInterface, eLang).dsLines(iInvoiceItemId, dtArg(dicArgs, "dtPrevStart"), dtArg(dicArgs, "dtPrevEnd"),
+                eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId);
+            WriteTable(CStat2.dsMergeForComparingPeriods_RevenueByInv2(dsRpt, dsRpt_prev).Tables[0], Out);
         }
     }
 }

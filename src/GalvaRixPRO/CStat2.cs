@@ -531,11 +531,11 @@ namespace GalvaRix
                     if (dicEntity.ContainsKey(sKey))
                     {
                         var dsrRowCurr = dicEntity[sKey];
-                        dsrRowCurr["iQty_Prev"] = dsrRowPrev["iQty_Prev"];
-                        dsrRowCurr["cSumPatur_Prev"] = dsrRowPrev["cSumPatur_Prev"];
-                        dsrRowCurr["cSumHayav_Prev"] = dsrRowPrev["cSumHayav_Prev"];
-                        dsrRowCurr["cSumVat_Prev"] = dsrRowPrev["cSumVat_Prev"];
-                        dsrRowCurr["cDiscount_Prev"] = dsrRowPrev["cDiscount_Prev"];
+                        dsrRowCurr["iQty_Prev"] = Convert.ToDecimal(dsrRowCurr["iQty_Prev"]) + Convert.ToDecimal(dsrRowPrev["iQty_Prev"]);
+                        dsrRowCurr["cSumPatur_Prev"] = Convert.ToDecimal(dsrRowCurr["cSumPatur_Prev"]) + Convert.ToDecimal(dsrRowPrev["cSumPatur_Prev"]);
+                        dsrRowCurr["cSumHayav_Prev"] = Convert.ToDecimal(dsrRowCurr["cSumHayav_Prev"]) + Convert.ToDecimal(dsrRowPrev["cSumHayav_Prev"]);
+                        dsrRowCurr["cSumVat_Prev"] = Convert.ToDecimal(dsrRowCurr["cSumVat_Prev"]) + Convert.ToDecimal(dsrRowPrev["cSumVat_Prev"]);
+                        dsrRowCurr["cDiscount_Prev"] = Convert.ToDecimal(dsrRowCurr["cDiscount_Prev"]) + Convert.ToDecimal(dsrRowPrev["cDiscount_Prev"]);
 
                         dicEntity[sKey] = dsrRowCurr;
 
@@ -544,8 +544,7 @@ namespace GalvaRix
                     }
                     else
                     {
-                        dicEntity.Add(sKey, dsrRowPrev);
-                        dsRpt.Tables[0].Rows.Add(dsrRowPrev.ItemArray);
+                        dicEntity.Add(sKey, dsRpt.Tables[0].Rows.Add(dsrRowPrev.ItemArray));
                     }
 
 

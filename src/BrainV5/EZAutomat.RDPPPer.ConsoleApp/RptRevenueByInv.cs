@@ -2,7 +2,6 @@ using EZCommon;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using EzModel.Extensions;
 
 namespace GalvaRix
 {
@@ -522,6 +521,7 @@ namespace GalvaRix
                             l.iInvoiceId = Convert.ToInt32(drv["iInvoiceId"]);
                             l.iItemId = iInvoiceItemId;
                             l.iInvoiceInternalKey = Convert.ToInt32(drv["iInvoiceInternalKey"]);
+                            l.iSalesSegment = iSalesSegment;
 
                             decimal cAmount = 0;
                             l.cVat = Convert.ToDecimal(drv["cVat"]);

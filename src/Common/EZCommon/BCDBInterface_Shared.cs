@@ -174,5 +174,35 @@ namespace EZCommon
                 ORDER BY ""iLeftId"", ""iRightId""",
                 "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId, "@dtChangedSince", dtChangedSince).Tables[0].DefaultView;
         }
+
+        public DataSet dsInvoiceHeaderLines(short iInvoiceItemId, DateTime dtStart, DateTime dtEnd, short iResItemId, short iExtraId)
+        {
+            return dsFill(@"SELECT H.""iItemId"", H.""iInvoiceInternalKey"", H.""iInvoiceId"", H.""iInvoiceType"", H.""iHPIndex"", H.""iResItemId"",
+                    H.""iOrderId"", H.""iBaseDocType"", H.""iBaseDocId"", H.""iClientId"", H.""iSalesSegment"", H.""bClientNoVat"", H.""bPriceWithNoVat"",
+                    H.""iCurrency"", H.""cExchangeRate"", H.""cDiscount"", H.""cAmount"" AS ""IH_cAmount"", H.""dtValue"", H.""dtCreated"",
+                    L.""iLineId"", L.""iRefType"", L.""iRefId"", L.""iRefId2"", L.""iItemInternalKey"", L.""iRefRoomId"", L.""sLineDesc"", L.""iQty"",
+                    L.""cUnitPrice"", L.""cAmount"" AS ""IL_cAmount"", L.""cDiscount"" AS ""IL_cDiscount"", L.""cVat"", L.""cLineAmount"",
+                    L.""cLineAmount_NoVat"", L.""iAttribution""
+                FROM ""tblInvoiceHeader"" H
+                JOIN ""tblInvoiceLines"" L ON L.""iItemId"" = H.""iItemId"" AND L.""iInvoiceInternalKey"" = H.""iInvoiceInternalKey""
+                WHERE H.""iItemId"" = @iInvoiceItemId AND H.""dtCreated"" >= @dtStart AND H.""dtCreated"" < @dtEnd
+                  AND (@iResItemId = 0 OR H.""iResItemId"" = @iResItemId)
+                  AND (@iExtraId = 0 OR (L.""iRefType"" IN (2, 8, 11, 12, 13) AND L.""iItemInternalKey"" = @iExtraId))
+                ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
+                "@iInvoiceItemId", iInvoiceItemId, "@dtStart", dtStart, "@dtEnd", dtEnd, "@iResItemId", iResItemId, "@iExtraId", iExtraId);
+        }
+
+        public DataSet dsAdds(short iItemId, int iAddsLineId)
+        {
+            return dsFill(@"SELECT *, ""iReservationsLineId"" AS ""iReservationLineId"" FROM ""tblAdds""
+                WHERE ""iItemId"" = @iItemId AND ""iAddsLineId"" = @iAddsLineId",
+                "@iItemId", iItemId, "@iAddsLineId", iAddsLineId);
+        }
+
+        public DataSet dsResLine(short iItemId, int iReservationLineId)
+        {
+            return dsFill(@"SELECT * FROM ""tblResLines"" WHERE ""iItemId"" = @iItemId AND ""iReservationsLineId"" = @iReservationLineId",
+                "@iItemId", iItemId, "@iReservationLineId", iReservationLineId);
+        }
     }
 }

@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eCurOptions_t
+    {
+        eCurOptions_ShekelOnly = 0
+    }
+}

@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eLVAttribution_t
+    {
+        eLVAttribution_CashReg = 1
+    }
+}

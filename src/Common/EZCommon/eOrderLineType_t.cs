@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eOrderLineType_t
+    {
+        eOrderLineType_None = 0
+    }
+}
