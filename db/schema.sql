@@ -15,6 +15,10 @@ CREATE TABLE IF NOT EXISTS "tblSubItems" (
     "iStandardPersons" smallint NOT NULL DEFAULT 2,
     "bDorm" boolean NOT NULL DEFAULT false,
     "bExcStat" boolean NOT NULL DEFAULT false,
+    "sName_1" text NOT NULL DEFAULT '',
+    "sResFormName" text NOT NULL DEFAULT '',
+    "iMaxPersons" smallint NOT NULL DEFAULT 0,
+    "bMngByBed" boolean NOT NULL DEFAULT false,
     PRIMARY KEY ("iItemId", "iSubItemId")
 );
 
@@ -52,6 +56,21 @@ CREATE TABLE IF NOT EXISTS "tblOrders" (
     "bPaid" boolean NOT NULL DEFAULT false,
     "dtCreated" timestamp NOT NULL DEFAULT now(),
     "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    "iContactId" integer NOT NULL DEFAULT 0,
+    "iAgentContact" integer NOT NULL DEFAULT 0,
+    "iMarketingLineId" smallint NOT NULL DEFAULT 0,
+    "iActiveDays" integer NOT NULL DEFAULT 0,
+    "iTariffType" smallint NOT NULL DEFAULT 0,
+    "iFlag" integer NOT NULL DEFAULT 0,
+    "iUpdateBy" smallint NOT NULL DEFAULT 0,
+    "cTax_0" numeric(18,4) NOT NULL DEFAULT 0,
+    "cTax_1" numeric(18,4) NOT NULL DEFAULT 0,
+    "cTax_2" numeric(18,4) NOT NULL DEFAULT 0,
+    "cCommission" numeric(18,4) NOT NULL DEFAULT 0,
+    "sCCard" text NOT NULL DEFAULT '',
+    "sChnlRemark" text NOT NULL DEFAULT '',
+    "sAgentOrderId" text NOT NULL DEFAULT '',
+    "sChnlInfoExt" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iOrderId", "iLineType")
 );
 
@@ -79,6 +98,15 @@ CREATE TABLE IF NOT EXISTS "tblResLines" (
     "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
     "cPropertyOwnerFixed" numeric(18,4) NOT NULL DEFAULT 0,
     "cAgentFixed" numeric(18,4) NOT NULL DEFAULT 0,
+    "cUnitPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "sCheckInTime" text NOT NULL DEFAULT '',
+    "sCheckOutTime" text NOT NULL DEFAULT '',
+    "iPackageId" smallint NOT NULL DEFAULT 0,
+    "iFlag" integer NOT NULL DEFAULT 0,
+    "iRoomStatus" smallint NOT NULL DEFAULT 0,
+    "bBlock" boolean NOT NULL DEFAULT false,
+    "bPaid" boolean NOT NULL DEFAULT false,
+    "bCoupon" boolean NOT NULL DEFAULT false,
     PRIMARY KEY ("iItemId", "iReservationsLineId")
 );
 
@@ -96,7 +124,16 @@ CREATE TABLE IF NOT EXISTS "tblItems" (
     "iUseSelfCustomField_1" smallint NOT NULL DEFAULT 0,
     "iUseSelfCustomField_2" smallint NOT NULL DEFAULT 0,
     "bDontInsertToCashBox" boolean NOT NULL DEFAULT false,
-    "iWeekendDays_Extras" smallint NOT NULL DEFAULT 0
+    "iWeekendDays_Extras" smallint NOT NULL DEFAULT 0,
+    "sName_1" text NOT NULL DEFAULT '',
+    "sCityName" text NOT NULL DEFAULT '',
+    "sTel1" text NOT NULL DEFAULT '',
+    "sTel2" text NOT NULL DEFAULT '',
+    "sFax" text NOT NULL DEFAULT '',
+    "sEmailAdd" text NOT NULL DEFAULT '',
+    "iSMSCredit" integer NOT NULL DEFAULT 0,
+    "sCheckInTime" text NOT NULL DEFAULT '15:00',
+    "sCheckOutTime" text NOT NULL DEFAULT '11:00'
 );
 
 CREATE TABLE IF NOT EXISTS "tblParams" (
@@ -124,6 +161,13 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     "bNoVat" boolean NOT NULL DEFAULT false,
     "bVIP" boolean NOT NULL DEFAULT false,
     "iLang" smallint NOT NULL DEFAULT 0,
+    "sEmailAdd" text NOT NULL DEFAULT '',
+    "sAddress2" text NOT NULL DEFAULT '',
+    "sZipCode" text NOT NULL DEFAULT '',
+    "sTel2" text NOT NULL DEFAULT '',
+    "sFax" text NOT NULL DEFAULT '',
+    "sRemark" text NOT NULL DEFAULT '',
+    "iCountryId" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iClientId")
 );
 
@@ -148,6 +192,8 @@ CREATE TABLE IF NOT EXISTS "tblResNightPrice" (
     "iChilds" smallint NOT NULL DEFAULT 0,
     "iInfants" smallint NOT NULL DEFAULT 0,
     "iBoardBase" integer NOT NULL DEFAULT 0,
+    "cPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "sChnlRate" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iReservationsLineId", "iNightIndex")
 );
 
@@ -239,6 +285,8 @@ CREATE TABLE IF NOT EXISTS "tblCleaningsLines" (
     "iServiceWorker" smallint NOT NULL DEFAULT 0,
     "iLineStatus" smallint NOT NULL DEFAULT 0,
     "sCleaningRemark" text NOT NULL DEFAULT '',
+    "iTimingType" integer NOT NULL DEFAULT 0,
+    "iTimingTypeValue" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iLineId")
 );
 
@@ -298,6 +346,7 @@ CREATE TABLE IF NOT EXISTS "tblExtras" (
     "iPack_ExtraId" smallint NOT NULL DEFAULT 0,
     "iPack_Qty" smallint NOT NULL DEFAULT 0,
     "dtUpdate" timestamp NOT NULL DEFAULT now(),
+    "sDesc_1" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iExtraId")
 );
 
@@ -322,6 +371,18 @@ CREATE TABLE IF NOT EXISTS "tblAdds" (
     "bCoupon" boolean NOT NULL DEFAULT false,
     "iCouponId" smallint NOT NULL DEFAULT 0,
     "iCouponItemId" smallint NOT NULL DEFAULT 0,
+    "cUnitPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "cDiscount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cUnitPrice_Adult" numeric(18,4) NOT NULL DEFAULT 0,
+    "cUnitPrice_Child" numeric(18,4) NOT NULL DEFAULT 0,
+    "cMidaliaCommission" numeric(18,4) NOT NULL DEFAULT 0,
+    "iAddsDebitType" smallint NOT NULL DEFAULT 0,
+    "iPriceCategory" smallint NOT NULL DEFAULT 0,
+    "sAdds" text NOT NULL DEFAULT '',
+    "sCouponNo" text NOT NULL DEFAULT '',
+    "bPaid" boolean NOT NULL DEFAULT false,
+    "bBonPrinted" boolean NOT NULL DEFAULT false,
+    "dtCreated" timestamp NOT NULL DEFAULT now(),
     PRIMARY KEY ("iItemId", "iAddsLineId")
 );
 
@@ -351,6 +412,7 @@ CREATE TABLE IF NOT EXISTS "tblStatus" (
     "sType" text NOT NULL,
     "iStatusId" integer NOT NULL,
     "sDesc" text NOT NULL DEFAULT '',
+    "sLongDesc" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "sType", "iStatusId")
 );
 
@@ -426,7 +488,14 @@ CREATE TABLE IF NOT EXISTS "tblResLinesLines" (
     "iRecordType" smallint NOT NULL,
     "iValue" smallint NOT NULL DEFAULT 0,
     "iCouponItemId" smallint NOT NULL DEFAULT 0,
-    PRIMARY KEY ("iItemId", "iReservationsLineId", "iRecordType")
+    "iLineId" smallint NOT NULL DEFAULT 0,
+    "iCouponId" smallint NOT NULL DEFAULT 0,
+    "sCouponNo" text NOT NULL DEFAULT '',
+    "sValue" text NOT NULL DEFAULT '',
+    "sValue2" text NOT NULL DEFAULT '',
+    "cPaid_ByClient" numeric(18,4) NOT NULL DEFAULT 0,
+    "iInvoiceId" integer,
+    PRIMARY KEY ("iItemId", "iReservationsLineId", "iRecordType", "iLineId")
 );
 
 CREATE TABLE IF NOT EXISTS "tblExchangeRates" (
@@ -444,4 +513,102 @@ CREATE TABLE IF NOT EXISTS "tblBarcodes" (
     "sInternalBarcode" text NOT NULL DEFAULT '',
     "iSalesSegment" smallint NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iItemType", "iItemInternalKey", "iRoomId")
+);
+
+-- reservations: confirmation form, terms, bills, payments against an order
+-- (tblResLinesLines: iRecordType 2 = a monthly payment, iLineId its index; 3 = a coupon on the line)
+CREATE TABLE IF NOT EXISTS "tblAddsMonthlyPayments" (
+    "iItemId" smallint NOT NULL,
+    "iAddsLineId" integer NOT NULL,
+    "iPaymentIndex" integer NOT NULL,
+    "sValue" text NOT NULL DEFAULT '',
+    "cPaid_ByClient" numeric(18,4) NOT NULL DEFAULT 0,
+    "iInvoiceId" integer,
+    PRIMARY KEY ("iItemId", "iAddsLineId", "iPaymentIndex")
+);
+
+CREATE TABLE IF NOT EXISTS "tblOrderBills" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iRoomId" smallint NOT NULL DEFAULT 0,
+    "iBillId" smallint NOT NULL DEFAULT 0,
+    "iWhoPays" smallint NOT NULL DEFAULT 0,
+    "cOnHotel" numeric(18,4) NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iLineId")
+);
+
+-- What was paid against an order (invoice or receipt lines), kept here until the invoice tables
+-- serve it; a line with no iReservationsLineId is paid against the whole order.
+CREATE TABLE IF NOT EXISTS "tblRoomsPaid" (
+    "iInvoiceItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iItemId" smallint NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iReservationsLineId" integer,
+    "iInvLineType" smallint NOT NULL DEFAULT 1,
+    "iSectionNumber" smallint NOT NULL DEFAULT 1,
+    "iRefLineId" integer NOT NULL DEFAULT 0,
+    "cInvoices" numeric(18,4) NOT NULL DEFAULT 0,
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 1,
+    PRIMARY KEY ("iInvoiceItemId", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblUsers" (
+    "iItemId" smallint NOT NULL,
+    "iUserId" integer NOT NULL,
+    "sFullName" text NOT NULL DEFAULT '',
+    "sEMailAdd" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iUserId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblCountries" (
+    "iItemId" smallint NOT NULL,
+    "iCountryId" integer NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iCountryId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblMarketing" (
+    "iItemId" smallint NOT NULL,
+    "iMarketingLineId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iMarketingLineId")
+);
+
+-- iFlag bits: 2 terms texts, 4 logo, 8 attachments and image links, 16 web site (taken at item level)
+CREATE TABLE IF NOT EXISTS "tblItemBranches" (
+    "iItemId" smallint NOT NULL,
+    "iItemBranchId" smallint NOT NULL,
+    "iFlag" integer NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iItemBranchId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblTaxSettings" (
+    "iItemId" smallint NOT NULL,
+    "iTaxId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iTaxId")
+);
+
+-- ieLineType is an eResTermsSettings_LineType_t; iFlag_eOrderLineType has bit 2^line type,
+-- iSalesSegment bit 2^segment; lstSIs is ";id;id;"
+CREATE TABLE IF NOT EXISTS "tblResTerms" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "ieLineType" integer NOT NULL DEFAULT 0,
+    "iItemBranchId" smallint NOT NULL DEFAULT 0,
+    "iLang" smallint NOT NULL DEFAULT 0,
+    "iSort" smallint NOT NULL DEFAULT 0,
+    "bActive" boolean NOT NULL DEFAULT true,
+    "iFlag_eOrderLineType" integer NOT NULL DEFAULT 0,
+    "iFlag_eOrderType2" integer NOT NULL DEFAULT 0,
+    "iSalesSegment" integer NOT NULL DEFAULT 0,
+    "iSelfCustField_0" integer NOT NULL DEFAULT 0,
+    "lstSIs" text NOT NULL DEFAULT '',
+    "lstDepts" text NOT NULL DEFAULT '',
+    "sValue_0" text NOT NULL DEFAULT '',
+    "sValue_1" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iLineId")
 );

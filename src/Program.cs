@@ -121,6 +121,12 @@ namespace GalvaRix
                     case "extra":
                         Extra(DBInterface, dicArgs, Out);
                         break;
+                    case "reservation":
+                        Reservation(DBInterface, dicArgs, Out);
+                        break;
+                    case "reservation-form":
+                        ReservationForm(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -193,6 +199,11 @@ namespace GalvaRix
         private static int iArg32(Dictionary<string, string> dicArgs, string sName)
         {
             return Parse(sName, sArg(dicArgs, sName), s => int.Parse(s, CultureInfo.InvariantCulture));
+        }
+
+        private static int iArg32(Dictionary<string, string> dicArgs, string sName, int iDefault)
+        {
+            return dicArgs.ContainsKey(sName) ? iArg32(dicArgs, sName) : iDefault;
         }
 
         private static bool bArg(Dictionary<string, string> dicArgs, string sName, bool bDefault)
@@ -740,6 +751,83 @@ namespace GalvaRix
                 default:
                     throw new UsageException("method is Fill, InsUpd or Delete");
             }
+        }
+
+        private static void WriteFields(TextWriter Out, string sPrefix, object oObject, params string[] aNames)
+        {
+            StringBuilder sb = new StringBuilder(sPrefix);
+            foreach (string sName in aNames)
+            {
+                System.Reflection.FieldInfo Field = oObject.GetType().GetField(sName);
+                object oValue = Field != null ? Field.GetValue(oObject) : oObject.GetType().GetProperty(sName).GetValue(oObject);
+                string sValue;
+                if (oValue is decimal)
+                {
+                    sValue = ((decimal)oValue).ToString("0.00", CultureInfo.InvariantCulture);
+                }
+                else if (oValue is DateTime)
+                {
+                    sValue = ((DateTime)oValue).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                }
+                else
+                {
+                    sValue = Convert.ToString(oValue, CultureInfo.InvariantCulture);
+                }
+                sb.Append(" " + sName + "=" + sValue);
+            }
+            Out.WriteLine(sb.ToString());
+        }
+
+        private static void Reservation(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            CReservation Res = new CReservation();
+            Res.DBInterface = DBInterface;
+            DataSet dsReservationFormLines = null;
+            bool bFilled = Res.Fill(DBInterface.WhoAmI(iItemId).iClientsItemId, iItemId, eArg(dicArgs, "eLineType", eOrderLineType_t.Order),
+                iArg32(dicArgs, "iOrderId"), iArg16(dicArgs, "iLang", 0), ref dsReservationFormLines,
+                DBInterface.GetParam(iItemId, "MnthlyPay_CoordinatePayments") != "0", iArg32(dicArgs, "iReservationsLineId", 0), eResFill_t.DataRead);
+            Out.WriteLine("Fill=" + bFilled);
+            WriteFields(Out, "Order", Res, "iItemId", "iOrderId", "eLineType", "iStatus", "iClientId", "iAgentId", "eResMode", "eTariffType",
+                "iCurrency", "cPrice", "cDiscount", "bPriceWithNoVat", "sCCard", "sRemark", "sDate", "iNights", "iRooms");
+            foreach (CSubItem SubItem in Res.lstSubItems ?? new List<CSubItem>())
+            {
+                WriteFields(Out, "Room", SubItem, "iLineId", "iResLineId", "iSubItemId", "sName", "iRoomId", "dtStart", "dtEnd", "iNights",
+                    "iAdults", "iChilds", "iInfants", "eBoardBase", "cUnitPrice", "cDiscount", "cPrice", "bCoupon", "iClientId");
+                foreach (CCoupon Coupon in SubItem.lstCoupons)
+                {
+                    WriteFields(Out, "  Coupon", Coupon, "iCouponId", "sCouponNo", "cValue");
+                }
+                foreach (CResNightPrice Night in SubItem.ResNightPriceList == null ? new System.Collections.ArrayList() : SubItem.ResNightPriceList.lst)
+                {
+                    WriteFields(Out, "  Night", Night, "iIndex", "iAdults", "iChilds", "eBoardBase", "cPrice");
+                }
+                foreach (CResMonthlyPaymentLine Payment in SubItem.lstMonthlyPayments)
+                {
+                    WriteFields(Out, "  Payment", Payment, "iPaymentIndex", "dtDate", "cAmount", "cPaid_ByClient");
+                }
+                foreach (CAdd Add in SubItem.lstAdds)
+                {
+                    WriteFields(Out, "  Extra", Add, "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon");
+                }
+            }
+            foreach (CAdd Add in Res.lstAdds)
+            {
+                WriteFields(Out, "Extra", Add, "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon");
+            }
+        }
+
+        private static void ReservationForm(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CReservation Res = new CReservation();
+            Res.DBInterface = DBInterface;
+            string sXml = Res.xmlReservationForm(iArg16(dicArgs, "iItemId"), iArg32(dicArgs, "iOrderId"), eArg(dicArgs, "eLineType", eOrderLineType_t.Order),
+                iArg32(dicArgs, "iReservationLineId", 0), bArg(dicArgs, "bShowPaid", false), eArg(dicArgs, "eResFormType", eResFormType_t.Booking));
+            if (sXml.Length == 0)
+            {
+                throw new Exception("the reservation form could not be built");
+            }
+            Out.WriteLine(sXml);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Xml;
 using EZCommon;
-using static EZCommon.CCommon;
 using EzModel.Data.Entity;
 
 namespace GalvaRix

@@ -174,5 +174,51 @@ namespace EZCommon
                 ORDER BY ""iLeftId"", ""iRightId""",
                 "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId, "@dtChangedSince", dtChangedSince).Tables[0].DefaultView;
         }
+
+        public DataView dvTblJoin_ByLeftId(short iItemId, eJoinType_t eJoinType, int iLeftId)
+        {
+            return dsFill(@"SELECT * FROM ""tblJoin""
+                WHERE ""iItemId"" = @iItemId AND ""iJoinType"" = @iJoinType AND ""iLeftId"" = @iLeftId
+                ORDER BY ""iRightId""",
+                "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId).Tables[0].DefaultView;
+        }
+
+        public DataView dvTblJoin_ByRightId(short iItemId, eJoinType_t eJoinType, int iRightId)
+        {
+            return dsFill(@"SELECT * FROM ""tblJoin""
+                WHERE ""iItemId"" = @iItemId AND ""iJoinType"" = @iJoinType AND ""iRightId"" = @iRightId
+                ORDER BY ""iLeftId""",
+                "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iRightId", iRightId).Tables[0].DefaultView;
+        }
+
+        public DataSet dstblStatus(short iItemId, string sType, int iStatusId)
+        {
+            return dsFill(@"SELECT * FROM ""tblStatus""
+                WHERE ""iItemId"" = @iItemId AND ""sType"" = @sType AND ""iStatusId"" = @iStatusId",
+                "@iItemId", iItemId, "@sType", sType, "@iStatusId", iStatusId);
+        }
+
+        public DataSet dsUsers(short iItemId, int iUserId)
+        {
+            return dsFill(@"SELECT * FROM ""tblUsers"" WHERE ""iItemId"" = @iItemId AND ""iUserId"" = @iUserId",
+                "@iItemId", iItemId, "@iUserId", iUserId);
+        }
+
+        public DataSet dsResHeader(short iItemId, int iOrderId, short iLineType)
+        {
+            return dsFill(@"SELECT O.*, (SELECT MIN(L.""dtStart"") FROM ""tblResLines"" L
+                        WHERE L.""iItemId"" = O.""iItemId"" AND L.""iOrderId"" = O.""iOrderId"" AND L.""iLineType"" = O.""iLineType"") AS ""dtStart""
+                FROM ""tblOrders"" O
+                WHERE O.""iItemId"" = @iItemId AND O.""iOrderId"" = @iOrderId AND O.""iLineType"" = @iLineType",
+                "@iItemId", iItemId, "@iOrderId", iOrderId, "@iLineType", iLineType);
+        }
+
+        public DataSet dsResLines(short iItemId, int iOrderId, short iLineType)
+        {
+            return dsFill(@"SELECT *, ""iReservationsLineId"" AS ""iLineId"", ""iLineStatus"" AS ""iStatus"" FROM ""tblResLines""
+                WHERE ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId AND ""iLineType"" = @iLineType
+                ORDER BY ""iResLineId"", ""iReservationsLineId""",
+                "@iItemId", iItemId, "@iOrderId", iOrderId, "@iLineType", iLineType);
+        }
     }
 }

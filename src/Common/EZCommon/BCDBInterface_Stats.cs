@@ -11,7 +11,10 @@ namespace EZCommon
         private static readonly Dictionary<string, string> dicSwitchQueries = new Dictionary<string, string>
         {
             { "Sum_PackageLines", @"SELECT COALESCE(SUM(""cPrice""), 0) FROM ""tblPackageLines""
-                WHERE ""iItemId"" = @iItemId AND ""iPackageId"" = CAST(@iPackageId AS smallint)" }
+                WHERE ""iItemId"" = @iItemId AND ""iPackageId"" = CAST(@iPackageId AS smallint)" },
+            { "ResTerms", @"SELECT * FROM ""tblResTerms""
+                WHERE ""iItemId"" = @iItemId AND ""ieLineType"" = CAST(@ieLineType AS integer) ORDER BY ""iSort"", ""iLineId""" },
+            { "ResTerms_All", @"SELECT * FROM ""tblResTerms"" WHERE ""iItemId"" = @iItemId ORDER BY ""iSort"", ""iLineId""" }
         };
 
         public string Translate(string sKey, int iClientId, short iLang)
@@ -185,6 +188,10 @@ namespace EZCommon
 
         public DataSet dsSwitch(short iItemId, string sQueryName, string[] aNameValues)
         {
+            if (aNameValues == null)
+            {
+                return dsFill(dicSwitchQueries[sQueryName + "_All"], "@iItemId", iItemId);
+            }
             object[] aParams = new object[aNameValues.Length + 2];
             aParams[0] = "@iItemId";
             aParams[1] = iItemId;

@@ -56,6 +56,22 @@ namespace EZCommon
             }
         }
 
+        public bool bHidePackageLines
+        {
+            get
+            {
+                return (iFlag & 0x1) > 0;
+            }
+        }
+
+        public bool bOverLoadOnRoom
+        {
+            get
+            {
+                return (iFlag & 0x2) > 0;
+            }
+        }
+
         public decimal cBasePrice
         {
             get

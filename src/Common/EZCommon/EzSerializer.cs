@@ -14,5 +14,14 @@ namespace EZCommon
                 return Writer.ToString();
             }
         }
+
+        public T Deserialize(string sXml)
+        {
+            XmlSerializer Serializer = new XmlSerializer(typeof(T));
+            using (StringReader Reader = new StringReader(sXml))
+            {
+                return (T)Serializer.Deserialize(Reader);
+            }
+        }
     }
 }

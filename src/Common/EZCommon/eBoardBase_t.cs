@@ -7,6 +7,10 @@ namespace EZCommon
         HalfBoard = 11,
         AllInclusive = 14,
         FullBoard = 15,
-        Board_CustomSpecial = 20
+        Board_CustomSpecial = 20,
+        Unlike = -1,
+        Defualt = 0,
+        ContinentalBreakfast = BedAndBreakfast,
+        SpecialBoard = Board_CustomSpecial
     }
 }

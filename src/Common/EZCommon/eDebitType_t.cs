@@ -13,6 +13,13 @@ namespace EZCommon
         Extras_Days_NoVat = 8,
         Extras_ByChild = 9,
         Extras_Child_Builtin = 10,
-        Coupons = 11
+        Coupons = 11,
+        byPerson = 12,
+        byChilds = 13,
+        Nightly = 14,
+        Once = 15,
+        dtBU = 16,
+        dtUnitsChildUnitsAdult = 17,
+        dtByUnitsHHMMPerActivity = 18
     }
 }

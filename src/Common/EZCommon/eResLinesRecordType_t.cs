@@ -2,6 +2,8 @@ namespace EZCommon
 {
     public enum eResLinesRecordType_t
     {
-        CouponRepaiedValue = 1
+        CouponRepaiedValue = 1,
+        MonthlyPayment = 2,
+        Coupon = 3
     }
 }

@@ -1049,7 +1049,7 @@ namespace GalvaRix {
                         if (CStr.DeCode_CreditCardNo(CCard.sCardNo).Length > 4)
                         {
                             Header = xmlDoc.CreateElement("CCNo");
-                            Text = xmlDoc.CreateTextNode("**" + CCard.sCardNo.Substring(CCard.sCardNo.Length - 4));
+                            Text = xmlDoc.CreateTextNode("**" + CStr.DeCode_CreditCardNo(CCard.sCardNo).Substring(CStr.DeCode_CreditCardNo(CCard.sCardNo).Length - 4));
                             Header.AppendChild(Text);
                             Line.AppendChild(Header);
                         }

@@ -1,0 +1,6 @@
+namespace EZCommon
+{
+    public abstract class BCBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace EZCommon
+{
+    public class CClient : BCClient
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace EZCommon
+{
+    public class CManualResPrice_Line
+    {
+        public int iDesc;
+        public decimal cPrice;
+    }
+}

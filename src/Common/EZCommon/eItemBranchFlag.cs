@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eItemBranchFlag
+    {
+        BranchDistinctName_10 = 0x10
+    }
+}

@@ -1,0 +1,9 @@
+namespace EZCommon
+{
+    public enum eNoVat_t
+    {
+        NotSet = 0,
+        No = 1,
+        Yes = 2
+    }
+}

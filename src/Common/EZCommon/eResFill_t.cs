@@ -1,0 +1,13 @@
+namespace EZCommon
+{
+    public enum eResFill_t
+    {
+        NONE = 0,
+        DataRead = 1
+    }
+
+    public enum eInvoiceType_t
+    {
+        eNone = 0
+    }
+}
