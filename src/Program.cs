@@ -753,31 +753,6 @@ namespace GalvaRix
             }
         }
 
-        private static void WriteFields(TextWriter Out, string sPrefix, object oObject, params string[] aNames)
-        {
-            StringBuilder sb = new StringBuilder(sPrefix);
-            foreach (string sName in aNames)
-            {
-                System.Reflection.FieldInfo Field = oObject.GetType().GetField(sName);
-                object oValue = Field != null ? Field.GetValue(oObject) : oObject.GetType().GetProperty(sName).GetValue(oObject);
-                string sValue;
-                if (oValue is decimal)
-                {
-                    sValue = ((decimal)oValue).ToString("0.00", CultureInfo.InvariantCulture);
-                }
-                else if (oValue is DateTime)
-                {
-                    sValue = ((DateTime)oValue).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                }
-                else
-                {
-                    sValue = Convert.ToString(oValue, CultureInfo.InvariantCulture);
-                }
-                sb.Append(" " + sName + "=" + sValue);
-            }
-            Out.WriteLine(sb.ToString());
-        }
-
         private static void Reservation(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
         {
             short iItemId = iArg16(dicArgs, "iItemId");
@@ -787,33 +762,53 @@ namespace GalvaRix
             bool bFilled = Res.Fill(DBInterface.WhoAmI(iItemId).iClientsItemId, iItemId, eArg(dicArgs, "eLineType", eOrderLineType_t.Order),
                 iArg32(dicArgs, "iOrderId"), iArg16(dicArgs, "iLang", 0), ref dsReservationFormLines,
                 DBInterface.GetParam(iItemId, "MnthlyPay_CoordinatePayments") != "0", iArg32(dicArgs, "iReservationsLineId", 0), eResFill_t.DataRead);
+            Action<string, object, string[]> WriteFields = (sPrefix, oObject, aNames) =>
+            {
+                StringBuilder sb = new StringBuilder(sPrefix);
+                foreach (string sName in aNames)
+                {
+                    System.Reflection.FieldInfo Field = oObject.GetType().GetField(sName);
+                    object oValue = Field != null ? Field.GetValue(oObject) : oObject.GetType().GetProperty(sName).GetValue(oObject);
+                    string sValue = Convert.ToString(oValue, CultureInfo.InvariantCulture);
+                    if (oValue is decimal)
+                    {
+                        sValue = ((decimal)oValue).ToString("0.00", CultureInfo.InvariantCulture);
+                    }
+                    else if (oValue is DateTime)
+                    {
+                        sValue = ((DateTime)oValue).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    }
+                    sb.Append(" " + sName + "=" + sValue);
+                }
+                Out.WriteLine(sb.ToString());
+            };
             Out.WriteLine("Fill=" + bFilled);
-            WriteFields(Out, "Order", Res, "iItemId", "iOrderId", "eLineType", "iStatus", "iClientId", "iAgentId", "eResMode", "eTariffType",
-                "iCurrency", "cPrice", "cDiscount", "bPriceWithNoVat", "sCCard", "sRemark", "sDate", "iNights", "iRooms");
+            WriteFields("Order", Res, new[] { "iItemId", "iOrderId", "eLineType", "iStatus", "iClientId", "iAgentId", "eResMode", "eTariffType",
+                "iCurrency", "cPrice", "cDiscount", "bPriceWithNoVat", "sCCard", "sRemark", "sDate", "iNights", "iRooms" });
             foreach (CSubItem SubItem in Res.lstSubItems ?? new List<CSubItem>())
             {
-                WriteFields(Out, "Room", SubItem, "iLineId", "iResLineId", "iSubItemId", "sName", "iRoomId", "dtStart", "dtEnd", "iNights",
-                    "iAdults", "iChilds", "iInfants", "eBoardBase", "cUnitPrice", "cDiscount", "cPrice", "bCoupon", "iClientId");
+                WriteFields("Room", SubItem, new[] { "iLineId", "iResLineId", "iSubItemId", "sName", "iRoomId", "dtStart", "dtEnd", "iNights",
+                    "iAdults", "iChilds", "iInfants", "eBoardBase", "cUnitPrice", "cDiscount", "cPrice", "bCoupon", "iClientId" });
                 foreach (CCoupon Coupon in SubItem.lstCoupons)
                 {
-                    WriteFields(Out, "  Coupon", Coupon, "iCouponId", "sCouponNo", "cValue");
+                    WriteFields("  Coupon", Coupon, new[] { "iCouponId", "sCouponNo", "cValue" });
                 }
                 foreach (CResNightPrice Night in SubItem.ResNightPriceList == null ? new System.Collections.ArrayList() : SubItem.ResNightPriceList.lst)
                 {
-                    WriteFields(Out, "  Night", Night, "iIndex", "iAdults", "iChilds", "eBoardBase", "cPrice");
+                    WriteFields("  Night", Night, new[] { "iIndex", "iAdults", "iChilds", "eBoardBase", "cPrice" });
                 }
                 foreach (CResMonthlyPaymentLine Payment in SubItem.lstMonthlyPayments)
                 {
-                    WriteFields(Out, "  Payment", Payment, "iPaymentIndex", "dtDate", "cAmount", "cPaid_ByClient");
+                    WriteFields("  Payment", Payment, new[] { "iPaymentIndex", "dtDate", "cAmount", "cPaid_ByClient" });
                 }
                 foreach (CAdd Add in SubItem.lstAdds)
                 {
-                    WriteFields(Out, "  Extra", Add, "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon");
+                    WriteFields("  Extra", Add, new[] { "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon" });
                 }
             }
             foreach (CAdd Add in Res.lstAdds)
             {
-                WriteFields(Out, "Extra", Add, "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon");
+                WriteFields("Extra", Add, new[] { "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon" });
             }
         }
 

@@ -136,7 +136,7 @@ namespace GalvaRix
                             L.cDiscount = cLastLineDiscount;
                         else
                         {
-                            L.cDiscount = A.iQty == 0 ? 0 : ((cLastLineDiscount) / (A.cUnitPrice * (decimal)A.iQty)) * 100;
+                            L.cDiscount = A.iQty == 0 || A.cUnitPrice == 0 ? 0 : ((cLastLineDiscount) / (A.cUnitPrice * (decimal)A.iQty)) * 100;
                             L.bDiscountPercent = true;
                         }
                         L.cUnitPrice_AfterDiscount = L.iQty == 0 ? 0 : (L.cPrice / (decimal)L.iQty);
