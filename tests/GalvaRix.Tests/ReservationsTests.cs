@@ -214,5 +214,17 @@ namespace GalvaRix.Tests
                 "  Payment iPaymentIndex=1 dtDate=2026-07-01 cAmount=3000.00 cPaid_ByClient=0.00" },
                 _Db.Run("reservation", "iItemId=10", "iOrderId=105").Split(new[] { Environment.NewLine }, StringSplitOptions.None).Where(s => s.StartsWith("  Payment")));
         }
+
+        [Fact]
+        public void RealizeCodeOfAnExtraIsPrintedWithItsQrImage()
+        {
+            Hotel(11);
+            _Db.Sql(@"INSERT INTO ""tblParams"" (""iItemId"",""sKey"",""sValue"") VALUES (11,'bDisplay_RealizeCode','True');
+                UPDATE ""tblAdds"" SET ""dtCreated"" = '2026-01-01 10:00:07' WHERE ""iItemId"" = 11 AND ""iAddsLineId"" = 11;");
+            XElement Line = Form(11, 101).Element("Order").Element("ResExtras").Elements("Line").Last();
+            Assert.Equal("07" + new EzEncryptor().SoftlyEncryptDigits("10711", 7), (string)Line.Element("sDesc"));
+            Assert.Equal("1", (string)Line.Element("bPic"));
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, Convert.FromBase64String((string)Line.Element("sImage")).Take(4));
+        }
     }
 }
