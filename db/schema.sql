@@ -157,7 +157,11 @@ CREATE TABLE IF NOT EXISTS "tblItems" (
     "sEmailAdd" text NOT NULL DEFAULT '',
     "sFax" text NOT NULL DEFAULT '',
     "sTel1" text NOT NULL DEFAULT '',
-    "sTel2" text NOT NULL DEFAULT ''
+    "sTel2" text NOT NULL DEFAULT '',
+    "sName_1" text NOT NULL DEFAULT '',
+    "iSMSCredit" integer NOT NULL DEFAULT 0,
+    "sCheckInTime" text NOT NULL DEFAULT '15:00',
+    "sCheckOutTime" text NOT NULL DEFAULT '11:00'
 );
 
 CREATE TABLE IF NOT EXISTS "tblParams" (
@@ -186,6 +190,13 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     "bNoVat" boolean NOT NULL DEFAULT false,
     "bVIP" boolean NOT NULL DEFAULT false,
     "iLang" smallint NOT NULL DEFAULT 0,
+    "sEmailAdd" text NOT NULL DEFAULT '',
+    "sAddress2" text NOT NULL DEFAULT '',
+    "sZipCode" text NOT NULL DEFAULT '',
+    "sTel2" text NOT NULL DEFAULT '',
+    "sFax" text NOT NULL DEFAULT '',
+    "sRemark" text NOT NULL DEFAULT '',
+    "iCountryId" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iClientId")
 );
 
@@ -221,6 +232,8 @@ CREATE TABLE IF NOT EXISTS "tblResNightPrice" (
     "iChilds" smallint NOT NULL DEFAULT 0,
     "iInfants" smallint NOT NULL DEFAULT 0,
     "iBoardBase" integer NOT NULL DEFAULT 0,
+    "cPrice" numeric(18,4) NOT NULL DEFAULT 0,
+    "sChnlRate" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iReservationsLineId", "iNightIndex")
 );
 
@@ -320,6 +333,8 @@ CREATE TABLE IF NOT EXISTS "tblCleaningsLines" (
     "iServiceWorker" smallint NOT NULL DEFAULT 0,
     "iLineStatus" smallint NOT NULL DEFAULT 0,
     "sCleaningRemark" text NOT NULL DEFAULT '',
+    "iTimingType" integer NOT NULL DEFAULT 0,
+    "iTimingTypeValue" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iLineId")
 );
 
@@ -428,6 +443,8 @@ CREATE TABLE IF NOT EXISTS "tblAdds" (
     "iSubItemId" integer NOT NULL DEFAULT 0,
     "sAdds" text NOT NULL DEFAULT '',
     "sCouponNo" text NOT NULL DEFAULT '',
+    "iAddsDebitType" smallint NOT NULL DEFAULT 0,
+    "bBonPrinted" boolean NOT NULL DEFAULT false,
     PRIMARY KEY ("iItemId", "iAddsLineId")
 );
 
@@ -457,6 +474,7 @@ CREATE TABLE IF NOT EXISTS "tblStatus" (
     "sType" text NOT NULL,
     "iStatusId" integer NOT NULL,
     "sDesc" text NOT NULL DEFAULT '',
+    "sLongDesc" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "sType", "iStatusId")
 );
 
@@ -532,7 +550,14 @@ CREATE TABLE IF NOT EXISTS "tblResLinesLines" (
     "iRecordType" smallint NOT NULL,
     "iValue" smallint NOT NULL DEFAULT 0,
     "iCouponItemId" smallint NOT NULL DEFAULT 0,
-    PRIMARY KEY ("iItemId", "iReservationsLineId", "iRecordType")
+    "iLineId" smallint NOT NULL DEFAULT 0,
+    "iCouponId" smallint NOT NULL DEFAULT 0,
+    "sCouponNo" text NOT NULL DEFAULT '',
+    "sValue" text NOT NULL DEFAULT '',
+    "sValue2" text NOT NULL DEFAULT '',
+    "cPaid_ByClient" numeric(18,4) NOT NULL DEFAULT 0,
+    "iInvoiceId" integer,
+    PRIMARY KEY ("iItemId", "iReservationsLineId", "iRecordType", "iLineId")
 );
 
 CREATE TABLE IF NOT EXISTS "tblExchangeRates" (
@@ -577,6 +602,7 @@ CREATE TABLE IF NOT EXISTS "tblUsers" (
     PRIMARY KEY ("iItemId", "iUserId")
 );
 
+-- iFlag bits: 2 terms texts, 4 logo, 8 attachments and image links, 16 web site (taken at item level)
 CREATE TABLE IF NOT EXISTS "tblItemBranches" (
     "iItemId" smallint NOT NULL,
     "iItemBranchId" smallint NOT NULL,
@@ -636,4 +662,86 @@ CREATE TABLE IF NOT EXISTS "tblInvoiceLines" (
     "cLineAmount_NoVat" numeric(18,4) NOT NULL DEFAULT 0,
     "iAttribution" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
+);
+
+-- reservations: confirmation form, terms, bills, payments against an order
+-- (tblResLinesLines: iRecordType 2 = a monthly payment, iLineId its index; 3 = a coupon on the line)
+CREATE TABLE IF NOT EXISTS "tblAddsMonthlyPayments" (
+    "iItemId" smallint NOT NULL,
+    "iAddsLineId" integer NOT NULL,
+    "iPaymentIndex" integer NOT NULL,
+    "sValue" text NOT NULL DEFAULT '',
+    "cPaid_ByClient" numeric(18,4) NOT NULL DEFAULT 0,
+    "iInvoiceId" integer,
+    PRIMARY KEY ("iItemId", "iAddsLineId", "iPaymentIndex")
+);
+
+CREATE TABLE IF NOT EXISTS "tblOrderBills" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iRoomId" smallint NOT NULL DEFAULT 0,
+    "iBillId" smallint NOT NULL DEFAULT 0,
+    "iWhoPays" smallint NOT NULL DEFAULT 0,
+    "cOnHotel" numeric(18,4) NOT NULL DEFAULT 0,
+    PRIMARY KEY ("iItemId", "iLineId")
+);
+
+-- What was paid against an order (invoice or receipt lines), kept here until the invoice tables
+-- serve it; a line with no iReservationsLineId is paid against the whole order.
+CREATE TABLE IF NOT EXISTS "tblRoomsPaid" (
+    "iInvoiceItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iItemId" smallint NOT NULL,
+    "iOrderId" integer NOT NULL,
+    "iReservationsLineId" integer,
+    "iInvLineType" smallint NOT NULL DEFAULT 1,
+    "iSectionNumber" smallint NOT NULL DEFAULT 1,
+    "iRefLineId" integer NOT NULL DEFAULT 0,
+    "cInvoices" numeric(18,4) NOT NULL DEFAULT 0,
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 1,
+    PRIMARY KEY ("iInvoiceItemId", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblCountries" (
+    "iItemId" smallint NOT NULL,
+    "iCountryId" integer NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iCountryId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblMarketing" (
+    "iItemId" smallint NOT NULL,
+    "iMarketingLineId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iMarketingLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblTaxSettings" (
+    "iItemId" smallint NOT NULL,
+    "iTaxId" smallint NOT NULL,
+    "sDesc" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iTaxId")
+);
+
+-- ieLineType is an eResTermsSettings_LineType_t; iFlag_eOrderLineType has bit 2^line type,
+-- iSalesSegment bit 2^segment; lstSIs is ";id;id;"
+CREATE TABLE IF NOT EXISTS "tblResTerms" (
+    "iItemId" smallint NOT NULL,
+    "iLineId" integer NOT NULL,
+    "ieLineType" integer NOT NULL DEFAULT 0,
+    "iItemBranchId" smallint NOT NULL DEFAULT 0,
+    "iLang" smallint NOT NULL DEFAULT 0,
+    "iSort" smallint NOT NULL DEFAULT 0,
+    "bActive" boolean NOT NULL DEFAULT true,
+    "iFlag_eOrderLineType" integer NOT NULL DEFAULT 0,
+    "iFlag_eOrderType2" integer NOT NULL DEFAULT 0,
+    "iSalesSegment" integer NOT NULL DEFAULT 0,
+    "iSelfCustField_0" integer NOT NULL DEFAULT 0,
+    "lstSIs" text NOT NULL DEFAULT '',
+    "lstDepts" text NOT NULL DEFAULT '',
+    "sValue_0" text NOT NULL DEFAULT '',
+    "sValue_1" text NOT NULL DEFAULT '',
+    PRIMARY KEY ("iItemId", "iLineId")
 );

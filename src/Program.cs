@@ -155,6 +155,12 @@ namespace GalvaRix
                     case "revenue-compare":
                         RevenueCompare(DBInterface, dicArgs, Out);
                         break;
+                    case "reservation":
+                        Reservation(DBInterface, dicArgs, Out);
+                        break;
+                    case "reservation-form":
+                        ReservationForm(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -227,6 +233,11 @@ namespace GalvaRix
         private static int iArg32(Dictionary<string, string> dicArgs, string sName)
         {
             return Parse(sName, sArg(dicArgs, sName), s => int.Parse(s, CultureInfo.InvariantCulture));
+        }
+
+        private static int iArg32(Dictionary<string, string> dicArgs, string sName, int iDefault)
+        {
+            return dicArgs.ContainsKey(sName) ? iArg32(dicArgs, sName) : iDefault;
         }
 
         private static bool bArg(Dictionary<string, string> dicArgs, string sName, bool bDefault)
@@ -1056,6 +1067,78 @@ namespace GalvaRix
             DataSet dsRpt_prev = new RptRevenueByInv(DBInterface, eLang).dsLines(iInvoiceItemId, dtArg(dicArgs, "dtPrevStart"), dtArg(dicArgs, "dtPrevEnd"),
                 eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId);
             WriteTable(CStat2.dsMergeForComparingPeriods_RevenueByInv2(dsRpt, dsRpt_prev).Tables[0], Out);
+        }
+
+        private static void Reservation(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            CReservation Res = new CReservation();
+            Res.DBInterface = DBInterface;
+            DataSet dsReservationFormLines = null;
+            bool bFilled = Res.Fill(DBInterface.WhoAmI(iItemId).iClientsItemId, iItemId, eArg(dicArgs, "eLineType", eOrderLineType_t.Order),
+                iArg32(dicArgs, "iOrderId"), iArg16(dicArgs, "iLang", 0), ref dsReservationFormLines,
+                DBInterface.GetParam(iItemId, "MnthlyPay_CoordinatePayments") != "0", iArg32(dicArgs, "iReservationsLineId", 0), eResFill_t.DataRead);
+            Action<string, object, string[]> WriteFields = (sPrefix, oObject, aNames) =>
+            {
+                StringBuilder sb = new StringBuilder(sPrefix);
+                foreach (string sName in aNames)
+                {
+                    System.Reflection.FieldInfo Field = oObject.GetType().GetField(sName);
+                    object oValue = Field != null ? Field.GetValue(oObject) : oObject.GetType().GetProperty(sName).GetValue(oObject);
+                    string sValue = Convert.ToString(oValue, CultureInfo.InvariantCulture);
+                    if (oValue is decimal)
+                    {
+                        sValue = ((decimal)oValue).ToString("0.00", CultureInfo.InvariantCulture);
+                    }
+                    else if (oValue is DateTime)
+                    {
+                        sValue = ((DateTime)oValue).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    }
+                    sb.Append(" " + sName + "=" + sValue);
+                }
+                Out.WriteLine(sb.ToString());
+            };
+            Out.WriteLine("Fill=" + bFilled);
+            WriteFields("Order", Res, new[] { "iItemId", "iOrderId", "eLineType", "iStatus", "iClientId", "iAgentId", "eResMode", "eTariffType",
+                "iCurrency", "cPrice", "cDiscount", "bPriceWithNoVat", "sCCard", "sRemark", "sDate", "iNights", "iRooms" });
+            foreach (CSubItem SubItem in Res.lstSubItems ?? new List<CSubItem>())
+            {
+                WriteFields("Room", SubItem, new[] { "iLineId", "iResLineId", "iSubItemId", "sName", "iRoomId", "dtStart", "dtEnd", "iNights",
+                    "iAdults", "iChilds", "iInfants", "eBoardBase", "cUnitPrice", "cDiscount", "cPrice", "bCoupon", "iClientId" });
+                foreach (CCoupon Coupon in SubItem.lstCoupons)
+                {
+                    WriteFields("  Coupon", Coupon, new[] { "iCouponId", "sCouponNo", "cValue" });
+                }
+                foreach (CResNightPrice Night in SubItem.ResNightPriceList == null ? new System.Collections.ArrayList() : SubItem.ResNightPriceList.lst)
+                {
+                    WriteFields("  Night", Night, new[] { "iIndex", "iAdults", "iChilds", "eBoardBase", "cPrice" });
+                }
+                foreach (CResMonthlyPaymentLine Payment in SubItem.lstMonthlyPayments)
+                {
+                    WriteFields("  Payment", Payment, new[] { "iPaymentIndex", "dtDate", "cAmount", "cPaid_ByClient" });
+                }
+                foreach (CAdd Add in SubItem.lstAdds)
+                {
+                    WriteFields("  Extra", Add, new[] { "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon" });
+                }
+            }
+            foreach (CAdd Add in Res.lstAdds)
+            {
+                WriteFields("Extra", Add, new[] { "iLineId", "iExtraId", "sDesc", "dtValue", "iQty", "cUnitPrice", "cDiscount", "cPrice", "bCoupon" });
+            }
+        }
+
+        private static void ReservationForm(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            CReservation Res = new CReservation();
+            Res.DBInterface = DBInterface;
+            string sXml = Res.xmlReservationForm(iArg16(dicArgs, "iItemId"), iArg32(dicArgs, "iOrderId"), eArg(dicArgs, "eLineType", eOrderLineType_t.Order),
+                iArg32(dicArgs, "iReservationLineId", 0), bArg(dicArgs, "bShowPaid", false), eArg(dicArgs, "eResFormType", eResFormType_t.Booking));
+            if (sXml.Length == 0)
+            {
+                throw new Exception("the reservation form could not be built");
+            }
+            Out.WriteLine(sXml);
         }
     }
 }

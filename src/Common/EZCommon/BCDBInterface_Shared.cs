@@ -315,5 +315,28 @@ namespace EZCommon
                 ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
                 "@iInvoiceItemId", iInvoiceItemId, "@dtStart", dtStart, "@dtEnd", dtEnd, "@iResItemId", iResItemId, "@iExtraId", iExtraId);
         }
+
+        public DataView dvTblJoin_ByLeftId(short iItemId, eJoinType_t eJoinType, int iLeftId)
+        {
+            return dsFill(@"SELECT * FROM ""tblJoin""
+                WHERE ""iItemId"" = @iItemId AND ""iJoinType"" = @iJoinType AND ""iLeftId"" = @iLeftId
+                ORDER BY ""iRightId""",
+                "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId).Tables[0].DefaultView;
+        }
+
+        public DataView dvTblJoin_ByRightId(short iItemId, eJoinType_t eJoinType, int iRightId)
+        {
+            return dsFill(@"SELECT * FROM ""tblJoin""
+                WHERE ""iItemId"" = @iItemId AND ""iJoinType"" = @iJoinType AND ""iRightId"" = @iRightId
+                ORDER BY ""iLeftId""",
+                "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iRightId", iRightId).Tables[0].DefaultView;
+        }
+
+        public DataSet dstblStatus(short iItemId, string sType, int iStatusId)
+        {
+            return dsFill(@"SELECT * FROM ""tblStatus""
+                WHERE ""iItemId"" = @iItemId AND ""sType"" = @sType AND ""iStatusId"" = @iStatusId",
+                "@iItemId", iItemId, "@sType", sType, "@iStatusId", iStatusId);
+        }
     }
 }
