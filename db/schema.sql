@@ -330,6 +330,7 @@ CREATE TABLE IF NOT EXISTS "tblRoomReceptionInfo" (
     "dtCheckIn" timestamp NOT NULL DEFAULT '2001-01-01',
     "dtCheckOut" timestamp NOT NULL DEFAULT '2001-01-01',
     "dtMarkClean" timestamp NOT NULL DEFAULT '2001-01-01',
+    "iReservationsLineId" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iRoomId")
 );
 
@@ -636,4 +637,28 @@ CREATE TABLE IF NOT EXISTS "tblInvoiceLines" (
     "cLineAmount_NoVat" numeric(18,4) NOT NULL DEFAULT 0,
     "iAttribution" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
+);
+
+-- paid marks and room status: payment lines (tenders) of invoice documents, room status history of reservation lines
+CREATE TABLE IF NOT EXISTS "tblInvoiceTender" (
+    "iItemId" smallint NOT NULL,
+    "iInvoiceInternalKey" integer NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iInvoiceTenderLineId" integer NOT NULL DEFAULT 0,
+    "iTenderId" smallint NOT NULL DEFAULT 0,
+    "sDetails" text NOT NULL DEFAULT '',
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 1,
+    "cAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cLineAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "dtValue" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblRoomStatusHistory" (
+    "iItemId" smallint NOT NULL,
+    "iReservationsLineId" integer NOT NULL,
+    "iRoomStatus" smallint NOT NULL,
+    "iUpdateBy" smallint NOT NULL DEFAULT 0,
+    "dtUpdate" timestamp NOT NULL DEFAULT now()
 );

@@ -4,6 +4,7 @@ namespace EZCommon
     {
         Regular = 0,
         lTypePercent = 1,
-        ftPercent = 2
+        ftPercent = 2,
+        Net = lTypePercent
     }
 }

@@ -2,6 +2,7 @@ namespace EZCommon
 {
     public enum eOrderLineType_t
     {
-        eOrderLineType_None = 0
+        eOrderLineType_None = 0,
+        UNKNOWN = eOrderLineType_None
     }
 }

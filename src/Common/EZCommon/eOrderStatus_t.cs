@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eOrderStatus_t
+    {
+        inProcess = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace EZCommon
+{
+    public enum eRoomsStatus_t
+    {
+        CheckedIn_inProgress = 1,
+        CheckedOut = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace EZCommon
+{
+    public enum eTariffType_t
+    {
+        General = 0,
+        BackToBack = 1
+    }
+}
