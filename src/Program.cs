@@ -155,6 +155,18 @@ namespace GalvaRix
                     case "revenue-compare":
                         RevenueCompare(DBInterface, dicArgs, Out);
                         break;
+                    case "paid-marks":
+                        PaidMarks(DBInterface, dicArgs, Out);
+                        break;
+                    case "paid":
+                        Paid(DBInterface, dicArgs, Out);
+                        break;
+                    case "room-status":
+                        SetRoomStatus(DBInterface, dicArgs, Out);
+                        break;
+                    case "reception-status":
+                        ReceptionStatus(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -1056,6 +1068,57 @@ namespace GalvaRix
             DataSet dsRpt_prev = new RptRevenueByInv(DBInterface, eLang).dsLines(iInvoiceItemId, dtArg(dicArgs, "dtPrevStart"), dtArg(dicArgs, "dtPrevEnd"),
                 eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId);
             WriteTable(CStat2.dsMergeForComparingPeriods_RevenueByInv2(dsRpt, dsRpt_prev).Tables[0], Out);
+        }
+
+        private static void PaidMarks(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            int iOrderId = iArg32(dicArgs, "iOrderId");
+            int iReservationsLineId = dicArgs.ContainsKey("iReservationsLineId") ? iArg32(dicArgs, "iReservationsLineId") : 0;
+            eResPaidMark_WhatChanged_t eResPaidMark_WhatChanged = eArg(dicArgs, "eResPaidMark_WhatChanged", eResPaidMark_WhatChanged_t.General);
+            CPaidProcs PaidProcs = new CPaidProcs(DBInterface);
+            Out.WriteLine(PaidProcs.Upd_Paid_Marks(iArg16(dicArgs, "iInvoiceItemId"), iItemId, iOrderId, eResPaidMark_WhatChanged, iReservationsLineId));
+            foreach (DataRow dr in DBInterface.dsResHeader(iItemId, iOrderId, 0).Tables[0].Rows)
+            {
+                short iLineType = Convert.ToInt16(dr["iLineType"]);
+                Out.WriteLine("order\tiOrderId=" + iOrderId + "\tbPaid=" + dr["bPaid"]);
+                foreach (DataRow drLine in DBInterface.dsResLines(iItemId, iOrderId, iLineType).Tables[0].Rows)
+                {
+                    Out.WriteLine("room\tiLineId=" + drLine["iReservationsLineId"] + "\tiResLineId=" + drLine["iResLineId"] + "\tbPaid=" + drLine["bPaid"]);
+                }
+                foreach (DataRow drAdd in DBInterface.dsAdds(iItemId, iOrderId, iLineType).Tables[0].Rows)
+                {
+                    Out.WriteLine("extra\tiLineId=" + drAdd["iAddsLineId"] + "\tiResLineId=" + drAdd["iResLineId"] + "\tbPaid=" + drAdd["bPaid"]);
+                }
+            }
+        }
+
+        private static void Paid(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            int iOrderId = iArg32(dicArgs, "iOrderId");
+            CPaidProcs PaidProcs = new CPaidProcs(DBInterface);
+            WriteTable(PaidProcs.dsPaidPerOrder(iItemId, iOrderId).Tables[0], Out);
+            WriteTable(PaidProcs.dsReservationAmount_ToPay(iItemId, iOrderId).Tables[0], Out);
+            WriteTable(PaidProcs.dsPaidPerOrderByLine(iArg16(dicArgs, "iInvoiceItemId"), iItemId, iOrderId).Tables[0], Out);
+        }
+
+        private static void SetRoomStatus(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            GeneralResponse oResult = new RoomStatus(DBInterface).SetRoomStatus(iArg16(dicArgs, "iItemId"), eArg(dicArgs, "eOrderType", eOrderLineType_t.UNKNOWN),
+                dicArgs.ContainsKey("iOrderId") ? iArg32(dicArgs, "iOrderId") : 0, iArg16(dicArgs, "iResLineId", 0),
+                dicArgs.ContainsKey("iReservationLineId") ? iArg32(dicArgs, "iReservationLineId") : 0, iArg16(dicArgs, "iRoomStatus"),
+                bArg(dicArgs, "bHistory", false), iArg16(dicArgs, "iUpdateBy", 0));
+            Out.WriteLine(JsonConvert.SerializeObject(oResult));
+        }
+
+        private static void ReceptionStatus(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            short iItemId = iArg16(dicArgs, "iItemId");
+            int iReservationsLineId = iArg32(dicArgs, "iReservationsLineId");
+            eRoomReceptionStatus_t eRoomReceptionStatus = eArg(dicArgs, "eRoomReceptionStatus", eRoomReceptionStatus_t.RecIn_Customer_noSmoke);
+            Out.WriteLine(new RoomStatus(DBInterface).SetRoomReceptionStatus(iItemId, iReservationsLineId, eRoomReceptionStatus));
+            WriteTable(DBInterface.dsRoomReceptionInfo(iItemId).Tables[0], Out);
         }
     }
 }
