@@ -688,22 +688,6 @@ CREATE TABLE IF NOT EXISTS "tblOrderBills" (
     PRIMARY KEY ("iItemId", "iLineId")
 );
 
--- What was paid against an order (invoice or receipt lines), kept here until the invoice tables
--- serve it; a line with no iReservationsLineId is paid against the whole order.
-CREATE TABLE IF NOT EXISTS "tblRoomsPaid" (
-    "iInvoiceItemId" smallint NOT NULL,
-    "iLineId" integer NOT NULL,
-    "iItemId" smallint NOT NULL,
-    "iOrderId" integer NOT NULL,
-    "iReservationsLineId" integer,
-    "iInvLineType" smallint NOT NULL DEFAULT 1,
-    "iSectionNumber" smallint NOT NULL DEFAULT 1,
-    "iRefLineId" integer NOT NULL DEFAULT 0,
-    "cInvoices" numeric(18,4) NOT NULL DEFAULT 0,
-    "iCurrency" smallint NOT NULL DEFAULT 0,
-    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 1,
-    PRIMARY KEY ("iInvoiceItemId", "iLineId")
-);
 
 CREATE TABLE IF NOT EXISTS "tblCountries" (
     "iItemId" smallint NOT NULL,

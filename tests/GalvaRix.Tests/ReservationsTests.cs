@@ -129,8 +129,8 @@ namespace GalvaRix.Tests
         public void PaidViewListsEachRoomWithItsExtrasDepositAndBalance()
         {
             Hotel(5);
-            _Db.Sql(@"INSERT INTO ""tblRoomsPaid"" (""iInvoiceItemId"",""iLineId"",""iItemId"",""iOrderId"",""iReservationsLineId"",""cInvoices"",""iCurrency"")
-                VALUES (5,1,5,101,1,500,1),(5,2,5,101,NULL,100,1);");
+            _Db.Sql(@"INSERT INTO ""tblInvoiceHeader"" (""iItemId"",""iInvoiceInternalKey"",""iResItemId"",""iOrderId"",""iCurrency"") VALUES (5,1,5,101,1);
+                INSERT INTO ""tblInvoiceLines"" (""iItemId"",""iInvoiceInternalKey"",""iLineId"",""iRefType"",""iRefId"",""cLineAmount"") VALUES (5,1,1,1,1,500),(5,1,2,7,101,100);");
             XElement Order = Form(5, 101, "bShowPaid=True").Element("Order");
             XElement[] aRooms = Order.Elements("SubItem").ToArray();
             Assert.Equal(new[] { "Double - R101, 01/03/2026 - 04/03/2026|" + N(1500), "3 Nights|-999", "Adults: 2, Childs: 1|-999", "Dana Levi|-999",

@@ -21,8 +21,8 @@ namespace EZCommon
                     L.""dtStart"", L.""dtEnd"", L.""sCheckInTime"", L.""sCheckOutTime"", L.""iPackageId"", L.""iBoardBase"",
                     L.""bBlock"", L.""bPaid"", L.""bCoupon"", L.""iFlag"", L.""iResLineId"", L.""iRoomId"", L.""iClientId"",
                     L.""sRemark"", L.""sOperationRemark"", L.""iRoomStatus"",
-                    (SELECT COALESCE(SUM(P.""cInvoices""), 0) FROM ""tblRoomsPaid"" P WHERE P.""iItemId"" = L.""iItemId""
-                        AND P.""iReservationsLineId"" = L.""iReservationsLineId"" AND P.""iSectionNumber"" = 1) AS ""cPaid""
+                    (SELECT COALESCE(SUM(" + sSignedLineAmount + @"), 0) " + sOrderInvoiceLines + @"
+                        AND IH.""iResItemId"" = L.""iItemId"" AND IL.""iRefType"" = 1 AND IL.""iRefId"" = L.""iReservationsLineId"") AS ""cPaid""
                 FROM ""tblResLines"" L
                 LEFT JOIN ""tblSubItems"" S ON S.""iItemId"" = L.""iItemId"" AND S.""iSubItemId"" = L.""iSubItemId""
                 WHERE L.""iItemId"" = @iItemId AND L.""iOrderId"" = @iOrderId AND L.""iLineType"" = @iLineType
@@ -71,8 +71,8 @@ namespace EZCommon
                     A.""bCoupon"", A.""iCouponItemId"", A.""iCouponId"", A.""sCouponNo"", COALESCE(E.""bIsActivity"", false) AS ""bIsActivity"",
                     COALESCE(E.""bTiming"", false) AS ""bTiming"", A.""bIsPackageHeader"", A.""iPackageId"", A.""iPackageParentLineId"",
                     A.""bBonPrinted"", COALESCE(E.""bTuristNoVat"", false) AS ""bTuristNoVat"", A.""iPriceCategory"",
-                    (SELECT COALESCE(SUM(P.""cInvoices""), 0) FROM ""tblRoomsPaid"" P WHERE P.""iItemId"" = A.""iItemId""
-                        AND P.""iSectionNumber"" = 2 AND P.""iRefLineId"" = A.""iAddsLineId"") AS ""cPaid""
+                    (SELECT COALESCE(SUM(" + sSignedLineAmount + @"), 0) " + sOrderInvoiceLines + @"
+                        AND IH.""iResItemId"" = A.""iItemId"" AND IL.""iRefType"" = 2 AND IL.""iRefId"" = A.""iAddsLineId"") AS ""cPaid""
                 FROM ""tblAdds"" A
                 LEFT JOIN ""tblExtras"" E ON E.""iItemId"" = A.""iItemId"" AND E.""iExtraId"" = A.""iExtraId""
                 LEFT JOIN ""tblResLines"" L ON L.""iItemId"" = A.""iItemId"" AND L.""iReservationsLineId"" = A.""iReservationsLineId""
@@ -152,36 +152,41 @@ namespace EZCommon
                 "@iItemId", iItemId, "@iReservationsLineId", iReservationsLineId);
         }
 
+        private const string sOrderInvoiceLines = @"FROM ""tblInvoiceLines"" IL
+                JOIN ""tblInvoiceHeader"" IH ON IH.""iItemId"" = IL.""iItemId"" AND IH.""iInvoiceInternalKey"" = IL.""iInvoiceInternalKey""
+                WHERE IH.""iInvoiceType"" < 6 ";
+
+        private const string sSignedLineAmount = @"CASE WHEN IH.""iInvoiceType"" = 3 THEN -IL.""cLineAmount"" ELSE IL.""cLineAmount"" END";
+
         public DataSet dsRoomsPaid(short iInvoiceItemId, short iItemId, int iOrderId)
         {
-            return dsFill(@"SELECT ""iLineId"", ""iReservationsLineId"", ""cInvoices"", ""iCurrency"", ""cExchangeRate"",
-                    0 AS ""bCoupon"", 0 AS ""bMarkUsed""
-                FROM ""tblRoomsPaid""
-                WHERE ""iInvoiceItemId"" = @iInvoiceItemId AND ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId
-                ORDER BY ""iLineId""",
+            return dsFill(@"SELECT IL.""iInvoiceInternalKey"" * 1000 + IL.""iLineId"" AS ""iLineId"",
+                    CASE WHEN IL.""iRefType"" = 1 THEN IL.""iRefId"" END AS ""iReservationsLineId"", " + sSignedLineAmount + @" AS ""cInvoices"",
+                    IH.""iCurrency"", IH.""cExchangeRate"", 0 AS ""bCoupon"", 0 AS ""bMarkUsed"" " + sOrderInvoiceLines + @"
+                  AND IH.""iItemId"" = @iInvoiceItemId AND IH.""iResItemId"" = @iItemId AND IH.""iOrderId"" = @iOrderId
+                ORDER BY 1",
                 "@iInvoiceItemId", iInvoiceItemId, "@iItemId", iItemId, "@iOrderId", iOrderId);
         }
 
         public DataSet dsOrder_InvoiceLines(short iInvoiceItemId, short iItemId, int iOrderId, int iInvLineType, short iSectionNumber, int iLineId)
         {
-            return dsFill(@"SELECT ""iLineId"" FROM ""tblRoomsPaid""
-                WHERE ""iInvoiceItemId"" = @iInvoiceItemId AND ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId
-                  AND ""iInvLineType"" = @iInvLineType AND ""iSectionNumber"" = @iSectionNumber AND ""iRefLineId"" = @iLineId",
-                "@iInvoiceItemId", iInvoiceItemId, "@iItemId", iItemId, "@iOrderId", iOrderId,
-                "@iInvLineType", (short)iInvLineType, "@iSectionNumber", iSectionNumber, "@iLineId", iLineId);
+            return dsFill(@"SELECT IL.""iInvoiceInternalKey"" * 1000 + IL.""iLineId"" AS ""iLineId"" " + sOrderInvoiceLines + @"
+                  AND IH.""iItemId"" = @iInvoiceItemId AND IH.""iResItemId"" = @iItemId AND IH.""iOrderId"" = @iOrderId
+                  AND IL.""iRefType"" = CASE WHEN @iSectionNumber = 1 THEN 1 ELSE 2 END AND IL.""iRefId"" = @iLineId",
+                "@iInvoiceItemId", iInvoiceItemId, "@iItemId", iItemId, "@iOrderId", iOrderId, "@iSectionNumber", iSectionNumber, "@iLineId", iLineId);
         }
 
         public decimal cPaidSoFar(short iItemId, int iOrderId, int iReservationsLineId)
         {
-            return Convert.ToDecimal(oScalar(@"SELECT COALESCE(SUM(""cInvoices""), 0) FROM ""tblRoomsPaid""
-                WHERE ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId AND ""iReservationsLineId"" = @iReservationsLineId",
+            return Convert.ToDecimal(oScalar(@"SELECT COALESCE(SUM(" + sSignedLineAmount + @"), 0) " + sOrderInvoiceLines + @"
+                  AND IH.""iResItemId"" = @iItemId AND IH.""iOrderId"" = @iOrderId AND IL.""iRefType"" = 1 AND IL.""iRefId"" = @iReservationsLineId",
                 "@iItemId", iItemId, "@iOrderId", iOrderId, "@iReservationsLineId", iReservationsLineId));
         }
 
         public decimal cPaidSoFar(short iItemId, int iOrderId)
         {
-            return Convert.ToDecimal(oScalar(@"SELECT COALESCE(SUM(""cInvoices""), 0) FROM ""tblRoomsPaid""
-                WHERE ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId",
+            return Convert.ToDecimal(oScalar(@"SELECT COALESCE(SUM(" + sSignedLineAmount + @"), 0) " + sOrderInvoiceLines + @"
+                  AND IH.""iResItemId"" = @iItemId AND IH.""iOrderId"" = @iOrderId",
                 "@iItemId", iItemId, "@iOrderId", iOrderId));
         }
 
