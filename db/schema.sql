@@ -549,6 +549,9 @@ CREATE TABLE IF NOT EXISTS "tblBarcodes" (
     "iRoomId" smallint NOT NULL DEFAULT 0,
     "sInternalBarcode" text NOT NULL DEFAULT '',
     "iSalesSegment" smallint NOT NULL DEFAULT 0,
+    "sBarcode" text NOT NULL DEFAULT '',
+    "sBarcode2" text NOT NULL DEFAULT '',
+    "sProfitCenter" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iItemType", "iItemInternalKey", "iRoomId")
 );
 
@@ -636,4 +639,37 @@ CREATE TABLE IF NOT EXISTS "tblInvoiceLines" (
     "cLineAmount_NoVat" numeric(18,4) NOT NULL DEFAULT 0,
     "iAttribution" integer NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
+);
+
+-- bookkeeping exports: the tenders of a document (iTenderId 1 cash, 2 cheque, 3 credit card, 4 bank transfer;
+-- sDetails ';'-separated: card type;..;payments;first payment;other payments;card number, or cheque no;bank;branch;account;due date)
+-- with iLineId numbering the tender lines of the invoicing item, and the bank deposits of tender lines
+CREATE TABLE IF NOT EXISTS "tblInvoiceTender" (
+    "iItemId" smallint NOT NULL,
+    "iInvoiceInternalKey" integer NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iTenderId" smallint NOT NULL DEFAULT 1,
+    "sDetails" text NOT NULL DEFAULT '',
+    "iCurrency" smallint NOT NULL DEFAULT 0,
+    "cExchangeRate" numeric(18,4) NOT NULL DEFAULT 1,
+    "cAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cLineAmount" numeric(18,4) NOT NULL DEFAULT 0,
+    "cNikuyMasBamakorPercent" numeric(18,4) NOT NULL DEFAULT 0,
+    "dtValue" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblDeposits" (
+    "iItemId" smallint NOT NULL,
+    "iDepositId" integer NOT NULL,
+    "dtDate" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iDepositId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblDepositsLines" (
+    "iItemId" smallint NOT NULL,
+    "iDepositId" integer NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iInvoiceTenderLineId" integer NOT NULL,
+    PRIMARY KEY ("iItemId", "iDepositId", "iLineId")
 );

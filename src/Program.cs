@@ -155,6 +155,9 @@ namespace GalvaRix
                     case "revenue-compare":
                         RevenueCompare(DBInterface, dicArgs, Out);
                         break;
+                    case "export":
+                        Export(DBInterface, dicArgs, Out);
+                        break;
                     default:
                         throw new UsageException("unknown command " + args[0]);
                 }
@@ -1056,6 +1059,78 @@ namespace GalvaRix
             DataSet dsRpt_prev = new RptRevenueByInv(DBInterface, eLang).dsLines(iInvoiceItemId, dtArg(dicArgs, "dtPrevStart"), dtArg(dicArgs, "dtPrevEnd"),
                 eIncludeCouponsAndMimushim, bIncSalesSegment, iCashRegNo, a_iResItemId, a_iExtraId);
             WriteTable(CStat2.dsMergeForComparingPeriods_RevenueByInv2(dsRpt, dsRpt_prev).Tables[0], Out);
+        }
+
+        private static void Export(BCDBInterface DBInterface, Dictionary<string, string> dicArgs, TextWriter Out)
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            short iInvoiceItemId = iArg16(dicArgs, "iInvoiceItemId");
+            int iLastDepositExport_DepositId = dicArgs.ContainsKey("iLastDepositExport_DepositId") ? iArg32(dicArgs, "iLastDepositExport_DepositId") : 0;
+            bool bLines = bArg(dicArgs, "lines", false);
+            string sDirPath = bLines ? "" : Path.GetFullPath(sArg(dicArgs, "sDirPath"));
+            HashExport.CBookKeepingExportParams Params = new HashExport.CBookKeepingExportParams(DBInterface, iInvoiceItemId);
+            Params.InitParams();
+            Params.eBookKeeperSoftware = eArg(dicArgs, "eBookKeeperSoftware", Params.eBookKeeperSoftware);
+            HashExport.BCBookKeepingExport Export;
+            switch (Params.eBookKeeperSoftware)
+            {
+                case HashExport.eBookKeeperSoftware_t.Zoom:
+                    Export = new HashExport.CZoom();
+                    break;
+                case HashExport.eBookKeeperSoftware_t.BosaNova:
+                    Export = new HashExport.CBosaNova();
+                    break;
+                case HashExport.eBookKeeperSoftware_t.One:
+                    Export = new HashExport.COne();
+                    break;
+                case HashExport.eBookKeeperSoftware_t.NextERP:
+                    Params.sFileName = Path.Combine(sDirPath, "NextERP.txt");
+                    Export = new HashExport.CNextERP();
+                    break;
+                case HashExport.eBookKeeperSoftware_t.Hahsvshevet_Dos:
+                    Params.bHashDos = Params.bMOVEIN_DOsEncoding = Params.bHESHIN_DOsEncoding = true;
+                    Params.MOVEIN_Encoding = Params.HESHIN_Encoding = Encoding.GetEncoding("DOS-862");
+                    Export = new HashExport.CHashavshevet();
+                    break;
+                default:
+                    Export = new HashExport.CHashavshevet();
+                    break;
+            }
+            if (dicArgs.ContainsKey("dtStart"))
+            {
+                Export.StartParams(iInvoiceItemId, dtArg(dicArgs, "dtStart"), dtArg(dicArgs, "dtEnd"), iLastDepositExport_DepositId, DBInterface, Params);
+            }
+            else
+            {
+                Export.StartParams(iInvoiceItemId, iArg32(dicArgs, "iLastHashExport_InvoiceInternalKey"), iArg32(dicArgs, "iMax_InvoiceInternalKey"),
+                    iLastDepositExport_DepositId, DBInterface, Params);
+            }
+            string sErrMsg = "";
+            if (!Export.Fill(ref sErrMsg))
+            {
+                throw new Exception("the export failed: " + sErrMsg);
+            }
+            if (bLines)
+            {
+                foreach (string sLine in Export.FileLines())
+                {
+                    Out.WriteLine(sLine);
+                }
+                return;
+            }
+            Directory.CreateDirectory(sDirPath);
+            Dictionary<string, long> dicBefore = Directory.GetFiles(sDirPath).ToDictionary(sPath => sPath, sPath => new FileInfo(sPath).Length);
+            if (!Export.WriteToFile(sDirPath))
+            {
+                throw new Exception("writing the export files failed");
+            }
+            foreach (string sPath in Directory.GetFiles(sDirPath).OrderBy(sPath => sPath))
+            {
+                if (!dicBefore.ContainsKey(sPath) || dicBefore[sPath] != new FileInfo(sPath).Length)
+                {
+                    Out.WriteLine(sPath);
+                }
+            }
         }
     }
 }

@@ -74,7 +74,7 @@ namespace GalvaRix.HashExport
             }
             if (!Directory.Exists(sDirPath))
             {
-                sDirPath = "C:\\Hash";
+                sDirPath = Path.Combine(Path.GetPathRoot(Environment.CurrentDirectory), "Hash");
             }
             if (!Directory.Exists(sDirPath))
             {
@@ -87,7 +87,7 @@ namespace GalvaRix.HashExport
                 }
             }
 
-            string sPath = sDirPath + "\\LRec256.txt";
+            string sPath = Path.Combine(sDirPath, "LRec256.txt");
             try
             {
                 Encoding enc = Encoding.GetEncoding(_Params.sEncoding);
@@ -205,7 +205,7 @@ namespace GalvaRix.HashExport
 
                     sFilter += " and iInvoiceInternalKey = " + drv["iInvoiceInternalKey"].ToString();
                     
-                    _dvLines.RowFilter = sFilter;
+                    DataView _dvLines = base._dvLines; _dvLines.RowFilter = sFilter;
 
                     sFilter = "iInvoiceType < 6 and iHPIndex = " + _Params.iHPIndex.ToString();
                     if (_Params.bIgnoreReciepts)
@@ -215,7 +215,7 @@ namespace GalvaRix.HashExport
 
 
                     sFilter += " and iInvoiceInternalKey = " + drv["iInvoiceInternalKey"].ToString();
-                    _dvTender.RowFilter = sFilter;
+                    DataView _dvTender = base._dvTender; _dvTender.RowFilter = sFilter;
 
                     short iCurrencyInvoice = 0;
                     decimal cExchangeRateInvoice = 1;

@@ -5,7 +5,6 @@ using System.Data;
 using System.Text;
 using System.IO;
 using System.Collections;
-using GalvaRix.DBInterface;
 
 namespace GalvaRix.HashExport
 {
@@ -89,7 +88,7 @@ namespace GalvaRix.HashExport
                 {
                     try
                     {
-                        using (StreamWriter swrt = new StreamWriter(sDirPath + @"\MOVEIN." + (_Params.bHashDos ? "DAT" : "DOC"), true, _Params.MOVEIN_Encoding))
+                        using (StreamWriter swrt = new StreamWriter(Path.Combine(sDirPath, "MOVEIN." + (_Params.bHashDos ? "DAT" : "DOC")), true, _Params.MOVEIN_Encoding))
                         {
                             for (int i = 0; bRet && i < lstLines.Count; i++)
                             {
@@ -125,7 +124,7 @@ namespace GalvaRix.HashExport
                 {
                     try
                     {
-                        using (StreamWriter swrt = new StreamWriter(sDirPath + @"\MOVEIN." + (_Params.bHashDos ? "CSV" : "CSV"), true, Encoding.GetEncoding("ISO-8859-8-I")))
+                        using (StreamWriter swrt = new StreamWriter(Path.Combine(sDirPath, "MOVEIN." + (_Params.bHashDos ? "CSV" : "CSV")), true, Encoding.GetEncoding("ISO-8859-8-I")))
                         {
                             try
                             {
@@ -170,7 +169,7 @@ namespace GalvaRix.HashExport
                 {
                     try
                     {
-                        using (StreamWriter swrt = new StreamWriter(sDirPath + @"\MOVEINY." + (_Params.bHashDos ? "CSV" : "CSV"), true, Encoding.GetEncoding("ISO-8859-8-I")))
+                        using (StreamWriter swrt = new StreamWriter(Path.Combine(sDirPath, "MOVEINY." + (_Params.bHashDos ? "CSV" : "CSV")), true, Encoding.GetEncoding("ISO-8859-8-I")))
                         {
                             try
                             {
@@ -256,7 +255,7 @@ namespace GalvaRix.HashExport
 
                     try
                     {
-                        using (StreamWriter swrt = new StreamWriter(sDirPath + @"\MOVEINX." + (_Params.bHashDos ? "CSV" : "CSV"), true, _Params.MOVEIN_Encoding))
+                        using (StreamWriter swrt = new StreamWriter(Path.Combine(sDirPath, "MOVEINX." + (_Params.bHashDos ? "CSV" : "CSV")), true, _Params.MOVEIN_Encoding))
                         {
                             try
                             {
@@ -312,7 +311,7 @@ namespace GalvaRix.HashExport
                         sSortCode2 = _DBInterface.GetParam(_iInvoiceItemId, "sHashSortCode_1");
                         if (sSortCode2 == null) sSortCode2 = "";
                         if (sSortCode2.Length == 0) sSortCode2 = "130";
-                        _Params.sFileName = sDirPath + @"\HESHIN.DAT";
+                        _Params.sFileName = Path.Combine(sDirPath, "HESHIN.DAT");
                         string sSortCode;
                         DataView dv = dvClients;
 
@@ -806,7 +805,7 @@ namespace GalvaRix.HashExport
                     if (eMoveIn_LineType == eMoveIn_LineType_t.BantDeposit) { ln.dtRef1 = Convert.ToDateTime(dr["dtDate"]); }
                     else { ln.dtRef1 = _Params.bTreatdtValueAsdtDoc ? Convert.ToDateTime(_drHeader[index]["dtValue"]) : Convert.ToDateTime(_drHeader[index]["dtCreated"]); }
                 }
-                try { ln.dtValue = Convert.ToDateTime(eMoveIn_LineType == eMoveIn_LineType_t.BantDeposit ? dr["dtDate"] : _drHeader[index]["dtValue"]); }
+                try { ln.dtValue = Convert.ToDateTime(eMoveIn_LineType == eMoveIn_LineType_t.BantDeposit ? dr["dtDate"] : (eMoveIn_LineType == eMoveIn_LineType_t.Reciept ? dr["dtValue"] : _drHeader[index]["dtValue"])); }
                 catch { ln.dtValue = Convert.ToDateTime(_drHeader[index]["dtCreated"]); }
                 ln.iCurrency = Convert.ToInt16(dr["iCurrency"]);
 

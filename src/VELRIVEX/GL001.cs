@@ -1,4 +1,3 @@
-using GalvaRix.BaseEZController;
 using EZCommon;
 using System;
 

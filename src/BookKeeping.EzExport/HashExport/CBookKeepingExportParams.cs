@@ -54,6 +54,7 @@ namespace GalvaRix.HashExport
         public bool bExportClientsList;
         public eBookKeeperSoftware_t eBookKeeperSoftware = eBookKeeperSoftware_t.Hahsvshevet;
         public bool bDorvabex = false;
+        public bool bArdani;
 
 
         public System.Text.Encoding MOVEIN_Encoding;

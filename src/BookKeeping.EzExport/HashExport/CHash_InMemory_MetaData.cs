@@ -60,6 +60,7 @@ namespace GalvaRix.HashExport
                             if (!bAddXExistsButItemTavlatMaamadEsko)
                             {
                                 decimal cLineAmount = Convert.ToDecimal(dsRow["cLineAmount"]);
+                                decimal cLineAmount_NoVat = Convert.ToDecimal(dsRow["cLineAmount_NoVat"]), cAmount = Convert.ToDecimal(dsRow["IL_cAmount"]);
                                 decimal cSumOfAllSplits = 0;
 
                                 for (int i = 0; i < dvPackageSons.Count; i++)
@@ -72,7 +73,7 @@ namespace GalvaRix.HashExport
                                         PortionOfLine = Math.Round(PortionOfLine, 2);
                                         cSumOfAllSplits += PortionOfLine;
 
-                                        dsRow["cLineAmount"] = PortionOfLine;
+                                        SetPortion(dsRow, PortionOfLine, cLineAmount, cLineAmount_NoVat, cAmount);
                                         dsRow["iItemInternalKey"] = dvPackageSons[i]["iExtraId"];
                                         exp = Extras.GetExtraBy_iExtraId(Convert.ToInt16(dvPackageSons[i]["iExtraId"]));
                                         dsRow["sLineDesc"] = exp.sDesc;
@@ -83,7 +84,7 @@ namespace GalvaRix.HashExport
                                         decimal PortionOfLine = cLineAmount - cSumOfAllSplits;
                                         DataRow dr = ds.Tables[0].NewRow();
                                         dr.ItemArray = dsRow.ItemArray;
-                                        dr["cLineAmount"] = PortionOfLine;
+                                        SetPortion(dr, PortionOfLine, cLineAmount, cLineAmount_NoVat, cAmount);
                                         dr["iItemInternalKey"] = dvPackageSons[i]["iExtraId"];
                                         exp = Extras.GetExtraBy_iExtraId(Convert.ToInt16(dvPackageSons[i]["iExtraId"]));
                                         dr["sLineDesc"] = exp.sDesc;
@@ -99,7 +100,7 @@ namespace GalvaRix.HashExport
 
                                         DataRow dr = ds.Tables[0].NewRow();
                                         dr.ItemArray = dsRow.ItemArray;
-                                        dr["cLineAmount"] = PortionOfLine;
+                                        SetPortion(dr, PortionOfLine, cLineAmount, cLineAmount_NoVat, cAmount);
                                         dr["iItemInternalKey"] = dvPackageSons[i]["iExtraId"];
                                         exp = Extras.GetExtraBy_iExtraId(Convert.ToInt16(dvPackageSons[i]["iExtraId"]));
                                         dr["sLineDesc"] = exp.sDesc;
@@ -121,6 +122,14 @@ namespace GalvaRix.HashExport
                 bRes = false;
             }
             return bRes;
+        }
+
+        private static void SetPortion(DataRow dr, decimal cPortion, decimal cLineAmount, decimal cLineAmount_NoVat, decimal cAmount)
+        {
+            decimal cShare = cLineAmount == 0 ? 0 : cPortion / cLineAmount;
+            dr["cLineAmount"] = cPortion;
+            dr["cLineAmount_NoVat"] = Math.Round(cLineAmount_NoVat * cShare, 2);
+            dr["IL_cAmount"] = Math.Round(cAmount * cShare, 2);
         }
 
         public bool FillUp_DepositDetails(ref DataSet ds)

@@ -19,6 +19,7 @@ namespace GalvaRix.HashExport
                 if (_AccKupa == null) _AccKupa = new GalvaRix.CAccKupa(_DBInterface);
 
                 bRes = InitParams();
+                bSapareateValueDate_OnCCPayments = _Params.bSapareateValueDate_OnCCPayments;
 
                 if (bRes) bRes = FillLines(ref sErrMsg);
             }
@@ -60,7 +61,7 @@ namespace GalvaRix.HashExport
                 }
                 catch { };
             }
-            if (!System.IO.Directory.Exists(sDirPath)) sDirPath = @"C:\Hash";
+            if (!System.IO.Directory.Exists(sDirPath)) sDirPath = System.IO.Path.Combine(System.IO.Path.GetPathRoot(Environment.CurrentDirectory), "Hash");
             if (!System.IO.Directory.Exists(sDirPath))
             {
                 try
@@ -70,7 +71,7 @@ namespace GalvaRix.HashExport
                 catch { }
             }
 
-            string sPath = sDirPath + @"\LOADFNC";
+            string sPath = System.IO.Path.Combine(sDirPath, "LOADFNC");
 
             try
             {

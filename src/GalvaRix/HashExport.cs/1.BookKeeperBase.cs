@@ -16,5 +16,5 @@ namespace GalvaRix.HashExport
         NextERP = 8
     };
 
-    public enum eClientAcc_Mode_t { AllInOneAccount, EachClientGetsAccount, Mix_OnlyMarkedGetsAccount };
+    public enum eClientAcc_Mode_t { AllInOneAccount, EachClientGetsAccount, Mix_OnlyMarkedGetsAccount, NoClientAcc = AllInOneAccount };
 }

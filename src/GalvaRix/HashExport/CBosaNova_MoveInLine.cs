@@ -1,6 +1,5 @@
 using System;
 using EZCommon;
-using EZModel.Data.Sql;
 
 #pragma warning disable CS8600
 #pragma warning disable CS8602

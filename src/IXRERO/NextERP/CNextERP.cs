@@ -1,4 +1,3 @@
-using GalvaRix.BaseEZController;
 using EZCommon;
 using System;
 using System.Collections;
@@ -83,7 +82,7 @@ namespace GalvaRix.HashExport
             }
             if ( !System.IO.Directory.Exists( sDirPath ) )
             {
-                sDirPath = @"C:\Hash";
+                sDirPath = System.IO.Path.Combine(System.IO.Path.GetPathRoot(Environment.CurrentDirectory), "Hash");
             }
             if ( !System.IO.Directory.Exists( sDirPath ) )
             {
@@ -216,7 +215,7 @@ namespace GalvaRix.HashExport
                         Line.iTotalPayments = 1;
 
                         iTenderType = TenderLine.iTenderId;
-                        iTenderCard = 0;
+                        iTenderCard = 0; try { if (iTenderType == 3) iTenderCard = Convert.ToInt16(TenderLine.sDetails.Substring(0, 1)); } catch { iTenderCard = 1; }
                         short iPaymentsCount = 1;
                         string[] lst = null;
 

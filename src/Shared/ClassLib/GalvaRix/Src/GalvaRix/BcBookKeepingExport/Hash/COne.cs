@@ -90,7 +90,7 @@ namespace GalvaRix.HashExport
 
             if (!Directory.Exists(sDirPath))
             {
-                sDirPath = "C:\\Hash";
+                sDirPath = Path.Combine(Path.GetPathRoot(Environment.CurrentDirectory), "Hash");
             }
 
             if (!Directory.Exists(sDirPath))
@@ -104,7 +104,7 @@ namespace GalvaRix.HashExport
                 }
             }
 
-            string sFileName = sDirPath + "\\KALTA212.txt";
+            string sFileName = Path.Combine(sDirPath, "KALTA212.txt");
 
             int iInv_l = 0;
             int iCurrInv = 0;

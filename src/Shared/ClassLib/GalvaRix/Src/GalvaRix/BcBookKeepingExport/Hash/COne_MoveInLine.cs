@@ -3,7 +3,6 @@ namespace GalvaRix.HashExport
     using System;
     using System.Data.SqlClient;
 
-    using GalvaRix.BcBookKeepingExport.Hash;
 
     internal class COne_MoveInLine : BCBookKeepingExport_MoveInLine
     {
@@ -85,6 +84,11 @@ namespace GalvaRix.HashExport
             this.iQty = Source.iQty;
             this.sVatCode = Source.sVatCode;
             this.sYaadTamhiri = Source.sYaadTamhiri;
+        }
+
+        public override string ToString()
+        {
+            return this.ToString(this.iLineIndex);
         }
 
         public string ToString(int iInvIndex)

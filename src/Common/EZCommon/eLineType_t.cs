@@ -1,0 +1,6 @@
+namespace EZCommon
+{
+    public enum eLineType_t
+    {
+    }
+}

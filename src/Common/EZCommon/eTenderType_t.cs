@@ -1,0 +1,7 @@
+namespace EZCommon
+{
+    public enum eTenderType_t
+    {
+        CreditCard = 3
+    }
+}

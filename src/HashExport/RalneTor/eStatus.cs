@@ -1,0 +1,7 @@
+namespace GalvaRix
+{
+    public enum eStatus
+    {
+        enNew = 0
+    }
+}
