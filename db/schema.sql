@@ -575,6 +575,9 @@ CREATE TABLE IF NOT EXISTS "tblBarcodes" (
     "iRoomId" smallint NOT NULL DEFAULT 0,
     "sInternalBarcode" text NOT NULL DEFAULT '',
     "iSalesSegment" smallint NOT NULL DEFAULT 0,
+    "sBarcode" text NOT NULL DEFAULT '',
+    "sBarcode2" text NOT NULL DEFAULT '',
+    "sProfitCenter" text NOT NULL DEFAULT '',
     PRIMARY KEY ("iItemId", "iItemType", "iItemInternalKey", "iRoomId")
 );
 
@@ -688,7 +691,6 @@ CREATE TABLE IF NOT EXISTS "tblOrderBills" (
     PRIMARY KEY ("iItemId", "iLineId")
 );
 
-
 CREATE TABLE IF NOT EXISTS "tblCountries" (
     "iItemId" smallint NOT NULL,
     "iCountryId" integer NOT NULL,
@@ -732,6 +734,9 @@ CREATE TABLE IF NOT EXISTS "tblResTerms" (
 );
 
 -- paid marks and room status: payment lines (tenders) of invoice documents, room status history of reservation lines
+-- bookkeeping exports: the tenders of a document (iTenderId 1 cash, 2 cheque, 3 credit card, 4 bank transfer;
+-- sDetails ';'-separated: card type;..;payments;first payment;other payments;card number, or cheque no;bank;branch;account;due date)
+-- with iLineId numbering the tender lines of the invoicing item, and the bank deposits of tender lines
 CREATE TABLE IF NOT EXISTS "tblInvoiceTender" (
     "iItemId" smallint NOT NULL,
     "iInvoiceInternalKey" integer NOT NULL,
@@ -744,6 +749,7 @@ CREATE TABLE IF NOT EXISTS "tblInvoiceTender" (
     "cAmount" numeric(18,4) NOT NULL DEFAULT 0,
     "cLineAmount" numeric(18,4) NOT NULL DEFAULT 0,
     "dtValue" timestamp NOT NULL DEFAULT now(),
+    "cNikuyMasBamakorPercent" numeric(18,4) NOT NULL DEFAULT 0,
     PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
 );
 
@@ -753,4 +759,19 @@ CREATE TABLE IF NOT EXISTS "tblRoomStatusHistory" (
     "iRoomStatus" smallint NOT NULL,
     "iUpdateBy" smallint NOT NULL DEFAULT 0,
     "dtUpdate" timestamp NOT NULL DEFAULT now()
+);
+
+CREATE TABLE IF NOT EXISTS "tblDeposits" (
+    "iItemId" smallint NOT NULL,
+    "iDepositId" integer NOT NULL,
+    "dtDate" timestamp NOT NULL DEFAULT now(),
+    PRIMARY KEY ("iItemId", "iDepositId")
+);
+
+CREATE TABLE IF NOT EXISTS "tblDepositsLines" (
+    "iItemId" smallint NOT NULL,
+    "iDepositId" integer NOT NULL,
+    "iLineId" integer NOT NULL,
+    "iInvoiceTenderLineId" integer NOT NULL,
+    PRIMARY KEY ("iItemId", "iDepositId", "iLineId")
 );
