@@ -200,9 +200,6 @@ CREATE TABLE IF NOT EXISTS "tblClients" (
     PRIMARY KEY ("iItemId", "iClientId")
 );
 
--- housekeeping: rooms, cleaning types and times, cleaners, cleaning lines, reception marks
--- dining room
--- statistics: income report
 CREATE TABLE IF NOT EXISTS "tblRooms" (
     "iItemId" smallint NOT NULL,
     "iRoomId" smallint NOT NULL,
@@ -237,7 +234,6 @@ CREATE TABLE IF NOT EXISTS "tblResNightPrice" (
     PRIMARY KEY ("iItemId", "iReservationsLineId", "iNightIndex")
 );
 
--- activities (with the cleaning of an activity's area)
 CREATE TABLE IF NOT EXISTS "tblActivitiesTypes" (
     "iItemId" smallint NOT NULL,
     "iActivityId" integer NOT NULL,
@@ -401,7 +397,6 @@ CREATE TABLE IF NOT EXISTS "tblExtras" (
     PRIMARY KEY ("iItemId", "iExtraId")
 );
 
--- cache
 CREATE TABLE IF NOT EXISTS "tblAdds" (
     "iItemId" smallint NOT NULL,
     "iAddsLineId" integer NOT NULL,
@@ -619,7 +614,7 @@ CREATE TABLE IF NOT EXISTS "tblItemBranches" (
     PRIMARY KEY ("iItemId", "iItemBranchId")
 );
 
--- revenue by invoices: invoice documents (iInvoiceType 0 invoice, 1 receipt, 2 voucher, 3 credit after a cancel,
+-- invoice documents (iInvoiceType 0 invoice, 1 receipt, 2 voucher, 3 credit after a cancel,
 -- 25 cash-register print) and their lines; iRefType 1 room (iItemInternalKey = room type, iRefId = reservation line),
 -- 2 extra (iItemInternalKey = extra, iRefId = adds line), 10 coupon, 11 free extra, 12/13 minibar
 CREATE TABLE IF NOT EXISTS "tblInvoiceHeader" (
@@ -668,8 +663,7 @@ CREATE TABLE IF NOT EXISTS "tblInvoiceLines" (
     PRIMARY KEY ("iItemId", "iInvoiceInternalKey", "iLineId")
 );
 
--- reservations: confirmation form, terms, bills, payments against an order
--- (tblResLinesLines: iRecordType 2 = a monthly payment, iLineId its index; 3 = a coupon on the line)
+-- tblResLinesLines: iRecordType 2 = a monthly payment, iLineId its index; 3 = a coupon on the line
 CREATE TABLE IF NOT EXISTS "tblAddsMonthlyPayments" (
     "iItemId" smallint NOT NULL,
     "iAddsLineId" integer NOT NULL,
@@ -733,8 +727,7 @@ CREATE TABLE IF NOT EXISTS "tblResTerms" (
     PRIMARY KEY ("iItemId", "iLineId")
 );
 
--- paid marks and room status: payment lines (tenders) of invoice documents, room status history of reservation lines
--- bookkeeping exports: the tenders of a document (iTenderId 1 cash, 2 cheque, 3 credit card, 4 bank transfer;
+-- the tenders of a document (iTenderId 1 cash, 2 cheque, 3 credit card, 4 bank transfer;
 -- sDetails ';'-separated: card type;..;payments;first payment;other payments;card number, or cheque no;bank;branch;account;due date)
 -- with iLineId numbering the tender lines of the invoicing item, and the bank deposits of tender lines
 CREATE TABLE IF NOT EXISTS "tblInvoiceTender" (
