@@ -5,18 +5,6 @@ namespace EZCommon
 {
     public partial class BCDBInterface
     {
-        private const string sExportLinesSelect = @"SELECT H.""iItemId"", H.""iInvoiceInternalKey"", H.""iInvoiceId"", H.""iInvoiceType"", H.""iHPIndex"", H.""iResItemId"",
-                    H.""iOrderId"", H.""iBaseDocType"", H.""iBaseDocId"", H.""iClientId"", H.""iSalesSegment"", H.""bClientNoVat"", H.""bPriceWithNoVat"",
-                    H.""iCurrency"", H.""cExchangeRate"", H.""cDiscount"", H.""cAmount"" AS ""IH_cAmount"", H.""dtValue"", H.""dtCreated"",
-                    L.""iLineId"", L.""iRefType"", L.""iRefId"", L.""iRefId2"", L.""iItemInternalKey"", L.""iRefRoomId"", L.""sLineDesc"", L.""iQty"",
-                    L.""cUnitPrice"", L.""cAmount"" AS ""IL_cAmount"", L.""cDiscount"" AS ""IL_cDiscount"", L.""cVat"", L.""cLineAmount"",
-                    L.""cLineAmount_NoVat"", L.""iAttribution""
-                FROM ""tblInvoiceHeader"" H
-                JOIN ""tblInvoiceLines"" L ON L.""iItemId"" = H.""iItemId"" AND L.""iInvoiceInternalKey"" = H.""iInvoiceInternalKey""
-                WHERE H.""iItemId"" = @iInvoiceItemId
-                  AND (@iResItemId = 0 OR H.""iResItemId"" = @iResItemId)
-                  AND (@iExtraId = 0 OR (L.""iRefType"" IN (2, 8, 11, 12, 13) AND L.""iItemInternalKey"" = @iExtraId)) ";
-
         private const string sExportTenderSelect = @"SELECT T.*, H.""iInvoiceType"", H.""iHPIndex""
                 FROM ""tblInvoiceTender"" T
                 JOIN ""tblInvoiceHeader"" H ON H.""iItemId"" = T.""iItemId"" AND H.""iInvoiceInternalKey"" = T.""iInvoiceInternalKey""
@@ -42,13 +30,13 @@ namespace EZCommon
 
         public DataSet dsInvoiceHeaderLines(short iInvoiceItemId, int iFromInvoiceInternalKey, int iToInvoiceInternalKey, short iResItemId, int iExtraId)
         {
-            return dsFill(sExportLinesSelect + @"AND H.""iInvoiceInternalKey"" BETWEEN @iFrom AND @iTo ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
+            return dsFill(sInvoiceHeaderLinesSelect + @"AND H.""iInvoiceInternalKey"" BETWEEN @iFrom AND @iTo ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
                 "@iInvoiceItemId", iInvoiceItemId, "@iFrom", iFromInvoiceInternalKey, "@iTo", iToInvoiceInternalKey, "@iResItemId", iResItemId, "@iExtraId", iExtraId);
         }
 
         public DataSet dsInvoiceHeaderLines_BydtValue(short iInvoiceItemId, DateTime dtStart, DateTime dtEnd, short iResItemId, int iExtraId)
         {
-            return dsFill(sExportLinesSelect + @"AND H.""dtValue""::date BETWEEN @dtStart::date AND @dtEnd::date ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
+            return dsFill(sInvoiceHeaderLinesSelect + @"AND H.""dtValue""::date BETWEEN @dtStart::date AND @dtEnd::date ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
                 "@iInvoiceItemId", iInvoiceItemId, "@dtStart", dtStart, "@dtEnd", dtEnd, "@iResItemId", iResItemId, "@iExtraId", iExtraId);
         }
 

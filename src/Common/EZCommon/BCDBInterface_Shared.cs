@@ -299,9 +299,7 @@ namespace EZCommon
                 "@iItemId", iItemId, "@iJoinType", (short)eJoinType, "@iLeftId", iLeftId, "@iRightId", iRightId);
         }
 
-        public DataSet dsInvoiceHeaderLines(short iInvoiceItemId, DateTime dtStart, DateTime dtEnd, short iResItemId, short iExtraId)
-        {
-            return dsFill(@"SELECT H.""iItemId"", H.""iInvoiceInternalKey"", H.""iInvoiceId"", H.""iInvoiceType"", H.""iHPIndex"", H.""iResItemId"",
+        private const string sInvoiceHeaderLinesSelect = @"SELECT H.""iItemId"", H.""iInvoiceInternalKey"", H.""iInvoiceId"", H.""iInvoiceType"", H.""iHPIndex"", H.""iResItemId"",
                     H.""iOrderId"", H.""iBaseDocType"", H.""iBaseDocId"", H.""iClientId"", H.""iSalesSegment"", H.""bClientNoVat"", H.""bPriceWithNoVat"",
                     H.""iCurrency"", H.""cExchangeRate"", H.""cDiscount"", H.""cAmount"" AS ""IH_cAmount"", H.""dtValue"", H.""dtCreated"",
                     L.""iLineId"", L.""iRefType"", L.""iRefId"", L.""iRefId2"", L.""iItemInternalKey"", L.""iRefRoomId"", L.""sLineDesc"", L.""iQty"",
@@ -309,9 +307,13 @@ namespace EZCommon
                     L.""cLineAmount_NoVat"", L.""iAttribution""
                 FROM ""tblInvoiceHeader"" H
                 JOIN ""tblInvoiceLines"" L ON L.""iItemId"" = H.""iItemId"" AND L.""iInvoiceInternalKey"" = H.""iInvoiceInternalKey""
-                WHERE H.""iItemId"" = @iInvoiceItemId AND H.""dtCreated"" >= @dtStart AND H.""dtCreated"" < @dtEnd
+                WHERE H.""iItemId"" = @iInvoiceItemId
                   AND (@iResItemId = 0 OR H.""iResItemId"" = @iResItemId)
-                  AND (@iExtraId = 0 OR (L.""iRefType"" IN (2, 8, 11, 12, 13) AND L.""iItemInternalKey"" = @iExtraId))
+                  AND (@iExtraId = 0 OR (L.""iRefType"" IN (2, 8, 11, 12, 13) AND L.""iItemInternalKey"" = @iExtraId)) ";
+
+        public DataSet dsInvoiceHeaderLines(short iInvoiceItemId, DateTime dtStart, DateTime dtEnd, short iResItemId, short iExtraId)
+        {
+            return dsFill(sInvoiceHeaderLinesSelect + @"AND H.""dtCreated"" >= @dtStart AND H.""dtCreated"" < @dtEnd
                 ORDER BY H.""iInvoiceInternalKey"", L.""iLineId""",
                 "@iInvoiceItemId", iInvoiceItemId, "@dtStart", dtStart, "@dtEnd", dtEnd, "@iResItemId", iResItemId, "@iExtraId", iExtraId);
         }
