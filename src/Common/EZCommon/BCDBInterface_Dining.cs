@@ -12,7 +12,7 @@ namespace EZCommon
                     L.""iSubItemId"", L.""iReservationsLineId"", L.""iRoomId"", L.""iResLineId"", L.""iBlockSort"",
                     O.""iClientId"" AS ""iO_ClientId"", COALESCE(OC.""sFullName"", '') AS ""sOrderClientName"",
                     L.""iClientId"", COALESCE(LC.""sFullName"", '') AS ""sClientName"",
-                    COALESCE(N.""iBoardBase"", L.""iBoardBase"") AS ""iBoardBase"",
+                    COALESCE(NULLIF(COALESCE(N.""iBoardBase"", L.""iBoardBase""), 0), O.""iBoardBase"") AS ""iBoardBase"",
                     CASE WHEN @bNightly THEN P.""iMeals"" ELSE L.""iMeals"" END AS ""iMeals"",
                     L.""dtStart"", L.""dtEnd"",
                     COALESCE(N.""iAdults"", L.""iAdults"") AS ""iAdults"",
@@ -27,7 +27,7 @@ namespace EZCommon
                     AND N.""iNightIndex"" = @dtNight::date - L.""dtStart""::date
                 LEFT JOIN ""tblRoomMealsPlan"" P ON P.""iItemId"" = L.""iItemId"" AND P.""iReservationsLineId"" = L.""iReservationsLineId""
                     AND P.""iIndex"" = @dtNight::date - L.""dtStart""::date
-                WHERE L.""iItemId"" = @iItemId AND L.""iOrderId"" > 0 AND O.""iStatus"" = 1
+                WHERE L.""iItemId"" = @iItemId AND L.""iOrderId"" > 0 AND O.""iStatus"" = 1 AND L.""iLineStatus"" = 1
                   AND L.""dtStart""::date <= @dtNight::date AND L.""dtEnd""::date >= @dtNight::date
                   AND (NOT @bNightly OR P.""iMeals"" > 0)
                   AND (@iFilterByOrderId = 0 OR L.""iOrderId"" = @iFilterByOrderId)
@@ -50,9 +50,9 @@ namespace EZCommon
                 JOIN ""tblExtras"" E ON E.""iItemId"" = A.""iItemId"" AND E.""iExtraId"" = A.""iExtraId""
                 JOIN ""tblOrders"" O ON O.""iItemId"" = A.""iItemId"" AND O.""iOrderId"" = A.""iOrderId"" AND O.""iLineType"" = A.""iLineType""
                 LEFT JOIN ""tblResLines"" L ON L.""iItemId"" = A.""iItemId"" AND L.""iOrderId"" = A.""iOrderId"" AND L.""iLineType"" = A.""iLineType""
-                    AND L.""iResLineId"" = A.""iResLineId""
+                    AND L.""iResLineId"" = A.""iResLineId"" AND L.""iLineStatus"" = 1
                 LEFT JOIN ""tblAddsMealsTiming"" T ON T.""iItemId"" = A.""iItemId"" AND T.""iAddsLineId"" = A.""iAddsLineId""
-                WHERE A.""iItemId"" = @iItemId AND A.""iOrderId"" > 0 AND O.""iStatus"" = 1 AND E.""iExtraType"" BETWEEN 1 AND 4
+                WHERE A.""iItemId"" = @iItemId AND A.""iOrderId"" > 0 AND O.""iStatus"" = 1 AND A.""iLineStatus"" = 1 AND E.""iExtraType"" BETWEEN 1 AND 4
                   AND (A.""iResLineId"" < 99) = @bRoomExtras
                   AND CASE WHEN @bTiming THEN T.""dtDate""::date = @dt::date
                       ELSE T.""iAddsLineId"" IS NULL AND A.""dtValue""::date = @dt::date END
