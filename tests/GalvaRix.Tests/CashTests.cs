@@ -258,6 +258,14 @@ namespace GalvaRix.Tests
         }
 
         [Fact]
+        public void AnOrderStoredUnderAnotherLineTypeIsNotTheOrderOfLineTypeZero()
+        {
+            _Db.Sql(@"INSERT INTO ""tblOrders"" (""iItemId"",""iOrderId"",""iLineType"",""iStatus"",""iClientId"") VALUES (14,104,5,1,500)");
+            Assert.Equal("0", Field(Lines("cash-orders", "table=Orders", "iItemId=14", "iOrderId=104")[0], "iStatus"));
+            Assert.Equal("500", Field(Lines("cash-orders", "table=Orders", "iItemId=14", "iOrderId=104", "iLineType=5")[0], "iClientId"));
+        }
+
+        [Fact]
         public void ReadsReturnCopies()
         {
             Hotel(14);

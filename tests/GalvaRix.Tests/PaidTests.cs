@@ -29,10 +29,10 @@ namespace GalvaRix.Tests
             _Db.Sql(string.Format(@"
                 INSERT INTO ""tblItems"" (""iItemId"",""iParentItemId"",""iInvoiceItemId"",""sName"") VALUES ({0},{0},{0},'Hotel {0}');
                 INSERT INTO ""tblSubItems"" (""iItemId"",""iSubItemId"",""sName"",""bDorm"") VALUES ({0},1,'Double',false),({0},2,'Dorm',true);
-                INSERT INTO ""tblOrders"" (""iItemId"",""iOrderId"",""iLineType"",""iAgentId"") VALUES ({0},100,1,{1});
-                INSERT INTO ""tblResLines"" (""iItemId"",""iReservationsLineId"",""iOrderId"",""iLineType"",""iSubItemId"",""iRoomId"",""iResLineId"",""dtStart"",""dtEnd"",""cPrice"") VALUES
-                    ({0},1,100,1,1,101,1,'{2}','{3}',1000),({0},2,100,1,1,0,2,'{4}','{5}',600);
-                INSERT INTO ""tblAdds"" (""iItemId"",""iAddsLineId"",""iOrderId"",""iLineType"",""iResLineId"",""iExtraId"",""cAdds"") VALUES ({0},10,100,1,99,5,200);",
+                INSERT INTO ""tblOrders"" (""iItemId"",""iOrderId"",""iAgentId"") VALUES ({0},100,{1});
+                INSERT INTO ""tblResLines"" (""iItemId"",""iReservationsLineId"",""iOrderId"",""iSubItemId"",""iRoomId"",""iResLineId"",""dtStart"",""dtEnd"",""cPrice"") VALUES
+                    ({0},1,100,1,101,1,'{2}','{3}',1000),({0},2,100,1,0,2,'{4}','{5}',600);
+                INSERT INTO ""tblAdds"" (""iItemId"",""iAddsLineId"",""iOrderId"",""iResLineId"",""iExtraId"",""cAdds"") VALUES ({0},10,100,99,5,200);",
                 iItemId, iAgentId, sDay(-1), sDay(1), sDay(5), sDay(7)));
         }
 
@@ -118,7 +118,7 @@ namespace GalvaRix.Tests
         public void ChangesClearTheMarksOfTheRoomTheOrderExtrasOrTheWholeOrder()
         {
             Order(5, 0);
-            _Db.Sql(@"INSERT INTO ""tblAdds"" (""iItemId"",""iAddsLineId"",""iOrderId"",""iLineType"",""iResLineId"",""iReservationsLineId"",""cAdds"",""bPaid"") VALUES (5,11,100,1,1,1,50,true);
+            _Db.Sql(@"INSERT INTO ""tblAdds"" (""iItemId"",""iAddsLineId"",""iOrderId"",""iResLineId"",""iReservationsLineId"",""cAdds"",""bPaid"") VALUES (5,11,100,1,1,50,true);
                 UPDATE ""tblOrders"" SET ""bPaid"" = true WHERE ""iItemId"" = 5; UPDATE ""tblResLines"" SET ""bPaid"" = true WHERE ""iItemId"" = 5;
                 UPDATE ""tblAdds"" SET ""bPaid"" = true WHERE ""iItemId"" = 5;");
             Assert.Equal("True\norder\tiOrderId=100\tbPaid=False\nroom\tiLineId=1\tiResLineId=1\tbPaid=False\nroom\tiLineId=2\tiResLineId=2\tbPaid=True\n" +
@@ -171,8 +171,8 @@ namespace GalvaRix.Tests
         {
             Order(9, 0);
             _Db.Sql(string.Format(@"UPDATE ""tblResLines"" SET ""iRoomId"" = 101 WHERE ""iItemId"" = 9 AND ""iReservationsLineId"" = 2;
-                INSERT INTO ""tblResLines"" (""iItemId"",""iReservationsLineId"",""iOrderId"",""iLineType"",""iSubItemId"",""iRoomId"",""dtStart"",""dtEnd"",""iLineStatus"") VALUES
-                    (9,3,100,1,1,101,'{0}','{1}',1),(9,4,100,1,1,101,'{0}','{1}',0);", sDay(-3), sDay(1)));
+                INSERT INTO ""tblResLines"" (""iItemId"",""iReservationsLineId"",""iOrderId"",""iSubItemId"",""iRoomId"",""dtStart"",""dtEnd"",""iLineStatus"") VALUES
+                    (9,3,100,1,101,'{0}','{1}',1),(9,4,100,1,101,'{0}','{1}',0);", sDay(-3), sDay(1)));
             string sNone = "True\n<NewDataSet />\n";
             Assert.Equal(sNone, _Db.Run("reception-status", "iItemId=9", "iReservationsLineId=2"));
             Assert.Equal(sNone, _Db.Run("reception-status", "iItemId=9", "iReservationsLineId=4"));

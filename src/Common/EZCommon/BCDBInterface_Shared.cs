@@ -182,7 +182,7 @@ namespace EZCommon
 
         public DataSet dsResHeader(short iItemId, int iOrderId, short iLineType)
         {
-            return dsFill(@"SELECT * FROM ""tblOrders"" WHERE ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId AND (@iLineType = 0 OR ""iLineType"" = @iLineType)",
+            return dsFill(@"SELECT * FROM ""tblOrders"" WHERE ""iItemId"" = @iItemId AND ""iOrderId"" = @iOrderId AND ""iLineType"" = @iLineType",
                 "@iItemId", iItemId, "@iOrderId", iOrderId, "@iLineType", iLineType);
         }
 
