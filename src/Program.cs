@@ -19,6 +19,7 @@ namespace GalvaRix
     public class Program
     {
         public const string sDefaultConnectionString = "Host=localhost;Port=5433;Username=postgres;Database=galvarix";
+        private const string sOccupancyFillError = "the occupancy data could not be read";
 
         private class UsageException : Exception
         {
@@ -314,26 +315,39 @@ namespace GalvaRix
             switch (sReport)
             {
                 case "GetXml_ByRoomType":
-                    Rpt.Fill(bGroupByMonth);
+                    Fill(Rpt, bGroupByMonth);
                     Out.WriteLine(Rpt.GetXml_ByRoomType(bGroupByMonth));
                     break;
                 case "GetXml_ByMonth":
-                    Rpt.Fill(true);
+                    Fill(Rpt, true);
                     Out.WriteLine(Rpt.GetXml_ByMonth());
                     break;
                 case "GetXmlDaily":
-                    Rpt.Fill(true);
+                    Fill(Rpt, true);
                     Out.WriteLine(Rpt.GetXmlDaily(iArg32(dicArgs, "iYear"), iArg32(dicArgs, "iMonth")));
                     break;
                 case "GetXml_WeekDays":
-                    Rpt.Fill(bGroupByMonth);
+                    Fill(Rpt, bGroupByMonth);
                     Out.WriteLine(Rpt.GetXml_WeekDays());
                     break;
                 case "dtbl_FillReservationsByMonth":
-                    WriteTable(Rpt.dtbl_FillReservationsByMonth(), Out);
+                    DataTable dtbl = Rpt.dtbl_FillReservationsByMonth();
+                    if (dtbl == null)
+                    {
+                        throw new Exception(sOccupancyFillError);
+                    }
+                    WriteTable(dtbl, Out);
                     break;
                 default:
                     throw new UsageException("report is GetXml_ByRoomType, GetXml_ByMonth, GetXmlDaily, GetXml_WeekDays or dtbl_FillReservationsByMonth");
+            }
+        }
+
+        private static void Fill(COccRpts Rpt, bool bGroupByMonth)
+        {
+            if (!Rpt.Fill(bGroupByMonth))
+            {
+                throw new Exception(sOccupancyFillError);
             }
         }
 
@@ -795,7 +809,7 @@ namespace GalvaRix
                     Out.WriteLine(oExtra.InsUpd());
                     break;
                 case "Delete":
-                    Out.WriteLine(oExtra.Delete());
+                    Out.WriteLine(oExtra.iExtraId > 0 && oExtra.Delete());
                     break;
                 default:
                     throw new UsageException("method is Fill, InsUpd or Delete");

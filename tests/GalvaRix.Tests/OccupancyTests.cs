@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using EZCommon;
 using Xunit;
 
 namespace GalvaRix.Tests
@@ -99,6 +101,20 @@ namespace GalvaRix.Tests
             Assert.Equal("5", (string)Rpt.Element("iTotalNights"));
             Assert.Equal(new[] { "1", "1", "1", "0", "1", "1", "0" }, aDays.Select(e => (string)e.Element("iRooms")));
             Assert.Equal("3", (string)aDays[4].Element("iBeds"));
+        }
+
+        [Fact]
+        public void OccupancyThatCannotReadItsDataFails()
+        {
+            BCDBInterface DBInterface = new BCDBInterface("Host=localhost;Port=1;Username=postgres;Database=galvarix");
+            foreach (string sReport in new[] { "GetXml_ByRoomType", "dtbl_FillReservationsByMonth" })
+            {
+                StringWriter Out = new StringWriter();
+                StringWriter Err = new StringWriter();
+                Assert.Equal(1, Program.Run(DBInterface, new[] { "occupancy", "iItemId=1", "iYear=2026", "iMonth=3", "report=" + sReport }, Out, Err));
+                Assert.Equal("", Out.ToString());
+                Assert.Equal("the occupancy data could not be read", Err.ToString().Trim());
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
+using Npgsql;
 using Xunit;
 
 namespace GalvaRix.Tests
@@ -253,6 +254,19 @@ namespace GalvaRix.Tests
             Assert.Contains("eDebitType=Normal", aFields);
             Assert.Equal("True", _Db.Run("extra", "method=Delete", "iItemId=22", "iExtraId=5").Trim());
             Assert.Contains("bActive=False", _Db.Run("extra", "method=Fill", "iItemId=22", "iExtraId=5").Split('\n').Select(s => s.Trim()));
+        }
+
+        [Fact]
+        public void DeletingAMissingExtraWritesNothing()
+        {
+            _Db.Sql(@"INSERT INTO ""tblExtras"" (""iItemId"",""iExtraId"",""sDesc"") VALUES (23,4,'Old');");
+            Assert.Equal("False", _Db.Run("extra", "method=Delete", "iItemId=23", "iExtraId=99").Trim());
+            Assert.Equal("False", _Db.Run("extra", "method=Delete", "iItemId=23").Trim());
+            using (NpgsqlConnection Connection = new NpgsqlConnection(_Db.sConnectionString))
+            {
+                Connection.Open();
+                Assert.Equal(1L, new NpgsqlCommand(@"SELECT COUNT(*) FROM ""tblExtras"" WHERE ""iItemId"" IN (0, 23)", Connection).ExecuteScalar());
+            }
         }
     }
 }
