@@ -509,6 +509,7 @@ namespace GalvaRix
                     case (int)FormResMode_t.MonthyAirbnb:
                         {
                             eTariffType = eTariffType_t.eMonthlyRent;
+                            bMonthly = true;
                             eResMode = FormResMode_t.Monthly;
                             break;
                         }
@@ -913,6 +914,10 @@ namespace GalvaRix
                                 {
                                     var extra = this._DBInterface.dsExtraInfo(adds.iItemId, adds.iExtraId);
                                     var sDesc = extra.Tables[0].Rows[0]["sDesc_1"].ToString();
+                                    if (!String.IsNullOrEmpty(sDesc))
+                                    {
+                                        adds.sDesc = sDesc;
+                                    }
                                 }
                                 catch { }
                             }
