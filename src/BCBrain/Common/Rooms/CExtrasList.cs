@@ -72,6 +72,7 @@ namespace GalvaRix
         public void Clear()
         {
             dicExtras.Clear();
+            dictBarCode.Clear();
             _dtLastLoad = Convert.ToDateTime("2001-01-01");
         }
 
@@ -243,6 +244,7 @@ namespace GalvaRix
                 if (!bOptimizedLoad)
                 {
                     dicExtras.Clear();
+                    dictBarCode.Clear();
                 }
 
                 ds = _DBInterface.dsExtraInfo(iItemId, a_iExtraId, !bOptimizedLoad ? Convert.ToDateTime("2000-01-01") : _dtLastLoad);
@@ -305,6 +307,10 @@ namespace GalvaRix
 
                     extra.iSubDeptId = Convert.ToInt16(dr["iSubDeptId"]);
                     extra.sSubDeptDesc = dr["sSubDeptDesc"].ToString();
+                    if (extra.sBarcode != null && dictBarCode.ContainsKey(extra.sBarcode) && dictBarCode[extra.sBarcode] == extra)
+                    {
+                        dictBarCode.Remove(extra.sBarcode);
+                    }
                     extra.sBarcode = dr["sBarcode"].ToString();
                     extra.iSort = Convert.ToInt16(dr["iSort"]);
                     extra.cWeekendDiff = Convert.ToDecimal(dr["cWeekendDiff"]);
@@ -535,7 +541,7 @@ namespace GalvaRix
                             newItem.cPrice = dPrice;
                             newItem.cWeekendPrice = dWeekendPrice;
 
-                            extra.lstPriceCategorys.Add(iRightId, newItem);
+                            extra.lstPriceCategorys[iRightId] = newItem;
                         }
                     }
                 }
@@ -572,7 +578,7 @@ namespace GalvaRix
                         newItem.iTreatId = iRightId;
 
                         //add
-                        extra.lstTreats.Add(newItem.sKey, newItem);
+                        extra.lstTreats[newItem.sKey] = newItem;
                     }
                 }
 
@@ -607,7 +613,7 @@ namespace GalvaRix
                         newItem.iTreatId = iRightId;
 
                         //add
-                        extra.lstTreats.Add(newItem.sKey, newItem);
+                        extra.lstTreats[newItem.sKey] = newItem;
                     }
                 }
                 #endregion Treats
