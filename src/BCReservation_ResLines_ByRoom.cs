@@ -928,7 +928,6 @@ namespace GalvaRix
                             ByRoomRec.bTotal = true;
                             ByRoomRec.cPrice = cOrderCurrency;
                             ByRoomRec.iCurrency = iClientCurrency;
-                            cTotalOrder += cTotalSoFar;
                             ByRoomRec.Xsl(ref xmlDoc, ref XmlSubItem, _DBInterface, eLang, ref OrderNode);
 
                             ByRoomRec = new ByRoomLine();
@@ -936,7 +935,6 @@ namespace GalvaRix
                             ByRoomRec.bTotal = false;
                             ByRoomRec.cPrice = cOrderOther;
                             ByRoomRec.iCurrency = Res.iCurrency;
-                            cTotalOrder += cTotalSoFar;
                             ByRoomRec.Xsl(ref xmlDoc, ref XmlSubItem, _DBInterface, eLang, ref OrderNode);
                         }
 
