@@ -243,7 +243,7 @@ namespace GalvaRix.HashExport
             else if (iItemType == 1)//room
             {
                 //find room type irespective if its the same room
-                if (iRoomId > 0)
+                if (iRoomId > 0 && sRet.Length == 0)
                 {
                     iRoomId = 0;
                     sKey = this.sKey(iRoomId, iItemType, iItemInternalKey);
