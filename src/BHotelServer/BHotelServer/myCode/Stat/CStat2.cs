@@ -48,6 +48,9 @@ namespace GalvaRix
                 }
                 else
                 {
+                    if (a_iItemBranchId > 0)
+                        dsResLines = _DBInterface.dsRptIncome_Lina(oItem.iItemId, oItem.bHeadOffice, eReportType, _dtStart, _dtEnd, dtTimePoint, bByPackages, bIncludeCancelaed,
+                            bIgnoreProfitCenters, 0, iOrderId);
                     lstResAdds = new List<CStat2_AddsLine_AsIs>();
                 }
                 dsRoomAdds    = _DBInterface.dsRptIncome_RoomExtras(oItem.iItemId, oItem.bHeadOffice, eReportType, _dtStart, _dtEnd, dtTimePoint, bByPackages, bIncludeCancelaed,
@@ -162,6 +165,7 @@ namespace GalvaRix
                             if (bByPackages == false && line.bIsPackageHeader && line.PackageLines != null)
                             {
                                 // need to split the line into the package's individual lines
+                                if (iPCPositionInList == 0)
                                 foreach (CStat2_AddsLine_AsIs packageLine in line.PackageLines.Values)
                                 {
                                     CExtra x = _Items[packageLine.iItemId].Extras.GetExtraBy_iExtraId(packageLine.iExtraId);
@@ -289,6 +293,7 @@ namespace GalvaRix
                             if (bByPackages == false && line.bIsPackageHeader && line.PackageLines != null)
                             {
                                 // need to split the line into the package's individual lines
+                                if (iPCPositionInList == 0)
                                 foreach (CStat2_AddsLine_AsIs packageLine in line.PackageLines.Values)
                                 {
                                     CExtra x = _Items[packageLine.iItemId].Extras.GetExtraBy_iExtraId(packageLine.iExtraId);
