@@ -65,6 +65,7 @@ namespace GalvaRix
                 iOrderId = Convert.ToInt32(drv["iOrderId"]);
                 iItemInternalKey = Convert.ToInt32(drv["iItemInternalKey"]);
 
+                iSalesSegment = 0;
                 if (bIncSalesSegment)
                 {
                     try
@@ -341,7 +342,7 @@ namespace GalvaRix
                     decimal cDiscount = 0;
                     if (l.cDiscount > 0)
                     {
-                        cDiscount = cAmountAfterDiscount;
+                        cDiscount = cAmount * (l.cDiscount / Convert.ToDecimal(100));
                     }
                     cDiscount = cDiscount * (cPercent / Convert.ToDecimal(100));
                     l.cDiscount = cDiscount;
@@ -387,6 +388,7 @@ namespace GalvaRix
                         (eRefTypeOriginal == eRefType_t.eRefType_GetFreeExFix && eIncludeCouponsAndMimushim == eIncludeCouponsAndMimushim_t.IncMimushim))
                     {
                         iOrderId = Convert.ToInt32(drv["iOrderId"]);
+                        iSalesSegment = 0;
                         if (bIncSalesSegment)
                         {
                             try
@@ -432,7 +434,7 @@ namespace GalvaRix
                             case eRefType_t.eRefType_MinibarItem_DEPRECATED:
                             case eRefType_t.eRefType_MinibarItem:
                                 extra = _Items[iResItemId].Extras.GetExtraBy_iExtraId(Convert.ToInt32(drv["iItemInternalKey"]));
-                                if (bIncStayProfitCenters == true && extra.bProfitCenters)
+                                if (extra != null && bIncStayProfitCenters == true && extra.bProfitCenters)
                                 {
                                     try
                                     {
