@@ -22,7 +22,7 @@ namespace GalvaRix.Cash
         {
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Write(); }
 
                 if(_Data.ContainsKey(iItemId))
@@ -48,7 +48,7 @@ namespace GalvaRix.Cash
             Boolean IsDirty = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 if (_Ix_OrderId.ContainsKey(iItemId) && _Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)) && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].bClean && _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.TrueForAll(L => ((CCash_xAdds)L).bClean))
@@ -72,7 +72,7 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 return Copy(_Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters);
@@ -87,7 +87,7 @@ namespace GalvaRix.Cash
             Boolean IsDirty = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 if (_Data.ContainsKey(iItemId) && _Data[iItemId].ContainsKey(iLineId) && (_Data[iItemId][iLineId] as CCash_xAdds).bClean)
@@ -111,7 +111,7 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 return Copy(_Data[iItemId][iLineId]);
@@ -127,7 +127,7 @@ namespace GalvaRix.Cash
             dtValue = Convert.ToDateTime(dtValue.ToShortDateString());
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 if (_Ix_dtDate.ContainsKey(iItemId) && _Ix_dtDate[iItemId].ContainsKey(dtValue))
@@ -156,7 +156,7 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 return Copy(_Ix_dtDate[iItemId][dtValue].LinePoiters);
@@ -176,7 +176,7 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 if (!_Data.ContainsKey(iItemId)) { return; }
@@ -227,7 +227,7 @@ namespace GalvaRix.Cash
                 finally { lock (_Locker[iItemId]) { _Locker[iItemId].Exit_Write(); } }
             }
 
-            if (!bLine && bDtValue)
+            if (!bLine && (bDtValue || bOrderId))
             {
                 CCash_xAdds L = new CCash_xAdds();
                 L.iItemId = iItemId;
@@ -288,6 +288,7 @@ namespace GalvaRix.Cash
             {
                 _Clean(iItemId, Convert.ToInt32(dr["iLineId"]), dr);
             }
+            if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCash_Index<bxAdds>>()); }
             if (!_Ix_dtDate[iItemId].ContainsKey(dtDate)) { _Ix_dtDate[iItemId].Add(dtDate, new CCash_Index<bxAdds>()); }
             _Ix_dtDate[iItemId][dtDate].bClean = true;
         }
@@ -310,6 +311,7 @@ namespace GalvaRix.Cash
             DateTime dtValue;
             DateTime dtPrev = Convert.ToDateTime("2001-01-01");
             Boolean bPrevExist = false;
+            Tuple<Int16, Int32> kPrev = null;
 
             if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<Int32, bxAdds>()); }
             
@@ -318,6 +320,7 @@ namespace GalvaRix.Cash
                 L = _Data[iItemId][iLineId] as CCash_xAdds;
                 dtPrev = Convert.ToDateTime(L.dtValue.ToShortDateString());
                 bPrevExist = true;
+                kPrev = OrderKey(L.iLineType, L.iOrderId);
             }
             else
             {
@@ -341,11 +344,11 @@ namespace GalvaRix.Cash
             if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(L.iLineType, L.iOrderId))) { _Ix_OrderId[iItemId].Add(OrderKey(L.iLineType, L.iOrderId), new CCash_Index<bxAdds>()); }
 
 
-            if (bPrevExist && dtPrev != dtValue)
+            if (bPrevExist && dtPrev != dtValue && _Ix_dtDate[iItemId].ContainsKey(dtPrev))
             {
                 Upd_Ix_dtDate(L, dtPrev, dtValue);
             }
-            else if(!bPrevExist)
+            else if (!_Ix_dtDate[iItemId][dtValue].LinePoiters.Contains(L))
             {
                 _Ix_dtDate[iItemId][dtValue].LinePoiters.Add(L);
             }
@@ -353,6 +356,11 @@ namespace GalvaRix.Cash
             if (!bPrevExist)
             {
                 _Ix_OrderId[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Add(L);
+            }
+            else
+            {
+                if (!kPrev.Equals(OrderKey(L.iLineType, L.iOrderId)) && _Ix_OrderId[iItemId].ContainsKey(kPrev)) { _Ix_OrderId[iItemId][kPrev].LinePoiters.RemoveAll(P => (P as CCash_xAdds).iLineId == L.iLineId); }
+                if (!_Ix_OrderId[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Contains(L)) { _Ix_OrderId[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Add(L); }
             }
         }
         private void Clean(ref CCash_xAdds L, DataRow dr)
@@ -405,7 +413,7 @@ namespace GalvaRix.Cash
                     L.sRemark = dr["sRemark"].ToString();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { L.bClean = false; }
         }
 
         private bxAdds Copy(bxAdds ToCopy) { return new xAdds(ToCopy); }
