@@ -156,6 +156,7 @@ namespace GalvaRix
                     _bVIP = false;
                     _sAddress = "";
                     _sID = "";
+                    _sHashClientId = "";
                     return;
                 }
                 
@@ -167,6 +168,7 @@ namespace GalvaRix
                 _bVIP = false;
                 _sAddress = "";
                 _sID = "";
+                _sHashClientId = "";
             }
         }
     }
