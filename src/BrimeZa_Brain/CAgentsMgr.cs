@@ -28,10 +28,10 @@ namespace GalvaRix
                         this._iParentItemId = objLoc.iParentItemId;
                     }
 
-                    this._iAgentId = value;
-                    if (this._iAgentId > 0)
+                    if (value > 0)
                     {
-                        DataSet dsRes = _DBInterface.dsAgents(this._iParentItemId, this._iAgentId);
+                        DataSet dsRes = _DBInterface.dsAgents(this._iParentItemId, value);
+                        DataRow drAgent = dsRes.Tables[0].Rows[0];
                         try
                         {
 
@@ -50,6 +50,7 @@ namespace GalvaRix
                         this._iAgentClientId = 0;
                         this._cAgentPercent = 0;
                     }
+                    this._iAgentId = value;
                 }
             }
         }
