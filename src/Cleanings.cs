@@ -249,7 +249,7 @@ namespace GalvaRix
                         }
 
                         Room R2 = null;
-                        if ( R1.Count > 0 )
+                        if ( R1 != null && R1.Count > 0 )
                         {
                             R2 = R1[ 0 ];
                         }
@@ -289,7 +289,7 @@ namespace GalvaRix
                         }
 
                         Room R2 = null;
-                        if ( R1.Count > 0 )
+                        if ( R1 != null && R1.Count > 0 )
                         {
                             R2 = R1[ 0 ];
                         }
