@@ -58,7 +58,7 @@ namespace EZCommon
                 WHERE H.""iResItemId"" = @iItemId AND H.""iOrderId"" = @iOrderId" },
             { "Paid_Per_Order_Group_by_Currency", @"SELECT H.""iCurrency"",
                 SUM(CASE WHEN O.""bPriceWithNoVat"" THEN IL.""cLineAmount_NoVat"" ELSE IL.""cLineAmount"" END * R.""iSign"") AS ""cAmount""" +
-                sPaid_InvoiceLines + @"JOIN ""tblOrders"" O ON O.""iItemId"" = H.""iResItemId"" AND O.""iOrderId"" = H.""iOrderId""" +
+                sPaid_InvoiceLines + @"JOIN LATERAL (SELECT O1.""bPriceWithNoVat"" FROM ""tblOrders"" O1 WHERE O1.""iItemId"" = H.""iResItemId"" AND O1.""iOrderId"" = H.""iOrderId"" ORDER BY O1.""iLineType"" LIMIT 1) O ON true" +
                 sPaid_InvoiceLinesWhere + @"GROUP BY H.""iCurrency""" },
             { "Need_Per_Order_Group_by_Currency", @"SELECT O.""iCurrency"", SUM(L.""cPrice"")" + sPaid_Discount + @" AS ""cAmount""" + sPaid_Rooms + @"GROUP BY O.""iCurrency""" },
             { "Adds_Group_by_Currency", @"SELECT A.""iCurrency"", SUM(A.""cAdds"")" + sPaid_Discount + @" AS ""cAmount""" + sPaid_Adds + @"GROUP BY A.""iCurrency""" },
