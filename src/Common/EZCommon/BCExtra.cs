@@ -95,7 +95,8 @@ namespace EZCommon
 
         public decimal GetChildPrice(int iCategoryId, int iPriceLevel, DateTime dtDate, short iWeekendDays)
         {
-            return Price(cChildPrice, iCategoryId, dtDate, iWeekendDays);
+            bool bWeekend = (iWeekendDays & (1 << (int)dtDate.DayOfWeek)) > 0;
+            return bWeekend ? cChildPrice + cWeekendDiff : cChildPrice;
         }
 
         private decimal Price(decimal cListPrice, int iCategoryId, DateTime dtDate, short iWeekendDays)
