@@ -6,7 +6,7 @@ namespace EZCommon
 {
     public class CManualResPrice_List
     {
-        public ArrayList lst;
+        public ArrayList lst = new ArrayList();
         public string sGroupName = "";
         public string sBoardRemark = "";
         public string sLinaRemark = "";
