@@ -41,7 +41,7 @@ namespace GalvaRix.Cash
             try
             {
                 //Space lock != Heb 
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -126,7 +126,7 @@ namespace GalvaRix.Cash
             try
             {
                 //Space lock != Heb 
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -178,6 +178,7 @@ namespace GalvaRix.Cash
             bxAddsMnged L = null;
             DateTime dt =Convert.ToDateTime("2001-01-01");
             bool bExits = false;
+            Tuple<short, int> kPrev = null;
 
 
             bxItemExtrasPriceList obj = ((CCash)_ParentCash).ItemExtrasPriceList.Get(iItemId, Convert.ToInt32(dr["iExtraId"]));
@@ -195,6 +196,7 @@ namespace GalvaRix.Cash
                 dt = Convert.ToDateTime(L.dtValue.ToShortDateString());
                 //Update
                 bExits = true;
+                kPrev = OrderKey(L.iLineType, L.iOrderId);
 
             }
             else
@@ -227,6 +229,11 @@ namespace GalvaRix.Cash
             if (!bExits)
             {
                 _Ix_dtValue[iItemId][dt].LinePoiters.Add(L);
+                _Ix_Order[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Add(L);
+            }
+            else if (!kPrev.Equals(OrderKey(L.iLineType, L.iOrderId)))
+            {
+                if (_Ix_Order[iItemId].ContainsKey(kPrev)) _Ix_Order[iItemId][kPrev].LinePoiters.Remove(L);
                 _Ix_Order[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Add(L);
             }
         }
@@ -315,6 +322,7 @@ namespace GalvaRix.Cash
             }
             catch (Exception)
             {
+                L.bClean = false;
             }
         }
 
@@ -327,7 +335,7 @@ namespace GalvaRix.Cash
             try
             {
                 //Space lock != Heb 
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -424,7 +432,7 @@ namespace GalvaRix.Cash
             try
             {
                 //Space lock != Heb 
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -508,7 +516,7 @@ namespace GalvaRix.Cash
             try
             {
                 //Space lock != Heb 
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -578,7 +586,7 @@ namespace GalvaRix.Cash
 
                     if (bReChange)
                     {
-                        if (((L.bParentdtValue) ? L.dtValue : dtValue) != dtValue)
+                        if (((L.bParentdtValue) ? Convert.ToDateTime("2000-01-01") : L.dtValue) != dtValue)
                         {
                             //Remove from index
                             if (_Ix_dtValue[iItemId][L.dtValue].LinePoiters.Contains(L))
@@ -622,14 +630,29 @@ namespace GalvaRix.Cash
                     L.iParentClientId = -1;
                     L.bClean = false;
 
-                    _Data[iItemId].Add(L.iLineId, L);
-                    if (!_Ix_Order[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)))
-                        _Ix_Order[iItemId].Add(OrderKey(iLineType, iOrderId), new CCash_Index<bxAddsMnged>());
-                    _Ix_Order[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.Add(L);
-                    
-                    if(!_Ix_dtValue[iItemId].ContainsKey(dtValue))
-                        _Ix_dtValue[iItemId].Add(dtValue, new CCash_Index<bxAddsMnged>());
-                    _Ix_dtValue[iItemId][dtValue].LinePoiters.Add(L);
+                    try
+                    {
+                        lock (_Locker[iItemId])
+                        {
+                            _Locker[iItemId].Enter_Write();
+                        }
+
+                        _Data[iItemId].Add(L.iLineId, L);
+                        if (!_Ix_Order[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)))
+                            _Ix_Order[iItemId].Add(OrderKey(iLineType, iOrderId), new CCash_Index<bxAddsMnged>());
+                        _Ix_Order[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.Add(L);
+
+                        if(!_Ix_dtValue[iItemId].ContainsKey(dtValue))
+                            _Ix_dtValue[iItemId].Add(dtValue, new CCash_Index<bxAddsMnged>());
+                        _Ix_dtValue[iItemId][dtValue].LinePoiters.Add(L);
+                    }
+                    finally
+                    {
+                        lock (_Locker[iItemId])
+                        {
+                            _Locker[iItemId].Exit_Write();
+                        }
+                    }
                 }
             }
         }
@@ -720,7 +743,7 @@ namespace GalvaRix.Cash
             try
             {
                 //Space lock != Heb 
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Write();
