@@ -136,7 +136,7 @@ namespace GalvaRix
                             L.cDiscount = cLastLineDiscount;
                         else
                         {
-                            L.cDiscount = A.iQty == 0 || A.cUnitPrice == 0 ? 0 : ((cLastLineDiscount) / (A.cUnitPrice * (decimal)A.iQty)) * 100;
+                            L.cDiscount = L.iQty == 0 || L.cUnitPrice == 0 ? 0 : ((cLastLineDiscount) / (L.cUnitPrice * (decimal)L.iQty)) * 100;
                             L.bDiscountPercent = true;
                         }
                         L.cUnitPrice_AfterDiscount = L.iQty == 0 ? 0 : (L.cPrice / (decimal)L.iQty);
@@ -237,6 +237,8 @@ namespace GalvaRix
                     L.eFontSize = eFontSize_t.Size10toZero;
                     try { L.sDate = ds.Tables[0].Rows[0]["dtStart"].ToString(); }
                     catch { L.sDate = "2001-01-01"; }
+                    if (string.IsNullOrEmpty(L.sDate))
+                        L.sDate = "2001-01-01";
                     DateTime dtEnd = Convert.ToDateTime("2001-01-01");
 
                     try { dtEnd = Convert.ToDateTime( ds.Tables[0].Rows[0]["dtEnd"].ToString()); }
@@ -516,6 +518,7 @@ namespace GalvaRix
                     {
                         CAdd A = lstAdds[iAdds];
                         CExtra E = new CExtra(_DBInterface);
+                        E.Fill(iItemId, A.iExtraId);
                         if (E.bOverLoadOnRoom && !A.bIsPackageLine)
                         {
                             int iAdults = A.iQty;
@@ -544,13 +547,13 @@ namespace GalvaRix
                                         break;
                                 }
 
-                                if (cMoneyForLine > cLeftMoney)
+                                if (cMoneyForLine > cLeftMoney || cMoneyForLine <= 0)
                                 {
                                     cMoneyForLine = cLeftMoney;
                                 }
                                 RoomIndex.cPrice += cMoneyForLine;
                                 RoomIndex.cUnitPrice += cMoneyForLine;
-                                RoomIndex.cDiscount += A.cDiscount;
+                                RoomIndex.cDiscount += A.cDiscount * cMoneyForLine / A.cPrice;
                                 cLeftMoney -= cMoneyForLine;
                             }
 
@@ -573,13 +576,13 @@ namespace GalvaRix
                                         cMoneyForLine = A.cUnitPrice;
                                         break;
                                 }
-                                if (cMoneyForLine > cLeftMoney)
+                                if (cMoneyForLine > cLeftMoney || cMoneyForLine <= 0)
                                 {
                                     cMoneyForLine = cLeftMoney;
                                 }
                                 RoomIndex.cPrice += cMoneyForLine;
                                 RoomIndex.cUnitPrice += cMoneyForLine;
-                                RoomIndex.cDiscount += A.cDiscount;
+                                RoomIndex.cDiscount += A.cDiscount * cMoneyForLine / A.cPrice;
                                 cLeftMoney -= cMoneyForLine;
                             }
 
