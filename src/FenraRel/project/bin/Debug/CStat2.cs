@@ -582,7 +582,7 @@ namespace GalvaRix
                         dr["cLina_Turists"] = Convert.ToDecimal(dr["cLina_Turists"]) + Convert.ToDecimal(Convert.ToDouble(drNext["cLina_Turists"]) * dRatio);
                         dr["cExtras_Turists"] = Convert.ToDecimal(dr["cExtras_Turists"]) + Convert.ToDecimal(Convert.ToDouble(drNext["cExtras_Turists"]) * dRatio);
 
-                        dr["cDiscount"] = Convert.ToDecimal(dr["cDiscount"]) + Convert.ToDecimal(drNext["cDiscount"]);
+                        dr["cDiscount"] = Convert.ToDecimal(dr["cDiscount"]) + Convert.ToDecimal(Convert.ToDouble(drNext["cDiscount"]) * dRatio);
 
                         dt11 = dt22.AddDays(1);
                         dt22 = dt2;
@@ -706,6 +706,10 @@ namespace GalvaRix
                     dr1 = dr.Row;
                     iSubId = eByWhat == cStat2_EntityType_e.ByItem ? Convert.ToInt16(dr1["iItemId"]) : Convert.ToInt32(dr1["iSubItemId"]);
                     iIndex = lstMyRows.IndexOf(iSubId);
+                    if (iIndex < 0)
+                    {
+                        continue;
+                    }
                     dr1 = dsLocalRpt.Tables[0].Rows[iIndex];
                     dr1["iItemId"] = Convert.ToInt16(dr["iItemId"]);
                     dr1["iQty"] = Convert.ToDouble(dr1["iQty"]) + Convert.ToDouble(dr["iQty"]);
