@@ -82,7 +82,7 @@ namespace GalvaRix.Cash
         {
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Write(); }
                 if (_Data.ContainsKey(iItemId))
                 {
@@ -107,7 +107,7 @@ namespace GalvaRix.Cash
             Boolean bRead = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
                 if (_Data.ContainsKey(iItemId))
                     if (_Data[iItemId].ContainsKey(iAddsLineId))
@@ -140,7 +140,7 @@ namespace GalvaRix.Cash
             bool bRead = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
                 if (_Data.ContainsKey(iItemId) && _Data[iItemId].ContainsKey(iAddsLineId) && _Data[iItemId][iAddsLineId].bClean) { bRead = true; }
             }
@@ -170,7 +170,7 @@ namespace GalvaRix.Cash
             dtDate = Convert.ToDateTime(dtDate.ToShortDateString());
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
                 if (_Ix_dtDate.ContainsKey(iItemId))
@@ -197,7 +197,7 @@ namespace GalvaRix.Cash
             }
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); }
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) { _Locker.Add(iItemId, new CCash_Locker()); } }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
                 return Copy(_Ix_dtDate[iItemId][dtDate].LinePoiters.Where(item => dtDate <= item.dtStart && item.dtEnd < dtDate.AddDays(1)).ToList());
             }
@@ -258,6 +258,7 @@ namespace GalvaRix.Cash
             try
             {
                 CCash_xActivities L = null;
+                if (_Data[iItemId].ContainsKey(iAddsLineId)) { _Data[iItemId][iAddsLineId].bClean = false; }
                 if (_Data[iItemId].ContainsKey(iAddsLineId) && _Data[iItemId][iAddsLineId].lst.ContainsKey(iIndex))
                 {
                     L = ((CCash_xActivities)_Data[iItemId][iAddsLineId].lst[iIndex]);
@@ -339,7 +340,7 @@ namespace GalvaRix.Cash
         void Clean(short iItemId, int iAddsLineId)
         {
             DataSet ds = _DBInterface.dsActivities_ByAddsLine(iItemId, iAddsLineId);
-            if (ds.Tables[0].Rows.Count == 0) { _Clean(iItemId, iAddsLineId, 0, null); }
+            if (ds.Tables[0].Rows.Count == 0) { if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<int, CCash_Node<short, bxActivities>>()); } if (!_Data[iItemId].ContainsKey(iAddsLineId)) { _Data[iItemId].Add(iAddsLineId, new CCash_Node<Int16, bxActivities>()); } }
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 _Clean(iItemId, iAddsLineId, Convert.ToInt16(dr["iIndex"]), dr);
@@ -372,7 +373,7 @@ namespace GalvaRix.Cash
 
             if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCash_Index<bxActivities>>()); }
             if (!_Ix_dtDate[iItemId].ContainsKey(dtDate)) { _Ix_dtDate[iItemId].Add(dtDate, new CCash_Index<bxActivities>()); }
-            if (!_bIsExistsOn_Date_Index(iItemId, iAddsLineId, iIndex, dtDate))
+            if (dr != null && !_bIsExistsOn_Date_Index(iItemId, iAddsLineId, iIndex, dtDate))
             {
                 _Ix_dtDate[iItemId][dtDate].LinePoiters.Add(L);
             }
@@ -402,7 +403,7 @@ namespace GalvaRix.Cash
                     L.sRemark = dr["sRemark"].ToString();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { L.bClean = false; }
         }
 
         bxActivities Copy(bxActivities ToCopy) { return new xActivities(ToCopy); }
