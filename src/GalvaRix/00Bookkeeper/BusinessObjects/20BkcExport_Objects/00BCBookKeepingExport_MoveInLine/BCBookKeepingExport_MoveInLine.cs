@@ -7,7 +7,7 @@ namespace GalvaRix.HashExport
         protected CBookKeepingExportParams _Params;
 
         #region abstract section
-        public abstract string ToString();
+        public abstract override string ToString();
         #endregion
     }
 }
