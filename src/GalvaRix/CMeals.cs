@@ -78,8 +78,8 @@ namespace GalvaRix
 
 					tbl.iRightId = ++iNextCode;
 					tbl.InsUpd();
+					if (!bZero) _iFillTryCount++;
 					bZero = true;
-					_iFillTryCount++;
 				}
 				else
 				{
