@@ -11,7 +11,7 @@ namespace GalvaRix
         {
             DataSet ds = new DataSet();
             DataRow dr, drV;
-            List<int> currencies = new List<int>();
+            List<long> currencies = new List<long>();
             DataTable dt = new DataTable("DeptTable");
             ds.Tables.Add(dt);
             ds.Tables[0].Columns.Add("iEntityType", typeof(Int16));
@@ -23,7 +23,8 @@ namespace GalvaRix
             }
             catch { }
 
-            int iOrderId = 0, key;
+            int iOrderId = 0;
+            long key;
             int iCurrencyRowIndex = -1;
             try
             {
@@ -34,7 +35,7 @@ namespace GalvaRix
                     drV = drv.Row;
                     iOrderId = Convert.ToInt32(drV["iOrderId"]);
                     iCurrentItemId = Convert.ToInt16(drV["iItemId"]);
-                    key = Convert.ToInt32(iCurrentItemId.ToString() + iOrderId.ToString());
+                    key = ((long)iCurrentItemId << 32) | (uint)iOrderId;
                     iCurrencyRowIndex = currencies.IndexOf(key);
                     if (iCurrencyRowIndex < 0)
                     {
@@ -154,7 +155,7 @@ namespace GalvaRix
         private DataSet dsRptByPayClient(CItem a_Item, bool bHeadOffice, short iItemId, DataView dv, bool bAllClients)
         {
             DataRow dr, drV;
-            List<int> currencies = new List<int>();
+            List<long> currencies = new List<long>();
             DataSet ds = new DataSet();
             DataTable dt = new DataTable("DeptTable");
             ds.Tables.Add(dt);
@@ -168,7 +169,8 @@ namespace GalvaRix
             }
             catch { }
 
-            int iPayClientId, key;
+            int iPayClientId;
+            long key;
             int iCurrencyRowIndex = -1;
             try
             {
@@ -178,7 +180,7 @@ namespace GalvaRix
                     drV = drv.Row;
                     iPayClientId = Convert.ToInt32(drV["iPayClientId"]);
                     iCurrentItemId = Convert.ToInt16(drV["iItemId"]);
-                    key = Convert.ToInt32(iCurrentItemId.ToString() + iPayClientId.ToString());
+                    key = ((long)iCurrentItemId << 32) | (uint)iPayClientId;
                     iCurrencyRowIndex = currencies.IndexOf(key);
                     if (iCurrencyRowIndex < 0)
                     {
@@ -284,7 +286,7 @@ namespace GalvaRix
         private DataSet dsRptByCompany(CItem a_Item, bool bHeadOffice, short iItemId, DataView dv)
         {
             DataRow dr, drV;
-            List<int> currencies = new List<int>();
+            List<long> currencies = new List<long>();
             DataSet ds = new DataSet();
             DataTable dt = new DataTable("DeptTable");
             ds.Tables.Add(dt);
@@ -298,7 +300,8 @@ namespace GalvaRix
             }
             catch { }
 
-            int iCompanyId, key;
+            int iCompanyId;
+            long key;
             int iCurrencyRowIndex = -1;
             try
             {
@@ -308,7 +311,7 @@ namespace GalvaRix
                     drV = drv.Row;
                     iCompanyId = Convert.ToInt32(drV["iCompanyId"]);
                     iCurrentItemId = Convert.ToInt16(drV["iItemId"]);
-                    key = Convert.ToInt32(iCurrentItemId.ToString() + iCompanyId.ToString());
+                    key = ((long)iCurrentItemId << 32) | (uint)iCompanyId;
                     iCurrencyRowIndex = currencies.IndexOf(key);
                     if (iCurrencyRowIndex < 0)
                     {
