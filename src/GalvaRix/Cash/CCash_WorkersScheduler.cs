@@ -25,8 +25,7 @@ namespace GalvaRix.Cash
         {
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
                 lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Write(); }
                 if (_Data.ContainsKey(iItemId))
                     _Data[iItemId].Clear();
@@ -44,8 +43,7 @@ namespace GalvaRix.Cash
             dtDate = Convert.ToDateTime(dtDate.ToShortDateString());
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
 
               lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
@@ -83,8 +81,7 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
 
               lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
@@ -105,8 +102,7 @@ namespace GalvaRix.Cash
             DateTime dtPrev = Convert.ToDateTime(dtDate.ToShortDateString()); Boolean bIxClean = false; dtDate = Convert.ToDateTime(dtDate.ToShortDateString());
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker) { if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker()); }
 
               lock (_Locker[iItemId]) { _Locker[iItemId].Enter_Read(); }
 
@@ -198,7 +194,7 @@ namespace GalvaRix.Cash
             if (!_Ix_dtDate[iItemId].ContainsKey(dtDate)) _Ix_dtDate[iItemId].Add(dtDate, new CCash_Index<bxWorkersScheduler>());
             if (_Ix_dtDate[iItemId][dtDate].bClean)
             {
-                foreach (CCash_xWorkersScheduler L in _Ix_dtDate[iItemId][dtDate].LinePoiters)
+                foreach (CCash_xWorkersScheduler L in _Ix_dtDate[iItemId][dtDate].LinePoiters.ToList())
                 {
                     if (!L.bClean)
                         Clean(iItemId, L.iLineId);
@@ -275,7 +271,7 @@ namespace GalvaRix.Cash
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { L.bClean = false; }
 
         }
 
