@@ -89,6 +89,7 @@ namespace GalvaRix.HashExport
             }
             catch (Exception Excp)
             {
+                bRes = false;
             }
 
             return bRes;
