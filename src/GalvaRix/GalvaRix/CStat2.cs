@@ -169,7 +169,7 @@ namespace GalvaRix
                 _line.iLineSource = (Int16)eStatsLineSource_t.FromExtras;
 
                 _line.iExtraId = _Extra2.iExtraId; // Ids must match
-                _line.iDeptId = _Extra1.iDeptId; // Ids must match
+                _line.iDeptId = _Extra2.iDeptId; // Ids must match
                 _line.sDeptDesc = _Extra2.sDesc;
 
                 _line.iQty          // The "qty" is the nights in range in the line AS IS
@@ -242,7 +242,7 @@ namespace GalvaRix
                     _line.iLineSource = (Int16)eStatsLineSource_t.FromExtras;
 
                     _line.iExtraId = _Extra3.iExtraId; // Ids must match
-                    _line.iDeptId = _Extra1.iDeptId; // Ids must match
+                    _line.iDeptId = _Extra3.iDeptId; // Ids must match
                     _line.sDeptDesc = _Extra3.sDesc;
 
                     _line.iQty          // The "qty" is the nights in range in the line AS IS
