@@ -36,8 +36,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
 
                 lock(_Locker[iItemId])
                 {
@@ -71,8 +74,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
 
                 lock( _Locker[iItemId])
                 {
@@ -128,8 +134,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock(_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -166,8 +175,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock(_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -257,13 +269,24 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
 
                 lock( _Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
                 }
+
+                List<bxOrders> lstResult = new List<bxOrders>();
+                for (DateTime dt = dtStart; dt <= dtEnd; dt = dt.AddDays(1))
+                {
+                    if (_Ix_dtDate[iItemId].ContainsKey(dt))
+                        lstResult.AddRange(Copy(_Ix_dtDate[iItemId][dt].LinePoiters));
+                }
+                return lstResult;
 
                 #endregion
             }
@@ -292,8 +315,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
 
                 lock (_Locker[iItemId])
                 {
@@ -360,8 +386,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
 
                 lock( _Locker[iItemId])
                 {
@@ -404,8 +433,11 @@ namespace GalvaRix.Cash
             {
                 #region Error Routing
 
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
+                }
 
                 lock( _Locker[iItemId])
                 {
