@@ -1154,10 +1154,10 @@ namespace GalvaRix {
 
                 if (Res.sCheckinTime.Length > 0)
                 {
-                    sRemarks = Res.sRemark.Replace("\n", "~").Split(Convert.ToChar("~"));
+                    sRemarks = Res.sCheckinTime.Replace("\n", "~").Split(Convert.ToChar("~"));
                     for (int i4 = 0; sRemarks != null && i4 < sRemarks.Length; i4++)
                     {
-                        Header = xmlDoc.CreateElement("sPrivateRemark");
+                        Header = xmlDoc.CreateElement("sCheckinTime");
                         RootNode.AppendChild(Header);
 
                         Line = xmlDoc.CreateElement("Line");
