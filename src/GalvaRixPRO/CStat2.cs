@@ -333,87 +333,87 @@ namespace GalvaRix
                 decDiff =0;
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["iQty"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["iQty_Prev"]));
-                decDiff = ((decPrevValue != 0 ) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0 ) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["iQty_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["iQtyBeds"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["iQtyBeds_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["iQtyBeds_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cTotalLine"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cTotalLine_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cTotalLine_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cAgent"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cAgent_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cAgent_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cTotalLine_Minus_cAgent"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cTotalLine_Minus_cAgent_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cTotalLine_Minus_cAgent_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cTotal_Percent"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cTotal_Percent_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cTotal_Percent_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cIncomeDivQty"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cIncomeDivQty_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cIncomeDivQty_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cIncomeDivQtyBeds"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cIncomeDivQtyBeds_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cIncomeDivQtyBeds_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cTotal_Discount"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cTotal_Discount_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cTotal_Discount_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cLina"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cLina_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cLina_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cExtras"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cExtras_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cExtras_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cLina_NoCoupons"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cLina_NoCoupons_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cLina_NoCoupons_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cLina_CouponsOnly"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cLina_CouponsOnly_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cLina_CouponsOnly_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cExtras_NoCoupons"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cExtras_NoCoupons_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cExtras_NoCoupons_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cExtras_CouponsOnly"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cExtras_CouponsOnly_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cExtras_CouponsOnly_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cLina_NoCoupons"]) + Convert.ToDecimal(((DataRow)dsrRow)["cLina_CouponsOnly"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cLina_NoCoupons_Prev"]) + Convert.ToDecimal(((DataRow)dsrRow)["cLina_CouponsOnly_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cLina_All_Diff"] = decDiff;
 
                 decCurrValue = Convert.ToDecimal(((DataRow)dsrRow)["cExtras_NoCoupons"]) + Convert.ToDecimal(((DataRow)dsrRow)["cExtras_CouponsOnly"]);
                 decPrevValue = (Convert.ToDecimal(((DataRow)dsrRow)["cExtras_NoCoupons_Prev"]) + Convert.ToDecimal(((DataRow)dsrRow)["cExtras_CouponsOnly_Prev"]));
-                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : 100);
+                decDiff = ((decPrevValue != 0) ? ((decCurrValue != 0) ? ((100 * (decCurrValue - decPrevValue)) / (decPrevValue)) : decNA) : ((decCurrValue != 0) ? 100 : 0));
                 dsrRow["cExtras_All_Diff"] = decDiff;
             }
             return dsRpt;
