@@ -92,6 +92,7 @@ namespace GalvaRix.Cash
             base.Clear(iItemId);
             try
             {
+                lock (_Locker)
                 if (!_Locker.ContainsKey(iItemId))
                     _Locker.Add(iItemId, new Cash_Interface.CCash_Locker());
 
@@ -119,6 +120,7 @@ namespace GalvaRix.Cash
 
             try
             {
+                    lock (_Locker)
                     if (!_Locker.ContainsKey(iItemId))
                         _Locker.Add(iItemId, new Cash_Interface.CCash_Locker());
 
@@ -190,6 +192,7 @@ namespace GalvaRix.Cash
 
             try
             {
+                lock (_Locker)
                 if (!_Locker.ContainsKey(iItemId))
                     _Locker.Add(iItemId, new Cash_Interface.CCash_Locker());
 
@@ -238,6 +241,7 @@ namespace GalvaRix.Cash
 
             try
             {
+                lock (_Locker)
                 if (!_Locker.ContainsKey(iItemId))
                     _Locker.Add(iItemId, new Cash_Interface.CCash_Locker());
 
