@@ -15,7 +15,7 @@ namespace GalvaRix
             short _iDeptId = iDeptId;
             string sKey = ""; //CLIENT NO VAT
 
-            Int16 _iItemId3 = a_Item.iChainStatus;
+            Int16 _iItemId3 = a_Item.iChainStatus == 0 ? (Int16)0 : _iItemId;
             Int16 _iChainStatus = a_Item.iChainStatus;
             Int16 _iParentItemId = a_Item.iParentItemId;
             if (_Extra == null)
@@ -487,7 +487,6 @@ namespace GalvaRix
                         {
                             oResult.cLina_NoCoupons_ForiegnCurrency = cRPrice;
                         }
-                        oResult.cLina_NoCoupons_ForiegnCurrency = oResult.cLina_NoCoupons_ForiegnCurrency * cExchangeRate;
                     }
                     #endregion
 
