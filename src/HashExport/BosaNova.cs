@@ -104,6 +104,7 @@ namespace GalvaRix.HashExport
             }
             catch (Exception)
             {
+                bSuccess = false;
             }
             return bSuccess;
         }
