@@ -150,7 +150,7 @@ namespace GalvaRix.HashExport
                             }
                             catch (Exception err)
                             {
-
+                                bRet = false;
                             }
                             finally
                             {
@@ -197,7 +197,7 @@ namespace GalvaRix.HashExport
                             }
                             catch (Exception err)
                             {
-
+                                bRet = false;
                             }
                             finally
                             {
@@ -280,7 +280,7 @@ namespace GalvaRix.HashExport
                             }
                             catch (Exception err)
                             {
-
+                                bRet = false;
                             }
                             finally
                             {
@@ -352,7 +352,7 @@ namespace GalvaRix.HashExport
                             }
                             catch (Exception err)
                             {
-
+                                bRet = false;
                             }
                         }
                         // End - Client File
@@ -523,14 +523,15 @@ namespace GalvaRix.HashExport
                         cOtherPayments = Convert.ToDecimal(sDet[4]);
                         cSumLine = Convert.ToDecimal(dr["cLineAmount"]);
                         dtFirstPaymentDate = Convert.ToDateTime(dr["dtValue"]);
-                        for (int i = 0; i < iNumPayments; i++)
+                        for (int i = 0; bRet && i < iNumPayments; i++)
                         {
                             dr["cLineAmount"] = (i == 0 ? cFirstPayment : cOtherPayments) * (cSumLine < 0 ? -1 : 1);
                             dr["dtValue"] = dtFirstPaymentDate.AddMonths(i).ToShortDateString();
                             CHash_MoveInLine lnH2 = FormatLine_InvoiceLine(dr, eMoveIn_LineType_t.Reciept, ref sErrMsg);
-                            lstMoveInLines.Add(lnH2);
                             bRet = lnH2 != null;
+                            if (bRet) lstMoveInLines.Add(lnH2);
                         }
+                        if (!bRet) break;
                     }
                 }
                 //////////////////////////////
@@ -1574,6 +1575,8 @@ namespace GalvaRix.HashExport
                 {
                     cDebit1 = cDebit2;
                     cDebit2 = 0;
+                    cDebit1_Frn = cDebit2_Frn;
+                    cDebit2_Frn = 0;
                 }
 
                 ln.sAccDebit1 = sAccDebit1;
@@ -1616,6 +1619,7 @@ namespace GalvaRix.HashExport
                         {
                             if (_Params.lstRoomsNames == null)
                             {
+                                _Params.lstRoomsNames = new Dictionary<string, string>();
                                 foreach (CItemStruct item in _Items.lst)
                                 {
                                     DataSet dsR = _DBInterface.dsRooms(item.Item.iItemId);
