@@ -110,6 +110,7 @@ namespace GalvaRix.HashExport
             }
             catch (System.Exception)
             {
+                bOK = false;
             }
             
             return bOK;
