@@ -23,8 +23,9 @@ namespace GalvaRix.Cash
         {
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Write();
@@ -55,8 +56,9 @@ namespace GalvaRix.Cash
             bool bClean = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -64,7 +66,7 @@ namespace GalvaRix.Cash
                 if (!_Data.ContainsKey(iItemId)) return;
                 CCash_xItems x = (CCash_xItems)_Data[iItemId];
                 bUpd = true;
-                iParentItemId = x.iParentItemId;
+                iPrevParent = x.iParentItemId;
                 //
                 if (!bUpd && _Ix_Sons.ContainsKey(iParentItemId))
                     bClean = _Ix_Sons[iParentItemId].bClean;
@@ -166,8 +168,9 @@ namespace GalvaRix.Cash
             bool bClean = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -206,8 +209,9 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -275,8 +279,9 @@ namespace GalvaRix.Cash
             bool bClean = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -326,8 +331,9 @@ namespace GalvaRix.Cash
             //Return
             try
             {
-                if (!_Locker.ContainsKey(iItemId))
-                    _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                    if (!_Locker.ContainsKey(iItemId))
+                        _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
