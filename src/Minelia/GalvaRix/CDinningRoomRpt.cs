@@ -1263,6 +1263,10 @@ namespace GalvaRix
                             {
                                 if (iMealType == 1)//dinner
                                 {
+                                    if (iFirstNight + 1 >= aDates.Length)
+                                    {
+                                        continue;
+                                    }
                                     Line = GetLine(iFirstNight + 1, iSubItemId, iOrderId, iResLineId);
                                 }
                                 else
@@ -1388,6 +1392,10 @@ namespace GalvaRix
                             {
                                 if (iMealType == 1)//dinner
                                 {
+                                    if (iFirstNight + 1 >= aDates.Length)
+                                    {
+                                        continue;
+                                    }
                                     Line = GetLine(iFirstNight + 1, iSubItemId, iOrderId, iResLineId);
                                     CDinningRoomRpt2_Line Line_Today = GetLine(iFirstNight, iSubItemId, iOrderId, iResLineId);
                                     if (Line_Today == null)
@@ -1898,7 +1906,11 @@ namespace GalvaRix
                             }
                             catch
                             {
-                                Dt_Meals = Sales_Days[0];
+                                if (!Sales_Days.TryGetValue(0, out Dt_Meals))
+                                {
+                                    k++;
+                                    continue;
+                                }
                             }
                         }
                         else
@@ -2598,7 +2610,7 @@ namespace GalvaRix
                                         }
                                         else
                                         {
-                                            Meal_ = DateNodeNext.lstValues[k].aaMeals[iCol];
+                                            Meal_ = DateNodeNext.lstValues[j].aaMeals[iCol];
                                         }
                                     }
                                 }
