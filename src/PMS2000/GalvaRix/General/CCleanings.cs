@@ -82,6 +82,7 @@ namespace GalvaRix
                 {
                     Init(iItemId, iItemBranchId, ePeriod, _dtDate);
                 }
+                _bMarkCleanRooms = _bItemMarkCleanRooms && (_ePeriod == ePeriod_t.Night && _dtDate.ToShortDateString() == DateTime.Today.ToShortDateString());
 
                 SetAllClean();
 
@@ -235,7 +236,7 @@ namespace GalvaRix
                             {
                                 DateTime dStart = Convert.ToDateTime(r["dtStart"]);
                                 DateTime dEnd = Convert.ToDateTime(r["dtEnd"]);
-                                if (dStart <= dtDate && dtDate <= dEnd)
+                                if (dStart <= _dtDate && _dtDate <= dEnd)
                                 {
                                     int iLineId = Convert.ToInt32(r["iLineId"]);
                                     R.days[0].bDayUse = (dEnd < dStart);
@@ -541,6 +542,9 @@ namespace GalvaRix
                     D.iReservationsLineId = 0;
                     D.iAdults = D.iCHilds = D.iInfants = 0;
                     D.iCleanId = D.iCleaningsLines_LineId = 0;
+                    D.bOOO = D.bCheckIn = D.bCheckOut = D.bStay = D.bDayUse = D.bIsMarkedClean = false;
+                    D.iCurNight = D.iTotalNights = D.iServiceWorker = 0;
+                    D.sRemark = "";
                 }
             }
         }
