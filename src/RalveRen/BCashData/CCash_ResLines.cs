@@ -25,7 +25,10 @@ namespace GalvaRix.Cash
         {
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Write();
@@ -49,7 +52,10 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -87,7 +93,10 @@ namespace GalvaRix.Cash
             }
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -110,7 +119,10 @@ namespace GalvaRix.Cash
 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -147,7 +159,10 @@ namespace GalvaRix.Cash
             }
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -173,7 +188,10 @@ namespace GalvaRix.Cash
             //First Condition 
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -246,7 +264,10 @@ namespace GalvaRix.Cash
             //Second Execution
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -273,7 +294,10 @@ namespace GalvaRix.Cash
             Boolean bIsThere = false;
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -321,7 +345,10 @@ namespace GalvaRix.Cash
             DateTime dtPrevEnd = dtEnd = Convert.ToDateTime(dtEnd.ToShortDateString());
             try
             {
-                if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                lock (_Locker)
+                {
+                    if (!_Locker.ContainsKey(iItemId)) _Locker.Add(iItemId, new CCash_Locker());
+                }
                 lock (_Locker[iItemId])
                 {
                     _Locker[iItemId].Enter_Read();
@@ -436,6 +463,7 @@ namespace GalvaRix.Cash
                     _Clean(iItemId, iLineId, drLine);
                 }
             }
+            if (!_Ix_OrderId.ContainsKey(iItemId)) _Ix_OrderId.Add(iItemId, new Dictionary<Tuple<Int16, int>, CCash_Index<bxReservations>>());
             if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)))
                 _Ix_OrderId[iItemId].Add(OrderKey(iLineType, iOrderId), new CCash_Index<bxReservations>());
             _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].bClean = true;
@@ -463,6 +491,7 @@ namespace GalvaRix.Cash
                 }
             }
             //Mark Days as Cleaned
+            if (!_Ix_dtDate.ContainsKey(iItemId)) _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCash_Index<bxReservations>>());
             for (DateTime dt = dtStart; dt <= dtEnd; dt = dt.AddDays(1))
             {
                 if (!_Ix_dtDate[iItemId].ContainsKey(dt)) _Ix_dtDate[iItemId].Add(dt, new CCash_Index<bxReservations>());
@@ -479,6 +508,7 @@ namespace GalvaRix.Cash
         {
             CCash_xReservations LTmp = null;
             DateTime dtPrevStart = Convert.ToDateTime("2001-01-01"), dtPrevEnd = Convert.ToDateTime("2001-01-01");
+            Tuple<Int16, Int32> kPrev = null;
             if (!_Data.ContainsKey(iItemId)) _Data.Add(iItemId, new Dictionary<int, bxReservations>());
 
             if (_Data[iItemId].ContainsKey(iLineId))
@@ -486,6 +516,7 @@ namespace GalvaRix.Cash
                 LTmp = (CCash_xReservations)_Data[iItemId][iLineId];
                 dtPrevStart = Convert.ToDateTime(LTmp.dtStart.ToShortDateString());
                 dtPrevEnd = Convert.ToDateTime(LTmp.dtEnd.ToShortDateString());
+                kPrev = OrderKey(LTmp.iLineType, LTmp.iOrderId);
             }
             else
             {
@@ -510,13 +541,14 @@ namespace GalvaRix.Cash
 
             if (!_Ix_dtDate.ContainsKey(iItemId)) _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCash_Index<bxReservations>>());
 
-            if (dtStart != dtPrevStart || dtEnd != dtPrevEnd) //There has been a change and we have to update dtIndex
-                Upd_Ix_dtDate(LTmp, dtPrevStart, dtStart, dtPrevEnd, dtEnd, dtCleanRange_Start, dtCleanRange_End);
+            //Keep dtIndex in line with the line's dates within the cleaned range
+            Upd_Ix_dtDate(LTmp, dtPrevStart, dtStart, dtPrevEnd, dtEnd, dtCleanRange_Start, dtCleanRange_End);
 
 
 
             #region LineIndexController
             if (!_Ix_OrderId.ContainsKey(iItemId)) _Ix_OrderId.Add(iItemId, new Dictionary<Tuple<Int16, int>, CCash_Index<bxReservations>>());
+            if (kPrev != null && !kPrev.Equals(OrderKey(LTmp.iLineType, LTmp.iOrderId)) && _Ix_OrderId[iItemId].ContainsKey(kPrev)) _Ix_OrderId[iItemId][kPrev].LinePoiters.Remove(LTmp);
             if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(LTmp.iLineType, LTmp.iOrderId)))
                 _Ix_OrderId[iItemId].Add(OrderKey(LTmp.iLineType, LTmp.iOrderId), new CCash_Index<bxReservations>());
             if (!_Ix_OrderId[iItemId][OrderKey(LTmp.iLineType, LTmp.iOrderId)].LinePoiters.Contains(LTmp))
@@ -582,7 +614,7 @@ namespace GalvaRix.Cash
             DateTime dtFrmBot = (dtStart < dtCleanRange_Start) ? dtCleanRange_Start : dtStart;
             DateTime dtFrmTop = (dtEnd > dtCleanRange_End) ? dtCleanRange_End : dtEnd;
             for (DateTime dtCurrent = dtFrmBot; dtCurrent <= dtFrmTop; dtCurrent = dtCurrent.AddDays(1))
-                if (!(dtPrevStart <= dtCurrent && dtCurrent <= dtPrevEnd)) //the day was not in the previous dateRange
+                if (!_Ix_dtDate[L.iItemId].ContainsKey(dtCurrent) || !_Ix_dtDate[L.iItemId][dtCurrent].LinePoiters.Contains(L)) //the day does not hold the line yet
                 {
                     if (!_Ix_dtDate[L.iItemId].ContainsKey(dtCurrent)) _Ix_dtDate[L.iItemId].Add(dtCurrent, new CCash_Index<bxReservations>());
                     if (!_Ix_dtDate[L.iItemId][dtCurrent].LinePoiters.Contains(L))
