@@ -746,7 +746,7 @@ namespace GalvaRix
 				}
 
 
-				return true;
+				return bRetVal;
 
 			}
 			catch (Exception)
