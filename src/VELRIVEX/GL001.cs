@@ -244,7 +244,7 @@ namespace GalvaRix.HashExport
                 if( iCurrency != 0 )
                 {
                     // Only if foriegn currency
-                    sLine += cAccDebit1_Forign.ToString().Replace( ",",  "" );
+                    sLine += (cAccDebit1_Forign + cAccDebit2_Forign).ToString().Replace( ",",  "" );
                     sLine += ",";
                     sLine += (cAccCredit1_Forign + cAccCredit2_Forign).ToString().Replace( ",",  "" );
                     sLine += ",";
