@@ -892,7 +892,7 @@ namespace GalvaRix
                 w.WriteEndElement();
             }
 
-            for (int iIndex = 0; iIndex < iMonthDif; iIndex++)
+            for (int iIndex = 0; iIndex < 1; iIndex++)
             {
                 CSIOccInfo SIOccInfo = TotalSubItem;
                 w.WriteStartElement("Total");
