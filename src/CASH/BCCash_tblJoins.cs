@@ -102,6 +102,7 @@ namespace GalvaRix.Cash
             CCash_Locker OBJ;
             try
             {
+                lock (_Locker)
                 if (_Locker.ContainsKey(iItemId) == false)
                 {
                     _Locker.Add(iItemId, new CCash_Locker());
@@ -151,6 +152,7 @@ namespace GalvaRix.Cash
             {
                 try
                 {
+                    lock (_Locker)
                     if (_Locker.ContainsKey(iItemId) == false)
                     {
                         _Locker.Add(iItemId, new CCash_Locker());
@@ -234,6 +236,7 @@ namespace GalvaRix.Cash
             {
                 try
                 {
+                    lock (_Locker)
                     if (_Locker.ContainsKey(iItemId) == false)
                     {
                         _Locker.Add(iItemId, new CCash_Locker());
@@ -326,6 +329,7 @@ namespace GalvaRix.Cash
             {
                 try
                 {
+                    lock (_Locker)
                     if (_Locker.ContainsKey(iItemId) == false)
                     {
                         _Locker.Add(iItemId, new CCash_Locker());
