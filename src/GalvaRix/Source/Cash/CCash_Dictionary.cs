@@ -36,6 +36,7 @@ namespace GalvaRix.Cash
         {
             try
             {
+                lock (_Locker)
                 if (_Locker.ContainsKey(iItemId) == false)
                     _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
@@ -59,6 +60,7 @@ namespace GalvaRix.Cash
 
             try
             {
+                lock (_Locker)
                 if (_Locker.ContainsKey(iItemId) == false)
                     _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
@@ -99,6 +101,7 @@ namespace GalvaRix.Cash
 
             try
             {
+                lock (_Locker)
                 if (_Locker.ContainsKey(iItemId) == false)
                     _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
@@ -124,6 +127,7 @@ namespace GalvaRix.Cash
 
             try
             {
+                lock (_Locker)
                 if (_Locker.ContainsKey(iItemId) == false)
                     _Locker.Add(iItemId, new CCash_Locker());
                 lock (_Locker[iItemId])
