@@ -277,5 +277,14 @@ namespace GalvaRix.Tests
             Assert.Equal("honeymoon", Cash.Orders.Get(14, dt10)[0].sRemark);
             Assert.Equal("Dana Levi", Cash.Clients.Get(14, 500).sFullName);
         }
+
+        [Fact]
+        public void ALaterRangeFindsALineOnDaysAnEarlierRangeLeftOut()
+        {
+            Hotel(15);
+            CCash Cash = new CCash(new BCDBInterface(_Db.sConnectionString));
+            Cash.ResLines.Get(15, dt10, dt10);
+            Assert.Equal(new[] { 1 }, Cash.ResLines.Get(15, dt10.AddDays(1), dt10.AddDays(1)).Select(L => L.iLineId));
+        }
     }
 }

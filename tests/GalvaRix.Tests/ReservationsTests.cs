@@ -226,5 +226,12 @@ namespace GalvaRix.Tests
             Assert.Equal("1", (string)Line.Element("bPic"));
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, Convert.FromBase64String((string)Line.Element("sImage")).Take(4));
         }
+
+        [Fact]
+        public void AnOrderThatIsNotStoredDoesNotLoad()
+        {
+            Hotel(12);
+            Assert.StartsWith("Fill=False", _Db.Run("reservation", "iItemId=12", "iOrderId=999"));
+        }
     }
 }

@@ -268,5 +268,34 @@ namespace GalvaRix.Tests
                 Assert.Equal(1L, new NpgsqlCommand(@"SELECT COUNT(*) FROM ""tblExtras"" WHERE ""iItemId"" IN (0, 23)", Connection).ExecuteScalar());
             }
         }
+
+        [Fact]
+        public void APackageWithTwoProfitCentresCountsEachOfItsLinesOnce()
+        {
+            Hotel(24);
+            _Db.Sql(@"INSERT INTO ""tblExtras"" (""iItemId"",""iExtraId"",""iExtraType"",""sDesc"",""iPackageId"") VALUES (24,10,5,'Spa package',1);
+                INSERT INTO ""tblJoin"" (""iItemId"",""iJoinType"",""iLeftId"",""iRightId"",""sText"") VALUES (24,3,10,1,'50'),(24,3,10,5,'50');
+                INSERT INTO ""tblOrders"" (""iItemId"",""iOrderId"") VALUES (24,103);
+                INSERT INTO ""tblAdds"" (""iItemId"",""iAddsLineId"",""iOrderId"",""iExtraId"",""cAdds"",""dtValue"",""iPackageId"",""bIsPackageHeader"",""iPackageParentLineId"") VALUES
+                    (24,4,103,10,0,'2026-03-05',1,true,0),(24,5,103,2,250,'2026-03-05',0,false,4),(24,6,103,1,150,'2026-03-05',0,false,4);");
+            Assert.Equal(new[] { "5", "6" }, Rows(Income(24, "iOrderId=103")).Select(e => (string)e.Element("iAddsLineId")));
+        }
+
+        [Fact]
+        public void ABranchFilterKeepsTheOrderExtrasOfOneExtra()
+        {
+            Hotel(25);
+            Assert.Equal(new[] { "2" }, Rows(Income(25, "iItemBranchId=1", "iExtraId=2")).Select(e => (string)e.Element("iAddsLineId")));
+        }
+
+        [Fact]
+        public void GroupByOrderTakesAnOrderOfALongId()
+        {
+            Hotel(26);
+            _Db.Sql(@"UPDATE ""tblOrders"" SET ""iOrderId"" = 300000000 WHERE ""iItemId"" = 26 AND ""iOrderId"" = 100;
+                UPDATE ""tblResLines"" SET ""iOrderId"" = 300000000 WHERE ""iItemId"" = 26 AND ""iOrderId"" = 100;
+                UPDATE ""tblAdds"" SET ""iOrderId"" = 300000000 WHERE ""iItemId"" = 26 AND ""iOrderId"" = 100;");
+            Assert.Contains(Rows(GroupBy(26, "ByOrder")), e => (string)e.Element("iEntityId") == "300000000");
+        }
     }
 }
