@@ -892,7 +892,6 @@ namespace GalvaRix
                 w.WriteEndElement();
             }
 
-            for (int iIndex = 0; iIndex < 1; iIndex++)
             {
                 CSIOccInfo SIOccInfo = TotalSubItem;
                 w.WriteStartElement("Total");
