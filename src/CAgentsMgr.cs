@@ -35,14 +35,14 @@ namespace GalvaRix
                         try
                         {
 
-                            this._eAgentType = (eAgentType_t)Convert.ToInt32(dsRes.Tables[0].Rows[0]["iAgentType"]);
+                            this._eAgentType = (eAgentType_t)Convert.ToInt32(drAgent["iAgentType"]);
                         }
                         catch
                         {
                             this._eAgentType = eAgentType_t.Regular;
                         }
-                        this._iAgentClientId = Convert.ToInt32(dsRes.Tables[0].Rows[0]["iClientId"]);
-                        this._cAgentPercent = Convert.ToDecimal(dsRes.Tables[0].Rows[0]["cAgent"]);
+                        this._iAgentClientId = Convert.ToInt32(drAgent["iClientId"]);
+                        this._cAgentPercent = Convert.ToDecimal(drAgent["cAgent"]);
                     }
                     else
                     {
