@@ -190,11 +190,11 @@ namespace GalvaRix.Tests
             string[] aLines = File.ReadAllLines(File_(9, "KALTA212.txt"), Encoding.GetEncoding("ISO-8859-8-I"));
             Assert.Equal(8, aLines.Length);
             Assert.Equal("21205".PadRight(200), aLines[0]);
-            Assert.Equal("212 1   1 202603052026030520260305     5001         1001", aLines[1].Substring(0, 56));
+            Assert.Equal("21205   1 202603052026030520260305     5001         1001", aLines[1].Substring(0, 56));
             Assert.Equal(new[] { "1001 1638.00", "4010 2.00 1170.00 170.00", "4020 1.00 351.00 51.00", "4000 1.00 117.00 17.00", "60008 500.00", "4100 1.00 500.00 0.00" },
                 aLines.Skip(1).Take(6).Select(sLine => string.Join(" ", new[] { sLine.Substring(52, 9), sLine.Substring(107, 12), sLine.Substring(119, 12), sLine.Substring(131, 12) }
                     .Select(s => s.Trim()).Where(s => s.Length > 0))));
-            Assert.Equal("99901000000002000000004     2138.00     2138.00".PadRight(200), aLines[7]);
+            Assert.Equal("99905000000002000000004     2138.00     2138.00".PadRight(200), aLines[7]);
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace GalvaRix.HashExport
 
                 bOk = this.InitParams();
                 this.HeaderLine = new COne_HeaderLine(this._Params.sHash_sCompanyCode);
+                this.FooterLine.sCompanyCode = this.HeaderLine.sCompanyCode;
 
                 if (bOk)
                 {

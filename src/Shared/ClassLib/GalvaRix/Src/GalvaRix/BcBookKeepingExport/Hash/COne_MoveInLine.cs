@@ -99,7 +99,7 @@ namespace GalvaRix.HashExport
             n = 3;
             sRet += EZCommon.CStr.Format("212", n, " ");
             n = 2;
-            string sCompanyCode = "1";
+            string sCompanyCode = string.IsNullOrEmpty(this._Params.sHash_sCompanyCode) ? "1" : this._Params.sHash_sCompanyCode;
             sRet += EZCommon.CStr.Format(sCompanyCode, n, " ", true);
 
             n = 4;
