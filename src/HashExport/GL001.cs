@@ -183,7 +183,7 @@ namespace GalvaRix.HashExport
                     break;
             }
             sLine += ",";
-            sLine += CStr.ReverseHeb(sDetails).Replace( ",", "."	);
+            sLine += (_Params.bReverseHeb ? CStr.ReverseHeb(sDetails) : sDetails).Replace( ",", "."	);
             sLine += ",";
             
             if (!bReduceToAccToOne)

@@ -110,6 +110,15 @@ namespace GalvaRix.Tests
         }
 
         [Fact]
+        public void HashavshevetCsvKeepsHebrewDetailsInOrderWithoutReversal()
+        {
+            Period(15, "");
+            _Db.Sql(@"UPDATE ""tblClients"" SET ""sFullName"" = 'דן כהן' WHERE ""iItemId"" = 15 AND ""iClientId"" = 7;");
+            Export(15, "Hahsvshevet");
+            Assert.Equal("דן כהן-Room", File.ReadAllLines(File_(15, "MOVEIN.CSV"), Encoding.GetEncoding("ISO-8859-8-I"))[0].Split(',')[6]);
+        }
+
+        [Fact]
         public void HashavshevetDos_WritesTheDosFile()
         {
             Period(2, "");
