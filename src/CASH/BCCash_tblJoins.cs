@@ -33,8 +33,14 @@ namespace GalvaRix.Cash
             }
 
 
+            CCash_Locker OBJ;
             try
             {
+                OBJ = _Locker[iItemId];
+                lock (OBJ)
+                {
+                    _Locker[iItemId].Enter_Write();
+                }
                 CCash_xtblJoins L = null;
 
                 if (_Data[iItemId].ContainsKey(eJoinType) == true && _Data[iItemId][eJoinType].lst.ContainsKey(tTuple) == true)
@@ -64,6 +70,14 @@ namespace GalvaRix.Cash
             catch (Exception)
             {
                 ReturnValue = false;
+            }
+            finally
+            {
+                OBJ = _Locker[iItemId];
+                lock (OBJ)
+                {
+                    _Locker[iItemId].Exit_Write();
+                }
             }
             return ReturnValue;
         }
@@ -183,6 +197,11 @@ namespace GalvaRix.Cash
             {
                 try
                 {
+                    lock (_Locker)
+                    if (_Locker.ContainsKey(iItemId) == false)
+                    {
+                        _Locker.Add(iItemId, new CCash_Locker());
+                    }
                     OBJ = _Locker[iItemId];
                     lock (OBJ)
                     {
@@ -277,6 +296,11 @@ namespace GalvaRix.Cash
             {
                 try
                 {
+                    lock (_Locker)
+                    if (_Locker.ContainsKey(iItemId) == false)
+                    {
+                        _Locker.Add(iItemId, new CCash_Locker());
+                    }
                     OBJ = _Locker[iItemId];
                     lock (OBJ)
                     {
@@ -367,6 +391,11 @@ namespace GalvaRix.Cash
             {
                 try
                 {
+                    lock (_Locker)
+                    if (_Locker.ContainsKey(iItemId) == false)
+                    {
+                        _Locker.Add(iItemId, new CCash_Locker());
+                    }
                     OBJ = _Locker[iItemId];
                     lock (OBJ)
                     {
@@ -432,6 +461,10 @@ namespace GalvaRix.Cash
             {
                 _Clean(iItemId, eJoinType, iLeftId, Convert.ToInt32(dr["iRightId"]), dr);
             }
+            if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<eJoinType_t, CCash_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>()); }
+            if (!_Data[iItemId].ContainsKey(eJoinType)) { _Data[iItemId].Add(eJoinType, new CCash_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>()); }
+            if (!_Ix_LeftId.ContainsKey(iItemId)) { _Ix_LeftId.Add(iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCash_Index<bxtblJoins>>>()); }
+            if (!_Ix_LeftId[iItemId].ContainsKey(eJoinType)) { _Ix_LeftId[iItemId].Add(eJoinType, new Dictionary<int, CCash_Index<bxtblJoins>>()); }
             if (!_Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId)) { _Ix_LeftId[iItemId][eJoinType].Add(iLeftId, new CCash_Index<bxtblJoins>()); }
             _Ix_LeftId[iItemId][eJoinType][iLeftId].bClean = true;
 
@@ -444,6 +477,7 @@ namespace GalvaRix.Cash
             {
                 _Clean(iItemId, eJoinType, Convert.ToInt32(dr["iLeftId"]), Convert.ToInt32(dr["iRightId"]), dr);
             }
+            if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<eJoinType_t, CCash_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>()); }
             if (!_Data[iItemId].ContainsKey(eJoinType)) { _Data[iItemId].Add(eJoinType, new CCash_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>()); }
             _Data[iItemId][eJoinType].bClean = true;
         }

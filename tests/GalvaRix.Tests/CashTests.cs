@@ -136,6 +136,8 @@ namespace GalvaRix.Tests
             string sPair = Lines("cash-joins", "iItemId=6", "eJoinType=TreatsToExtra", "iLeftId=9", "iRightId=6")[0];
             Assert.Equal("old", Field(sPair, "sText"));
             Assert.Equal("False", Field(sPair, "bActive"));
+            Assert.Empty(Lines("cash-joins", "iItemId=6", "eJoinType=MealExtra", "iLeftId=9"));
+            Assert.Empty(Lines("cash-joins", "iItemId=6", "eJoinType=MealExtra"));
         }
 
         [Fact]
